@@ -201,7 +201,7 @@ namespace DB_Password
                     string Password_Hex = SWTOOLS.swtools.INI_GetString(inidata, string.Format("USER_{0}", user.ToUpper()), "Password");
 
 
-                    if (Password_Hex != null)
+                    if (!String.IsNullOrEmpty(Password_Hex))
                         Password = GetPasswortFromCodedPW(Password_Hex);
                     else
                     {
