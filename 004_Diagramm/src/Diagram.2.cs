@@ -68,6 +68,10 @@ namespace Diagramm
     public delegate void XFloatTickTextDrawingEventhandler(double TickPos, ref string[] TickText);
     //Event, wird ausgelöst, wenn die aktuelle XAxisType-Property gesetzt wurde
     public delegate void XAxisTypeChangedEventHandler(XAxis XAxis);
+    //Event, wird für die Zeichentext-Bestimmung der Y-Achse angestossen
+    public delegate void YTickTextDrawingEventhandler(YAxis YAxis, double TickPos, ref string[] TickText);
+    //Event, wird ausgelöst, wenn die aktuelle YAxisType-Property gesetzt wurde
+    public delegate void YAxisTypeChangedEventHandler(YAxis YAxis);
     //Event, wird für die Anzeiguung eines Diagrammkurvenwertes im Cursormodus angestossen
     public delegate void ShowCursorValue(CurvePoint CP, ref string sWertName, ref string sZeit, ref string sWert);
 

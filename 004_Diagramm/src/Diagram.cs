@@ -24,13 +24,6 @@ using Microsoft.Win32;
 
 namespace Diagramm
 {    
-    #region enums
-    /// <summary>
-    /// Step modes of the back/forward buttons; SetNewBereich interprets them.
-    /// </summary>
-    public enum XAxisShiftState { HalberBereich, GanzerBereich, EineStunde, GanzerTagGleicherZeitraum, HalberTag, GanzerTag, EineWoche }
-    #endregion
-
     /// <summary>
     /// A Grid that draws axes, curves, markers and the header in OnRender. Cursor lines, the zoom
     /// rectangle and the shift buttons are hosted as child elements.
@@ -1060,8 +1053,8 @@ namespace Diagramm
                 else
                 {
                     // On a CosPhi axis the line sits at the displayed value derived from UY by
-                    // get_AnzeigeWertAusCos, not at CP.P.
-                    double Yp = YA.UserCordToScreen(YA.get_AnzeigeWertAusCos(CP.UY));
+                    // AnzeigeWertAusCos, not at CP.P.
+                    double Yp = YA.UserCordToScreen(YA.AnzeigeWertAusCos(CP.UY));
                     LG = new LineGeometry(new Point(this.XAxis.UserCordToScreen(CP.UX),Yp),new Point(X1,Yp));
                 }
                 LG.Freeze();
@@ -2583,7 +2576,7 @@ namespace Diagramm
                                 }
                             else
                             {
-                                double uYacos = (YA.get_AnzeigeWertAusCos(CP.UY));
+                                double uYacos = (YA.AnzeigeWertAusCos(CP.UY));
                                 if (uYacos < YAxismin) YAxismin = uYacos;
                                 if (uYacos > YAxismax) YAxismax = uYacos;
                             }
