@@ -203,7 +203,7 @@ namespace SyneTec
         {
             //Lesen
             object o = default(object);
-            Exception Ex = ConfigFile.Config_File.LoadFromFile(FileName, typeof(ConfigFile.OPCCLIENT_SETTINGS), ref o);
+            Exception Ex = ConfigFile.Config_File.LoadFromFile(FileName, typeof(ConfigFile.OPCCLIENT_SETTINGS), out o);
             if (Ex == null)
             {  //Okay
                 // The cast relies on LoadFromFile having filled o with the type passed in.
@@ -326,6 +326,8 @@ namespace SyneTec
 
         private void SetBinding()
         {
+            // The static lookups (OPCSERVER.Find, DATAPOINT.FindAll) search the configuration shown.
+            ConfigFile.OPCCLIENTSETTINGS_MEMBER.OpcClientSettings = Config;
             Bind_lbOpcServers();
             FillAndBindCbIntervall();
             FillAndBindCbImportIntervall();
@@ -877,7 +879,8 @@ namespace SyneTec
                     case MessageBoxResult.Yes:
                         // The window closes after saving even if the save failed; the error has
                         // already been shown by SaveConfigFile.
-                        SaveConfigFile(ConfigFileName, Config);
+                        // Saved as by the Save command, with a new version, so that the client restarts.
+                        cbSave_Executed(sender, null);
                         e.Cancel = false;
                         break;
                 }
