@@ -516,7 +516,7 @@ namespace SWCOM
 
                   Exception x;
                   Gerät G;
-                  DeviceTreeSource RDt = ReadFromLastReadWriteDir ? DeviceTreeSource.LASTREADFROMDS : DeviceTreeSource.ORIGINAL;
+                  DeviceTreeSource RDt = ReadFromLastReadWriteDir ? DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir : DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir;
                   // Types below 1000 are P-NET, 1000 the P-LMASTER, 2000..2499 M-Bus, 2500..3499
                   // Modbus, 4000..4249 EIB; anything else GRisSupported let through becomes
                   // Gerät_NotPNET.
@@ -863,7 +863,7 @@ namespace SWCOM
                   else
                     GVS = String.Empty;
 
-                  RDt = ReadFromLastReadWriteDir?DeviceTreeSource.LASTREADFROMDS: DeviceTreeSource.ORIGINAL;
+                  RDt = ReadFromLastReadWriteDir?DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir: DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir;
                   Gerät G = new Gerät_Virtual(BK, GID, GTypNr, GVersion, GSerienNr, GAdr, GImportTyp, GFirstImport, GImportIntervall, GVS, GN, GB);
                   G.Aktiv = GAktiv;
 

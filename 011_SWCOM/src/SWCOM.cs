@@ -72,6 +72,7 @@ namespace SWCOM
     public enum AuftragsStatus
     {
         OK = 0,
+        Angelegt = OK,
         Unbekannt,
         Nochnichtgesendet,
         InArbeit,
