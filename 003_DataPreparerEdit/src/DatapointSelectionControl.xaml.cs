@@ -11,7 +11,7 @@ using System.Windows.Media;
 using System.Collections;
 using System.ComponentModel;
 using System.Reflection;
-using DataPreparerConfig;
+using DataPreparer_Config;
 using DataAccess_Base;
 using TELTATEC_WPF_Tools;
 using DataPreparerToolsAndDef;
