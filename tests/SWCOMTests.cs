@@ -16,8 +16,9 @@ namespace Tests
     {
         public const string PnetTemplate = "MP;1;ONLINE;WORD;0.1;0;0;3;10;2\nMP;2;MITTEL;BOOL;-1;0;0;3;12;1\nDP;5;1;Leistung\nDP;6;2;Pumpe\nDP;7;9;ohne MP\n";
         public const string DsXml = "<!DOCTYPE DS SYSTEM \"DS.DTD\">\n<DS Name=\"Halle\" Konfig_Version=\"3\">"
-            + "<BUSKOPPLER><BK ID=\"BK1\" Typ=\"20\" Name=\"P-NET\"/><BK ID=\"BK2\" Typ=\"2500\" Name=\"Modbus\"/><BK ID=\"BK3\" Typ=\"5000\"/></BUSKOPPLER>"
-            + "<GERAETE><GR ID=\"GR1\" Typ=\"300\" Buskoppler=\"BK1\" BusAdr=\"12\" Aktiv=\"1\"/><GR ID=\"GR2\" Typ=\"2600\" Buskoppler=\"BK2\" BusAdr=\"3\"/></GERAETE>"
+            + "<BUSKOPPLER><BK ID=\"BK1\" Typ=\"20\" Name=\"P-NET\"/><BK ID=\"BK2\" Typ=\"2500\" Name=\"Modbus\"/><BK ID=\"BK3\" Typ=\"5000\"/><BK ID=\"BK4\" Typ=\"2000\"/><BK ID=\"BK5\" Typ=\"4000\"/></BUSKOPPLER>"
+            + "<GERAETE><GR ID=\"GR1\" Typ=\"300\" Buskoppler=\"BK1\" BusAdr=\"12\" Aktiv=\"1\"/><GR ID=\"GR2\" Typ=\"2600\" Buskoppler=\"BK2\" BusAdr=\"3\"/>"
+            + "<GR ID=\"GR3\" Typ=\"2100\" Buskoppler=\"BK4\" BusAdr=\"5\"/><GR ID=\"GR4\" Typ=\"4000\" Buskoppler=\"BK5\"/></GERAETE>"
             + "<ZUSTANDSKANAELE><KA_ZU GERAET=\"GR1\" DP_ANZSCHALTG=\"DP5\" DP_PROZEIN=\"DP6\" DP_AKTUELL=\"DP5\" NAME=\"Pumpe\"/></ZUSTANDSKANAELE></DS>";
 
         public SwcomPlant()
@@ -29,7 +30,9 @@ namespace Tests
             Write("DS/DS1/DS.XML", DsXml);
             Write("DS/DS1/LASTREADWRITE/DS.XML", DsXml);
             Write("TEMPLATES/300_de.TCF", PnetTemplate);
-            Write("DS/DS1/LASTREADWRITE/GR2.DCF", "MP;1;ONLINE;INT16;1;0;0;3;100;1\nDP;1;1;Temperatur\n");
+            Write("DS/DS1/LASTREADWRITE/GR2.DCF", "MP;1;ONLINE;INT16;0.5;0;0;3;100;1\nDP;1;1;Temperatur\n");
+            Write("DS/DS1/LASTREADWRITE/GR3.DCF", "MP;1;ONLINE;DOUBLE;0.001;0;0;2;0;0\nDP;1;1;Energie\n");
+            Write("DS/DS1/LASTREADWRITE/GR4.DCF", "MP;1;ONLINE;BIT2;1;0;0;7;A\nDP;1;1;Alarm\n");
             foreach (string d in new[] { "DS/DS2/", "DS/DS2/LASTREADWRITE/" })
                 Write(d + "DS.XML", "<DS Name=\"Import\"><GERAETE><GR ID=\"GR1\" Typ=\"500\" ImportTyp=\"2\" Aktiv=\"1\"/></GERAETE></DS>");
 
@@ -96,7 +99,7 @@ namespace Tests
                 Assert.Equal(new ushort[] { 1, 2 }, DT.DSList.Select(d => d.ID));
                 Datensammler DS1 = DT.getDS(1);
                 Assert.Equal(new object[] { "Halle", (ushort)3, (ushort)1500 }, new object[] { DS1.Name, DS1.Konfig_Version, DS1.TypNr });
-                Assert.Equal(new ushort[] { 1, 2 }, DS1.BKList.Select(b => b.ID.BK));
+                Assert.Equal(new ushort[] { 1, 2, 4, 5 }, DS1.BKList.Select(b => b.ID.BK));
                 Assert.Equal("TCP=127.0.0.1:5020; BkId=2", DS1.BKList[1].VerbindungsStr);
                 Gerät_PNET GR1 = (Gerät_PNET)DS1.BKList[0].getGR(1);
                 Assert.True(GR1.Aktiv);
@@ -180,6 +183,319 @@ namespace Tests
             List<Buskoppler> L = new List<Buskoppler> { A, B };
             L.Sort();
             Assert.Equal(new[] { "Nord", "Ost" }, L.Select(b => b.Name));
+        }
+    }
+
+    public class SWCOMJobTests
+    {
+        static readonly SysID ID1 = new SysID(1, 1, 2, 1);
+
+        static Gerät Device(SwcomPlant P, DeviceTreeSource DTS, ushort DS, int BK, ushort GR)
+        {
+            Exception e;
+            SWCOM_Local SWC = P.Load(DTS, out e);
+            Assert.Null(e);
+            return SWC.DeviceTree.getDS(DS).BKList[BK].getGR(GR);
+        }
+
+        /// <summary>
+        /// A P-NET device of the OPC system whose data point 1 has this type, scale and length.
+        /// </summary>
+        static Gerät PnetDevice(SwcomPlant P, string Type, string Mul, int Länge)
+        {
+            P.Write("OPC/BK/GR2.DCF", string.Format("MP;1;ONLINE;{0};{1};0;0;3;0;{2}\nMP;3;ONLINE;BARRAY;1;0;0;7;100;130\nDP;1;1;x\nDP;8;3;Block\n", Type, Mul, Länge));
+            return Device(P, DeviceTreeSource.FRAKONET_OPC_SYSTEM, 1, 0, 2);
+        }
+
+        [Theory]
+        [InlineData("BYTE", "1", 1, 200.0, "C8")]
+        [InlineData("WORD", "0.1", 2, 123.4, "D204")]
+        [InlineData("LWORD", "1", 4, 70000.0, "70110100")]
+        [InlineData("INT8", "1", 1, -2.0, "FE")]
+        [InlineData("INT16", "1", 2, -2.0, "FEFF")]
+        [InlineData("INT32", "1", 4, -2.0, "FEFFFFFF")]
+        [InlineData("INT40", "1", 5, -2.0, "FEFFFFFFFF")]
+        [InlineData("INT48", "1", 6, -2.0, "FEFFFFFFFFFF")]
+        [InlineData("INT64", "1", 8, -2.0, "FEFFFFFFFFFFFFFF")]
+        [InlineData("BY40", "1", 5, 258.0, "0201000000")]
+        [InlineData("BY48", "1", 6, 258.0, "020100000000")]
+        [InlineData("BY64", "1", 8, 258.0, "0201000000000000")]
+        [InlineData("EML48", "1", 6, 258.0, "020100000000")]
+        [InlineData("SINGLE", "1", 4, 1.5, "0000C03F")]
+        [InlineData("DOUBLE", "1", 8, 1.5, "000000000000F83F")]
+        [InlineData("COSBYTE", "0.01", 1, 0.95, "5F")]
+        [InlineData("COSINT", "0.001", 2, 0.95, "B603")]
+        [InlineData("COSSING", "1", 4, 0.5, "0000003F")]
+        [InlineData("BOOL", "-1", 1, 0.0, "FF")]
+        public void Pnet_DoubleValue_CodedAndDecodedPerDataType(string Type, string Mul, int Länge, double Value, string Hex)
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                Gerät GR = PnetDevice(P, Type, Mul, Länge);
+                SysAuftrag_Double W = new SysAuftrag_Double(AuftragsTyp.WriteOnce, ID1) { Value = Value };
+                FRAKOCOM.Auftrag A = Controller_GR.CreateAuftrag(W, GR);
+                Assert.Equal(FRAKOCOM.eRW.WriteOnce, A.RW);
+                Assert.Equal(Hex, BitConverter.ToString(A.Daten).Replace("-", ""));
+
+                SysAuftrag_Double R = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
+                Controller_GR.CreateAuftrag(R, GR).Daten = A.Daten;
+                Controller_GR.GetValueFromAuftrag(R);
+                Assert.Equal(Value, R.Value, 6);
+            }
+        }
+
+        [Fact]
+        public void Pnet_BoolStringAndBits_FollowTheirDataTypes()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                Gerät GR = PnetDevice(P, "BIT3", "-1", 1);
+                SysAuftrag_Bool B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, ID1);
+                Controller_GR.CreateAuftrag(B, GR).Daten = new byte[] { 0x08 };
+                Controller_GR.GetValueFromAuftrag(B);
+                Assert.True(B.Value);
+                // A bit is read as a number too, inverted by a negative Mul; it cannot be written.
+                SysAuftrag_Double D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
+                Controller_GR.CreateAuftrag(D, GR).Daten = new byte[] { 0x08 };
+                Controller_GR.GetValueFromAuftrag(D);
+                Assert.Equal(0.0, D.Value);
+                SysAuftrag_Bool BW = new SysAuftrag_Bool(AuftragsTyp.WriteOnce, ID1) { Value = true };
+                Controller_GR.CreateAuftrag(BW, GR);
+                Assert.Equal(AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden, Controller_GR.SetValueFromAuftrag(BW));
+
+                GR = PnetDevice(P, "STRING", "1", 8);
+                SysAuftrag_String S = new SysAuftrag_String(AuftragsTyp.WriteOnce, ID1) { Value = "Pumpe" };
+                FRAKOCOM.Auftrag A = Controller_GR.CreateAuftrag(S, GR);
+                Assert.Equal("Pumpe\0\0\0", System.Text.Encoding.ASCII.GetString(A.Daten));
+                SysAuftrag_String SR = new SysAuftrag_String(AuftragsTyp.ReadOnce, ID1);
+                Controller_GR.CreateAuftrag(SR, GR).Daten = A.Daten;
+                Controller_GR.GetValueFromAuftrag(SR);
+                Assert.Equal("Pumpe", SR.Value);
+                // A string data point gives no number, and a short reply is a wrong data length.
+                SysAuftrag_Double D2 = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
+                Controller_GR.CreateAuftrag(D2, GR);
+                Assert.Equal(AuftragsStatus.ErrDatentypPasstNichtZumAuftrag, Controller_GR.GetValueFromAuftrag(D2));
+                Controller_GR.CreateAuftrag(SR, GR).Daten = null;
+                Assert.Equal(AuftragsStatus.ErrFalscheDatenlaenge, Controller_GR.GetValueFromAuftrag(SR));
+                Assert.Equal(AuftragsStatus.ErrFalscheDatenlaenge, SR.Status);
+                Assert.Null(Controller_GR.CreateAuftrag(new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 2, 99)), GR));
+            }
+        }
+
+        [Fact]
+        public void Pnet_DataBlocksOf56Bytes_MoveOffsetAndBuffer()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                Gerät GR = PnetDevice(P, "WORD", "1", 2);
+                byte[] Memory = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
+                SysAuftrag_Data D = new SysAuftrag_Data(AuftragsTyp.ReadOnce, new SysID(1, 1, 2, 8));
+                FRAKOCOM.Auftrag_PNET A = (FRAKOCOM.Auftrag_PNET)Controller_GR.CreateAuftrag(D, GR);
+                List<string> Jobs = new List<string>();
+                while (D.PosNext < D.Data.Length)
+                {
+                    Jobs.Add(A.Offset + "+" + A.AnzahlToReadWrite);
+                    Array.Copy(Memory, A.Offset, A.Daten, 0, A.Daten.Length);
+                    Assert.Equal(AuftragsStatus.OK, Controller_GR.GetValueFromAuftrag(D));
+                    Controller_GR.GetNextDataOffestAndSetAnzahl(D, GR);
+                }
+                Assert.Equal(new[] { "100+56", "156+56", "212+18" }, Jobs);
+                Assert.Equal(Memory.Skip(100).Take(130), D.Data);
+            }
+        }
+
+        [Fact]
+        public void OtherBuses_ReadModbusMBusEib_AndRefuseWrites()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                DeviceTreeSource L = DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir;
+                Gerät MB = Device(P, L, 1, 1, 2);
+                SysAuftrag_Double D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
+                FRAKOCOM.Auftrag_MODBUS A = (FRAKOCOM.Auftrag_MODBUS)Controller_GR.CreateAuftrag(D, MB);
+                Assert.Equal(new object[] { (byte)2, (byte)3, (byte)3, (ushort)100, 2 }, new object[] { A.BK, A.BusAdr, A.FuncCode, A.Adr, A.Daten.Length });
+                A.Daten = new byte[] { 0xF6, 0xFF };
+                Controller_GR.GetValueFromAuftrag(D);
+                Assert.Equal(-5.0, D.Value);
+                SysAuftrag_Double W = new SysAuftrag_Double(AuftragsTyp.WriteOnce, ID1) { Value = 1 };
+                Controller_GR.CreateAuftrag(W, MB);
+                Assert.Equal(AuftragsStatus.ErrWriteWirdBeiDiesemBusNichtUnterstützt, W.Status);
+                SysAuftrag_Data SD = new SysAuftrag_Data(AuftragsTyp.ReadOnce, ID1);
+                Assert.Null(Controller_GR.CreateAuftrag(SD, MB));
+                Assert.Equal(AuftragsStatus.ErrAuftragNotSupported, SD.Status);
+
+                // M-Bus reply: 16 bytes head, then 32-byte records; the data point takes record Pos 2.
+                Gerät MBus = Device(P, L, 1, 2, 3);
+                byte[] Reply = new byte[16 + 2 * 32];
+                Reply[12] = 2;
+                BitConverter.GetBytes((ushort)1).CopyTo(Reply, 16);
+                Reply[18] = 1;
+                BitConverter.GetBytes(77).CopyTo(Reply, 20);
+                BitConverter.GetBytes((ushort)2).CopyTo(Reply, 48);
+                BitConverter.GetBytes(12345.0).CopyTo(Reply, 52);
+                D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
+                FRAKOCOM.Auftrag_MBUS M = (FRAKOCOM.Auftrag_MBUS)Controller_GR.CreateAuftrag(D, MBus);
+                Assert.Equal(new object[] { (byte)4, (byte)5, (byte)0x82 }, new object[] { M.BK, M.BusAdr, M.Befehl });
+                Assert.Equal(TimeSpan.FromSeconds(20), M.Timeout);
+                M.Daten = Reply;
+                Assert.Equal(AuftragsStatus.OK, Controller_GR.GetValueFromAuftrag(D));
+                Assert.Equal(12.345, D.Value, 9);
+                // Kind 2 records are not supported.
+                Reply[50] = 2;
+                Assert.Equal(AuftragsStatus.ErrTypNrWirdNichtUnterstützt, Controller_GR.GetValueFromAuftrag(D));
+                SysAuftrag_Bool MB2 = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, ID1);
+                Controller_GR.CreateAuftrag(MB2, MBus);
+                Assert.Equal(AuftragsStatus.ErrReadBoolWirdBeiDiesemBusNichtUnterstützt, Controller_GR.GetValueFromAuftrag(MB2));
+
+                Gerät Eib = Device(P, L, 1, 3, 4);
+                SysAuftrag_Bool B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, ID1);
+                FRAKOCOM.Auftrag_EIBNK1 E = (FRAKOCOM.Auftrag_EIBNK1)Controller_GR.CreateAuftrag(B, Eib);
+                Assert.Equal(new object[] { (byte)5, (byte)7, 'A' }, new object[] { E.BK, E.NK1Kanal, E.EIB_Type });
+                E.Daten = new byte[] { 0x04 };
+                Controller_GR.GetValueFromAuftrag(B);
+                Assert.True(B.Value);
+            }
+        }
+
+        [Fact]
+        public void JobStatus_MapsToRequestStatus()
+        {
+            Assert.Equal(AuftragsStatus.Fertig, Controller_GR.GetSysAuftragsStatusFrom_Status(FRAKOCOM.eStatus.Fertig));
+            Assert.Equal(AuftragsStatus.Nochnichtgesendet, Controller_GR.GetSysAuftragsStatusFrom_Status(FRAKOCOM.eStatus.NichtGesendet));
+            Assert.Equal(AuftragsStatus.ErrObjectDisposed, Controller_GR.GetSysAuftragsStatusFrom_Status(FRAKOCOM.eStatus.ErrObjectDisposed));
+            Assert.Equal(AuftragsStatus.ErrUnbekannterEMFehler, Controller_GR.GetSysAuftragsStatusFrom_Status(FRAKOCOM.eStatus.UnknownError));
+            // An EMIS command carries its payload both ways.
+            SysAuftrag_EMIS SA = new SysAuftrag_EMIS(1, 336, TimeSpan.FromSeconds(5));
+            SA.wUInt16(513, 0);
+            FRAKOCOM.Auftrag A = Controller_GR.CreateAuftrag(SA, null);
+            Assert.Equal(new byte[] { 1, 2 }, A.Daten);
+            A.Daten = new byte[] { 9, 0 };
+            Controller_GR.GetValueFromAuftrag(SA);
+            Assert.Equal(9, SA.rUInt16(0));
+        }
+    }
+
+    public class SWCOMHistoryTests
+    {
+        static Gerät Device(SwcomPlant P)
+        {
+            Exception e;
+            return P.Load(DeviceTreeSource.FRAKONET_OPC_SYSTEM, out e).DeviceTree.getDS(1).BKList[0].getGR(2);
+        }
+
+        static byte[] Record15(ushort ID, uint T1980, double Value, byte Status)
+        {
+            return BitConverter.GetBytes(ID).Reverse().Concat(BitConverter.GetBytes(T1980).Reverse()).Concat(BitConverter.GetBytes(Value).Reverse()).Concat(new[] { Status }).ToArray();
+        }
+
+        [Fact]
+        public void Store_SavedAndReadBack_WithRanges()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                Gerät GR = Device(P);
+                DateTime T = new DateTime(2020, 5, 1, 12, 0, 0);
+                Messwertspeicher M = new Messwertspeicher(GR, 1);
+                M.Add(new MWSEntry(10, T.AddHours(1), 2.5, 0));
+                M.Add(new MWSEntry(20, T, 7.0, 1));
+                M.Add(new MWSEntry(10, T, 1.5, 0));
+                // A second entry with the same ID and time is refused.
+                Assert.NotNull(M.Add(new MWSEntry(10, T, 9.9, 0)));
+                Assert.Null(M.SaveAll(false));
+                Assert.Equal(3 * 19, new FileInfo(Path.Combine(P.Dir, "KONFIGPRGDATA", "MWS", "DS1_GR2", "MWS_1.DAT")).Length);
+
+                Messwertspeicher R = new Messwertspeicher(GR, 1);
+                Assert.Equal(3, R.Count);
+                Assert.Equal(new object[] { (ushort)10, T, 1.5 }, new object[] { R.First.Key.ID, R.First.Key.TimeStamp, R.First.Value });
+                Assert.Equal(2.5, R.GetLast(10).Value);
+                Assert.Equal(1, R.GetValue(20, T).Status);
+                Assert.Equal(new[] { 1.5, 2.5 }, R.GetRange(10, DateTime.MinValue, DateTime.MaxValue).Values.Select(e => e.Value));
+                // The group's own ID selects all IDs.
+                Assert.Equal(2, R.GetRange(1, T, T).Count);
+                Assert.Equal(new[] { 1.5, 7.0 }, R.GetRange(new List<ushort> { 10, 20 }, T, T).Values.Select(e => e.Value));
+            }
+        }
+
+        [Fact]
+        public void Sweep_KeepsMaxEntriesAndMaxAge()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                Messwertspeicher M = new Messwertspeicher(Device(P), 1);
+                M.Add(new MWSEntry(10, DateTime.Now.AddDays(-10), 1, 0));
+                M.Add(new MWSEntry(10, DateTime.Now.AddDays(-3), 2, 0));
+                M.Add(new MWSEntry(10, DateTime.Now.AddDays(-2), 3, 0));
+                M.Add(new MWSEntry(10, DateTime.Now.AddDays(-1), 4, 0));
+                M.MaxAge = TimeSpan.FromDays(5);
+                M.MaxEntries = 2;
+                M.SaveAll(true);
+                Assert.Equal(new[] { 3.0, 4.0 }, new Messwertspeicher(M.GR, 1).GetRange(10, DateTime.MinValue, DateTime.MaxValue).Values.Select(e => e.Value));
+            }
+        }
+
+        [Fact]
+        public void DeviceByteArray_AddsBigEndianRecords_UntilABadOne()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                Messwertspeicher M = new Messwertspeicher(Device(P), 1);
+                uint T = SWTOOLS.swtools.TimeToTime1980(new DateTime(2020, 1, 1));
+                Assert.Null(M.AddDataFromByteArrayToMWS(Record15(10, T, 1.25, 3).Concat(Record15(11, T, 2, 0)).ToArray()));
+                Assert.Equal(1.25, M.GetValue(10, new DateTime(2020, 1, 1)).Value);
+                Assert.Equal(2, M.Count);
+
+                Assert.IsType<FN_InvalidIDException>(M.AddDataFromByteArrayToMWS(Record15(12, T, 1, 0).Concat(Record15(0, T, 1, 0)).ToArray()));
+                Assert.Equal(3, M.Count);
+                Assert.IsType<FN_InvalidTimeStampException>(M.AddDataFromByteArrayToMWS(Record15(13, SWTOOLS.swtools.TimeToTime1980(new DateTime(2008, 12, 31)), 1, 0)));
+                Assert.IsType<FN_InvalidTimeStampException>(M.AddDataFromByteArrayToMWS(Record15(13, SWTOOLS.swtools.TimeToTime1980(DateTime.Now.AddDays(2)), 1, 0)));
+                Assert.Equal(3, M.Count);
+            }
+        }
+
+        [Fact]
+        public void Recordings_ImportNewEntriesIntoTheStoresOfTheirRecording()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                Gerät GR = Device(P);
+                DateTime T = new DateTime(2021, 3, 1);
+                Messwertspeicher Old = new Messwertspeicher(GR, 1);
+                Old.Add(new MWSEntry(10, T.AddMinutes(1), 100, 0));
+                Old.SaveAll(false);
+                GR.MWSList.Clear();
+
+                string Dir = Path.Combine(P.Dir, "RECORD");
+                Directory.CreateDirectory(Dir);
+                Directory.CreateDirectory(Path.Combine(P.Dir, "EXPORT"));
+                File.WriteAllBytes(Path.Combine(P.Dir, "EXPORT", "OLD.DAT"), new byte[1]);
+                int n = 0;
+                foreach (int File_ in new[] { 1, 2 })
+                {
+                    MemoryStream MS = new MemoryStream();
+                    BinaryWriter BW = new BinaryWriter(MS);
+                    foreach (ushort DRID in new ushort[] { 10, 20, 30 })
+                    {
+                        BW.Write((ushort)1); BW.Write(DRID); BW.Write(SWTOOLS.swtools.TimeToTime1980(T.AddMinutes(n++)));
+                        BW.Write((double)n); BW.Write((byte)0); BW.Write((byte)MinMaxAvg.Avg); BW.Write((byte)0); BW.Write((byte)0);
+                    }
+                    File.WriteAllBytes(Path.Combine(Dir, "record" + (1614556800 + File_ * 60) + "-1.dat"), MS.ToArray());
+                }
+                GR_MWS_Info.MWS_Info Info = new GR_MWS_Info.MWS_Info();
+                Info.GR_MWSSettings.Add(new GR_MWS_Info.GR_MWS { ID = 1, DataRecordings = { 10 } });
+                Info.GR_MWSSettings.Add(new GR_MWS_Info.GR_MWS { ID = 2, DataRecordings = { 20 } });
+                foreach (ushort DRID in new ushort[] { 10, 20, 30 })
+                    Info.GR_DataRecordingSettings.Add(new GR_MWS_Info.GR_DATARECORDING { ID = DRID });
+
+                EMPQ2300_Recording R = new EMPQ2300_Recording(Dir, Path.Combine(P.Dir, "EXPORT"), Info, GR);
+                Assert.Null(R.ReadRecordings());
+                Assert.False(File.Exists(Path.Combine(P.Dir, "EXPORT", "OLD.DAT")));
+                // Store 1 had recording 10 up to minute 1: only the entry of minute 3 is new.
+                Assert.Equal(new[] { 100.0, 4.0 }, new Messwertspeicher(GR, 1).GetRange(10, DateTime.MinValue, DateTime.MaxValue).Values.Select(e => e.Value));
+                Assert.Equal(new[] { 2.0, 5.0 }, new Messwertspeicher(GR, 2).GetRange(20, DateTime.MinValue, DateTime.MaxValue).Values.Select(e => e.Value));
+
+                Assert.Null(R.Sweep_Recordingfiles(1));
+                Assert.Equal(new[] { "record1614556920-1.dat" }, Directory.GetFiles(Dir).Select(Path.GetFileName));
+            }
         }
     }
 }

@@ -686,14 +686,14 @@ namespace SWCOM
                 case DataType.EML48: A.wBytes(FTools.Int64ToEML48(Convert.ToInt64(Value / DP.Mul)), 0x00, false); break;
 
 
-                case DataType.BIT0:  return SWCOM.AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
-                case DataType.BIT1: return SWCOM.AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
-                case DataType.BIT2: return SWCOM.AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
-                case DataType.BIT3: return SWCOM.AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
-                case DataType.BIT4:  return SWCOM.AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
-                case DataType.BIT5:  return SWCOM.AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
-                case DataType.BIT6:  return SWCOM.AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
-                case DataType.BIT7: return SWCOM.AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
+                case DataType.BIT0:  return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
+                case DataType.BIT1: return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
+                case DataType.BIT2: return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
+                case DataType.BIT3: return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
+                case DataType.BIT4:  return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
+                case DataType.BIT5:  return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
+                case DataType.BIT6:  return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
+                case DataType.BIT7: return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
 
                 case DataType.BOOL:
                     // A magnitude of at least 0.5 counts as true. A negative Mul inverts the

@@ -25,6 +25,7 @@ namespace SWCOM
         public bool Aktiv { get; set; }
         public DPLIST DP { get; set; }
         public SortedList<UInt16, GRspez_DPInfo> GRspez_DPInfoList { get; set; }
+        public SortedList<UInt16, Messwertspeicher> MWSList { get; set; }
 
         protected Gerät(Buskoppler BK, UInt16 ID, UInt16 TypNr, UInt16 Version, UInt32 SerienNr, string Name, string Beschreibung)
         {
@@ -36,6 +37,7 @@ namespace SWCOM
             this.Name = Name;
             this.Beschreibung = Beschreibung;
             GRspez_DPInfoList = new SortedList<UInt16, GRspez_DPInfo>();
+            MWSList = new SortedList<UInt16, Messwertspeicher>();
         }
 
         /// <summary>

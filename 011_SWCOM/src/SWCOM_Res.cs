@@ -36,6 +36,15 @@ namespace SWCOM
     }
 
     /// <summary>
+    /// Texts of the measured-value store (Messwertspeicher).
+    /// </summary>
+    internal static class Messwertspeicher_Res
+    {
+        internal const string ExTxtInvalidID = "Ungültige ID 0 im Messwertspeicher!";
+        internal const string ExTxtInvalidTimeStamp = "Ungültiger Zeitstempel im Messwertspeicher!";
+    }
+
+    /// <summary>
     /// The names of the coupler types, as FTools gives them.
     /// </summary>
     internal static class SWCOM
