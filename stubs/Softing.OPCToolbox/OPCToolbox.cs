@@ -7,7 +7,6 @@ namespace Softing.OPCToolbox
     public enum EnumQuality : ushort
     {
         BAD = 0x00,
-        UNCERTAIN = 0x40,
         GOOD = 0xC0
     }
 
