@@ -14,7 +14,7 @@ namespace Tests
     /// </summary>
     public class SwcomPlant : TestSystem
     {
-        public const string PnetTemplate = "MP;1;ONLINE;WORD;0.1;0;0;3;10;2\nMP;2;MITTEL;BOOL;-1;0;0;3;12;1\nDP;5;1;Leistung\nDP;6;2;Pumpe\nDP;7;9;ohne MP\n";
+        public const string PnetTemplate = "MP;1;ONLINE;WORD;0.1;0;0;3;10;2\nMP;2;MITTEL;BOOL;-1;0;0;3;12;1\nMP;3;NEBEN;BARRAY;1;0;0;7;100;130\nDP;5;1;Leistung\nDP;6;2;Pumpe\nDP;7;9;ohne MP\nDP;8;3;Block\n";
         public const string DsXml = "<!DOCTYPE DS SYSTEM \"DS.DTD\">\n<DS Name=\"Halle\" Konfig_Version=\"3\">"
             + "<BUSKOPPLER><BK ID=\"BK1\" Typ=\"20\" Name=\"P-NET\"/><BK ID=\"BK2\" Typ=\"2500\" Name=\"Modbus\"/><BK ID=\"BK3\" Typ=\"5000\"/><BK ID=\"BK4\" Typ=\"2000\"/><BK ID=\"BK5\" Typ=\"4000\"/></BUSKOPPLER>"
             + "<GERAETE><GR ID=\"GR1\" Typ=\"300\" Buskoppler=\"BK1\" BusAdr=\"12\" Aktiv=\"1\"/><GR ID=\"GR2\" Typ=\"2600\" Buskoppler=\"BK2\" BusAdr=\"3\"/>"
@@ -43,6 +43,18 @@ namespace Tests
             Write("OPC/BK/GR2.DCF", PnetTemplate);
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GARNENO\SYSTEM"))
                 key.SetValue("OPCSYSTEMDIR", Path.Combine(Dir, "OPC"));
+        }
+
+        /// <summary>
+        /// Starts the coupler and device stand-in with this memory and points the connection
+        /// files at it.
+        /// </summary>
+        public void StartDevices(string Memory)
+        {
+            Write("DEVICES.TXT", Memory);
+            int Port = new DeviceServer.Server(Path.Combine(Dir, "DEVICES.TXT"), 0).Port;
+            Write("VERBINDUNGEN/DS1.CON", "TCP=127.0.0.1:" + Port);
+            Write("OPC/BK/BK1.CON", "TCP=127.0.0.1:" + Port);
         }
 
         public void Write(string RelPath, string Text)
@@ -81,7 +93,7 @@ namespace Tests
                 Assert.Equal(12, GR.BusAdr);
                 Assert.Equal(42u, GR.SerienNr);
                 // The OPC system reads every data point that has a measuring point.
-                Assert.Equal(new ushort[] { 5, 6 }, GR.DP.DPList.Keys);
+                Assert.Equal(new ushort[] { 5, 6, 8 }, GR.DP.DPList.Keys);
                 DP_PNET DP = (DP_PNET)GR.DP[5];
                 Assert.Equal(new object[] { (ushort)3, (ushort)10, (ushort)2, DataType.WORD, 0.1, "Leistung" }, new object[] { DP.SWNr, DP.Offset, DP.Länge, DP.Type, DP.Mul, DP.Name });
             }
@@ -104,7 +116,7 @@ namespace Tests
                 Gerät_PNET GR1 = (Gerät_PNET)DS1.BKList[0].getGR(1);
                 Assert.True(GR1.Aktiv);
                 // From the DS folder only ONLINE and NEBEN data points are read.
-                Assert.Equal(new ushort[] { 5 }, GR1.DP.DPList.Keys);
+                Assert.Equal(new ushort[] { 5, 8 }, GR1.DP.DPList.Keys);
                 DP_MODBUS MB = (DP_MODBUS)DS1.BKList[1].getGR(2).DP[1];
                 Assert.Equal(new object[] { (byte)3, (ushort)100, DataType.INT16 }, new object[] { MB.FuncCode, MB.Adr, MB.Type });
                 Assert.True(File.Exists(Path.Combine(P.Dir, "SYSTEM.DTD")));
@@ -126,7 +138,7 @@ namespace Tests
                 DEVICETREE DT = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir, out e).DeviceTree;
                 Assert.Null(e);
                 Gerät GR1 = DT.getDS(1).BKList[0].getGR(1);
-                Assert.Equal(new ushort[] { 5, 6 }, GR1.DP.DPList.Keys);
+                Assert.Equal(new ushort[] { 5, 6, 8 }, GR1.DP.DPList.Keys);
                 Assert.Equal(new ushort[] { 5, 6 }, GR1.GRspez_DPInfoList.Keys);
                 GRspez_DPInfo Info = GR1.GRspez_DPInfoList[5];
                 Assert.Equal(new object[] { 2, "Pumpe", "nicht definiert" }, new object[] { Info.Aktiv, Info.Kanalname, Info.Bereich });
@@ -136,7 +148,7 @@ namespace Tests
         [Theory]
         [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "VERBINDUNGEN/DS1.CON", "", "Verbindungsdatei des Datensammlers")]
         [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "DS/DS1/DS.XML", "Buskoppler=\"BK2\" BusAdr=\"3\"", "Buskoppler BK9 des Gerätes GR2")]
-        [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "TEMPLATES/300_de.TCF", "DP;6;2;Pumpe", "Zeile 4: DP;x;2")]
+        [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "TEMPLATES/300_de.TCF", "DP;6;2;Pumpe", "Zeile 5: DP;x;2")]
         [InlineData(DeviceTreeSource.FRAKONET_OPC_SYSTEM, "OPC/BK/BK1.CON", "TCP=127.0.0.1:5020", "BK1.CON fehlt")]
         public void Loaders_ReportBrokenFiles(DeviceTreeSource DTS, string File_, string Part, string Message)
         {
@@ -495,6 +507,134 @@ namespace Tests
 
                 Assert.Null(R.Sweep_Recordingfiles(1));
                 Assert.Equal(new[] { "record1614556920-1.dat" }, Directory.GetFiles(Dir).Select(Path.GetFileName));
+            }
+        }
+    }
+
+    public class SWCOMConnectionTests
+    {
+        static string MBusReply()
+        {
+            byte[] Reply = new byte[16 + 32];
+            Reply[12] = 1;
+            BitConverter.GetBytes((ushort)2).CopyTo(Reply, 16);
+            BitConverter.GetBytes(12345.0).CopyTo(Reply, 20);
+            return BitConverter.ToString(Reply).Replace("-", "");
+        }
+
+        static readonly string Memory = "# test plant\nPNET 1 12 3 = 00000000000000000000D20400\n"
+            + "PNET 1 12 7 = " + string.Concat(Enumerable.Range(0, 240).Select(i => i.ToString("X2"))) + "\n"
+            + "MODBUS 2 3 3 = " + new string('0', 400) + "F6FF\nMBUS 4 5 = " + MBusReply() + "\nEIB 5 7 = 04\n";
+
+        static SWCOM_Local Plant(SwcomPlant P)
+        {
+            P.StartDevices(Memory);
+            Exception e;
+            SWCOM_Local SWC = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir, out e);
+            Assert.Null(e);
+            return SWC;
+        }
+
+        static AuftragsStatus Run(SWCOM_Local SWC, SysAuftrag SA)
+        {
+            float Progress;
+            bool Done;
+            System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+            do
+            {
+                SWC.DoAuftrag(SA, out Progress, out Done);
+                System.Threading.Thread.Sleep(20);
+            } while (!Done && sw.ElapsedMilliseconds < 15000);
+            Assert.True(Done);
+            Assert.Equal(100, Progress);
+            return SA.Status;
+        }
+
+        [Fact]
+        public void DataPoints_ReadAndWrittenOnEachBus()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                SWCOM_Local SWC = Plant(P);
+                SysAuftrag_Double D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5));
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, D));
+                Assert.Equal(123.4, D.Value, 9);
+
+                SysAuftrag_Double W = new SysAuftrag_Double(AuftragsTyp.WriteOnce, new SysID(1, 1, 1, 5)) { Value = 50 };
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, W));
+                Assert.Contains("PNET 1 12 3 = 00000000000000000000F40100", File.ReadAllLines(Path.Combine(P.Dir, "DEVICES.TXT")));
+                Assert.Contains("# test plant", File.ReadAllLines(Path.Combine(P.Dir, "DEVICES.TXT")));
+                D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5));
+                Run(SWC, D);
+                Assert.Equal(50, D.Value, 9);
+
+                SysAuftrag_Bool B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 6));
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, B));
+                Assert.False(B.Value);
+
+                D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 2, 2, 1));
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, D));
+                Assert.Equal(-5, D.Value);
+                D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 4, 3, 1));
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, D));
+                Assert.Equal(12.345, D.Value, 9);
+                B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, new SysID(1, 5, 4, 1));
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, B));
+                Assert.True(B.Value);
+            }
+        }
+
+        [Fact]
+        public void PnetData_ReadAndWrittenInBlocks()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                SWCOM_Local SWC = Plant(P);
+                SysAuftrag_Data D = new SysAuftrag_Data(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 8));
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, D));
+                Assert.Equal(Enumerable.Range(100, 130).Select(i => (byte)i), D.Data);
+
+                SysAuftrag_Data W = new SysAuftrag_Data(AuftragsTyp.WriteOnce, new SysID(1, 1, 1, 8)) { Data = Enumerable.Repeat((byte)0xAA, 130).ToArray() };
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, W));
+                string Line = File.ReadAllLines(Path.Combine(P.Dir, "DEVICES.TXT")).Single(l => l.StartsWith("PNET 1 12 7"));
+                Assert.Equal("63" + new string('A', 260) + "E6", Line.Substring(14 + 99 * 2, 264));
+            }
+        }
+
+        [Fact]
+        public void Errors_UnknownPointMissingDeviceAndUnreachableCoupler()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                SWCOM_Local SWC = Plant(P);
+                Assert.Equal(AuftragsStatus.ErrSysIDKannNichtAufgelöstWerden, Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 9, 5))));
+                Assert.Equal(AuftragsStatus.ErrDatenpunktNichtGefunden, Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 99))));
+                Assert.Equal(AuftragsStatus.ErrWriteWirdBeiDiesemBusNichtUnterstützt, Run(SWC, new SysAuftrag_Double(AuftragsTyp.WriteOnce, new SysID(1, 2, 2, 1))));
+                // A device that does not answer.
+                P.Write("DEVICES.TXT", "");
+                Assert.Equal(AuftragsStatus.ErrReadWriteTimeout, Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5))));
+
+                System.Net.Sockets.TcpListener L = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+                L.Start();
+                int Closed = ((System.Net.IPEndPoint)L.LocalEndpoint).Port;
+                L.Stop();
+                P.Write("VERBINDUNGEN/DS1.CON", "TCP=127.0.0.1:" + Closed);
+                Exception e;
+                SWC = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir, out e);
+                Assert.Equal(AuftragsStatus.ErrConnectTimeout, Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5))));
+            }
+        }
+
+        [Fact]
+        public void IdleConnection_IsClosed()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                SWCOM_Local SWC = Plant(P);
+                Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5)));
+                FRAKOCOM.Verbindung V = (FRAKOCOM.Verbindung)SWC.DeviceTree.getDS(1).BKList[0].Verbindung;
+                Assert.True(V.IsConnected);
+                Assert.True(System.Threading.SpinWait.SpinUntil(() => !V.IsConnected, 25000));
             }
         }
     }

@@ -5,15 +5,39 @@ namespace SWCOM
 {
     /// <summary>
     /// The entry of the library: it loads the plant (DeviceTree) from the system files or the OPC
-    /// system.
+    /// system, and reads and writes the data points of its devices.
     /// </summary>
     public class SWCOM_Local
     {
         public DEVICETREE DeviceTree { get; private set; }
+        internal Verbindungsverwaltung VW;
+        SysAuftragsVerwaltung SAV = new SysAuftragsVerwaltung();
 
         public SWCOM_Local()
         {
             DeviceTree = new DEVICETREE();
+            VW = new Verbindungsverwaltung(SAV, new FTPoverPNET(), DeviceTree);
+            SAV.VW = VW;
+            SAV.DT = DeviceTree;
+        }
+
+        /// <summary>
+        /// Does a request: the first call sends it, each call tells its progress (percent) and
+        /// whether it has ended; its Status is then Fertig or an error. It returns the Status.
+        /// </summary>
+        public AuftragsStatus DoAuftrag(SysAuftrag sa, out float fortschritt, out bool abgeschlossen)
+        {
+            return SAV.DoAuftrag(sa, out fortschritt, out abgeschlossen);
+        }
+
+        /// <summary>
+        /// True when the coupler is reached over a dial-up line (connection string "MODEM=...").
+        /// </summary>
+        public bool IsModemConnection(BKID ID)
+        {
+            foreach (Buskoppler BK in VW.GetAllBKs())
+                if (BK.ID.CompareTo(ID) == 0) return BK.VerbindungsStr.Trim().ToUpper().StartsWith("MODEM");
+            return false;
         }
 
         /// <summary>
@@ -24,7 +48,9 @@ namespace SWCOM
         /// </summary>
         public Exception ReadDeviceTree(DeviceTreeSource DTS, List<UInt16> DS_Filter, bool IncludeVirtualDS)
         {
+            VW.CloseAllConnections();
             DeviceTree = new DEVICETREE();
+            VW.DT = SAV.DT = DeviceTree;
             switch (DTS)
             {
                 case DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir:

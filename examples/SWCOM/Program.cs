@@ -2,12 +2,13 @@ using Microsoft.Win32;
 using SWCOM;
 using System;
 using System.IO;
+using System.Threading;
 
 namespace SWCOMExample
 {
     /// <summary>
-    /// Loads the plant of an OPC system folder (default: plant\ beside the exe) through SWCOM_Local
-    /// and prints its couplers, devices and data points.
+    /// Loads the plant of an OPC system folder (default: plant\ beside the exe) through SWCOM_Local,
+    /// prints its couplers, devices and data points and reads data point 1 of device 1.
     /// </summary>
     class Program
     {
@@ -35,7 +36,17 @@ namespace SWCOMExample
                             Console.WriteLine("    DP{0} {1}: {2} x {3}", DP.Nr, DP.Name, DP.Type, DP.Mul);
                     }
                 }
-            return 0;
+
+            SysAuftrag_Double SA = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 1));
+            float Fortschritt;
+            bool Abgeschlossen;
+            do
+            {
+                SWC.DoAuftrag(SA, out Fortschritt, out Abgeschlossen);
+                Thread.Sleep(50);
+            } while (!Abgeschlossen);
+            Console.WriteLine("GR1 DP1 = {0} ({1})", SA.Value, SA.Status);
+            return SA.Status == AuftragsStatus.Fertig ? 0 : 1;
         }
     }
 }
