@@ -4,7 +4,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Threading;
-using System.Windows.Forms;
 using TELTATEC_Tools;
 using SWTOOLS;
 
@@ -122,11 +121,10 @@ namespace SyneTec
 
 				bool timeout = false;
 
-				// Waits for the worker's finally block to clear csvExportThreadBereit, pumping UI
-				// messages so a UI-thread caller stays responsive; gives up after 10 s.
+				// Waits for the worker's finally block to clear csvExportThreadBereit; gives up after
+				// 10 s.
 				while (csvExportThreadBereit && !timeout)
 				{
-					Application.DoEvents();
 					Thread.Sleep(10);
 					timeout = sw.ElapsedMilliseconds > 10000;       // 10 Sekunden
 				}
@@ -381,7 +379,7 @@ namespace SyneTec
 						}
 
 						nCntExport++;
-						String args = String.Format("/PROJEKT: name={0} /CSVIMPORT: dsid={1}, filename={2}", prj.Name, vds.ID, csvFile);
+						String args = String.Format("/PROJEKT: name=\"{0}\" /CSVIMPORT: dsid={1}, filename=\"{2}\"", prj.Name, vds.ID, csvFile);
 
 						// One loader run per project and DS, all with the same CSV file; the runs
 						// go one after another, each waiting up to 2 minutes.

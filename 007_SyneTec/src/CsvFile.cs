@@ -196,7 +196,7 @@ namespace SyneTec
 
 							// Only readings with OPC quality 0xC0 (good) are written and counted;
 							// other readings are dropped silently.
-							if (e.Quality == 0xc0)
+							if ((int)e.Quality == 0xc0)
 							{
 								Data d = new Data(device_no, dev_id, dp.ID, Type_no, e.UtcTime, e.Value, dp.Unit);
 								sw.WriteLine(d.ToString());

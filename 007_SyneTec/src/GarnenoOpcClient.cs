@@ -182,11 +182,9 @@ namespace SyneTec
                     SW.Start();
                     bool timeout = false;
                     // This waits until the thread's finally block clears oPCClientBereit, or at
-                    // most 10 s. DoEvents keeps the UI responsive when this is called from the UI
-                    // thread.
+                    // most 10 s. The program has no UI thread whose messages it would pump.
                     while ((OPCClientBereit == true) && (!timeout))
                     {
-                        System.Windows.Forms.Application.DoEvents();
                         System.Threading.Thread.Sleep(10);
                         timeout = SW.ElapsedMilliseconds > 10 * 1000;
                     }
@@ -220,9 +218,13 @@ namespace SyneTec
 
                 LogText.Write_Line(Loglevel.ShowOperationsState, string.Format("OPC-Server {0}, Thread {1} gestartet: OPC-Connect, Ergebnis: {2}", OpcServerId, ThreadNr, r), TimeMode.Ticks);
 
-                // Note that a failed connect sets the flag to false, not true.
+                // A failed connect counts as a lost connection: the thread ends, and the timer
+                // starts it anew.
                 if (r != OPCErrors.OK)
-                    serverConnectionLost = false;
+                {
+                    serverConnectionLost = true;
+                    beenden_des_OpcServerThreads_Angefordert = true;
+                }
                 oPCClientBereit = true;
                 // Gives the session a second to settle before the first poll.
                 System.Threading.Thread.Sleep(1000);
