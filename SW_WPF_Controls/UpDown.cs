@@ -54,6 +54,9 @@ namespace SW_WPF_Controls
                 double v;
                 if (double.TryParse(tb.Text, NumberStyles.Float, CultureInfo.CurrentCulture, out v)) SetValue(v, false);
             };
+            // Focus() on the control hands the focus on to its text box.
+            Focusable = true;
+            IsTabStop = false;
             GotFocus += (s, e) => { if (e.OriginalSource == this) tb.Focus(); };
         }
 

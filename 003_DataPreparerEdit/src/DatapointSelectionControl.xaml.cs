@@ -553,7 +553,7 @@ namespace DataPreparerEdit
     {
       bool BoolValue = ((bool)value);
       // Unchecked becomes 0 and checked becomes 1.
-      return BoolValue ? 1 : 0;
+      return BoolValue ? (short)1 : (short)0;
     }
 
     #endregion
