@@ -5,7 +5,7 @@ namespace TELTATEC_Tools
     /// <summary>
     /// Paths of the installation, as FRAKONET_Tools.FTools gives them, and the interval grid.
     /// </summary>
-    public static class FTools
+    public static partial class FTools
     {
         public static string GetSystempfad()
         {

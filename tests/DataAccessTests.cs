@@ -203,6 +203,15 @@ namespace Tests
         }
 
         [Fact]
+        public void SysId_GivesBackItsIds()
+        {
+            byte ds, gr;
+            ushort dp;
+            TELTATEC_Tools.FTools.GetIDsFromSysID(DataPreparerTools.GetSysID(200, 17, 65000), out ds, out gr, out dp);
+            Assert.Equal(new[] { 200, 17, 65000 }, new[] { (int)ds, gr, dp });
+        }
+
+        [Fact]
         public void TimeRaster_AndValidIntervals()
         {
             DateTime t = new DateTime(2026, 1, 1, 10, 0, 0);
