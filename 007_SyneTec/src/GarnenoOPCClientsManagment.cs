@@ -37,6 +37,7 @@ namespace SyneTec
         int IntervalCsvImport_old = 0;
 
         Timer WatchdogTimer;
+        private readonly object SyncConfigChanged = new object();
 
         public GarnenoOPCClientsManagment()
         {
@@ -130,6 +131,9 @@ namespace SyneTec
         /// </summary>
         private void FSW_Changed(object sender, FileSystemEventArgs e)
         {
+            // One save raises several events: they are handled one after another, so only the
+            // first sees the new Config_Version and restarts.
+            lock (SyncConfigChanged)
             try
             {
                 configFileName = FOpcTools.GetOpcClientConfigFileName();
