@@ -23,6 +23,7 @@ namespace FRAKOCOM
         ErrKeinAuftrag = -7,
         ErrConnectTimeout = -9,
         ErrAuftragListeVoll = -20,
+        ErrAuftragAbgebrochen = -23,
         ErrUnbekannterEMFehler = -99,
         UnknownError = ErrUnbekannterEMFehler,
         ErrNotConnected = -100,

@@ -14,7 +14,7 @@ namespace Tests
     /// </summary>
     public class SwcomPlant : TestSystem
     {
-        public const string PnetTemplate = "MP;1;ONLINE;WORD;0.1;0;0;3;10;2\nMP;2;MITTEL;BOOL;-1;0;0;3;12;1\nMP;3;NEBEN;BARRAY;1;0;0;7;100;130\nDP;5;1;Leistung\nDP;6;2;Pumpe\nDP;7;9;ohne MP\nDP;8;3;Block\n";
+        public const string PnetTemplate = "MP;1;ONLINE;WORD;0.1;0;0;3;10;2\nMP;2;MITTEL;BOOL;-1;0;0;3;12;1\nMP;3;NEBEN;BARRAY;1;0;0;7;100;130\nDP;5;1;Leistung\nDP;6;2;Pumpe\nDP;7;9;ohne MP\nDP;8;3;Block\nINFO;EMP\n";
         public const string DsXml = "<!DOCTYPE DS SYSTEM \"DS.DTD\">\n<DS Name=\"Halle\" Konfig_Version=\"3\">"
             + "<BUSKOPPLER><BK ID=\"BK1\" Typ=\"20\" Name=\"P-NET\"/><BK ID=\"BK2\" Typ=\"2500\" Name=\"Modbus\"/><BK ID=\"BK3\" Typ=\"5000\"/><BK ID=\"BK4\" Typ=\"2000\"/><BK ID=\"BK5\" Typ=\"4000\"/></BUSKOPPLER>"
             + "<GERAETE><GR ID=\"GR1\" Typ=\"300\" Buskoppler=\"BK1\" BusAdr=\"12\" Aktiv=\"1\"/><GR ID=\"GR2\" Typ=\"2600\" Buskoppler=\"BK2\" BusAdr=\"3\"/>"
@@ -636,6 +636,167 @@ namespace Tests
                 Assert.True(V.IsConnected);
                 Assert.True(System.Threading.SpinWait.SpinUntil(() => !V.IsConnected, 25000));
             }
+        }
+    }
+
+    public class SWCOMDeviceJobTests
+    {
+        static string Ident(int BusAdr, string Name)
+        {
+            return BusAdr.ToString("X2") + "0013" + BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes(Name)).Replace("-", "");
+        }
+
+        static SWCOM_Local Plant(SwcomPlant P)
+        {
+            P.StartDevices("PNET 1 12 4 = " + Ident(12, "EMP V 100 SN 000042") + "\nPNET 1 30 4 = " + Ident(30, "QMG V 100 SN 000001")
+                + "\nPNET 1 40 4 = " + Ident(40, "EMP V 100 SN 000043") + "\nPNET 1 40 3 = 0102\nEMIS 336 = 0500\n");
+            Exception e;
+            SWCOM_Local SWC = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir, out e);
+            Assert.Null(e);
+            return SWC;
+        }
+
+        [Fact]
+        public void BusScan_FindsTheDevicesOfTheTypes()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                SWCOM_Local SWC = Plant(P);
+                Assert.Equal("EMP", SWC.GetEntryFromTypNr(300).IdentName);
+                SWC.StartBusScan(SWC.DeviceTree.getDS(1).BKList[0], 300, 300, 100);
+                List<GeräteInfo> Found = new List<GeräteInfo>();
+                float Progress = 0;
+                AuftragsStatus S;
+                System.Diagnostics.Stopwatch sw = System.Diagnostics.Stopwatch.StartNew();
+                do
+                {
+                    System.Threading.Thread.Sleep(50);
+                    List<GeräteInfo> New;
+                    S = SWC.GetBusScanProgress(out New, false, out Progress);
+                    Found.AddRange(New);
+                } while (Progress < 100 && S >= 0 && sw.ElapsedMilliseconds < 20000);
+                Assert.Equal(AuftragsStatus.OK, S);
+                Assert.Equal(new uint[] { 42, 43 }, Found.Select(g => g.SerNr));
+                Assert.Equal(new object[] { "EMP", (ushort)300, (ushort)100 }, new object[] { Found[0].Gerätename, Found[0].Gerätetyp, Found[0].Version });
+            }
+        }
+
+        static AuftragsStatus Program(SWCOM_Local SWC, uint SerNr, byte BusAdr)
+        {
+            SWC.StartBusAdrProg(SWC.DeviceTree.getDS(1).BKList[0], 300, SerNr, BusAdr);
+            float Progress;
+            System.Threading.Thread.Sleep(100);
+            System.Threading.SpinWait.SpinUntil(() => SWC.GetBusAdrProgProgress(out Progress) != AuftragsStatus.InArbeit && SWC.GetBusAdrProgProgress(out Progress) != AuftragsStatus.Unbekannt, 20000);
+            return SWC.GetBusAdrProgProgress(out Progress);
+        }
+
+        [Fact]
+        public void BusAdrProg_MovesTheDeviceAndChecksIt()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            {
+                SWCOM_Local SWC = Plant(P);
+                Assert.Equal(AuftragsStatus.Fertig, Program(SWC, 43, 20));
+                string[] Memory = File.ReadAllLines(Path.Combine(P.Dir, "DEVICES.TXT"));
+                Assert.Contains("PNET 1 20 4 = " + Ident(20, "EMP V 100 SN 000043"), Memory);
+                Assert.Contains("PNET 1 20 3 = 0102", Memory);
+                // No device has this serial number: the address is not taken.
+                Assert.Equal(AuftragsStatus.ErrBusAdrWurdeNichtKorrektProgrammiert, Program(SWC, 99, 21));
+            }
+        }
+
+        [Fact]
+        public void AlarmLog_FetchedOverFtpAndParsed()
+        {
+            using (SwcomPlant P = new SwcomPlant())
+            using (VsFtpd Ftp = new VsFtpd(P))
+            {
+                SWCOM_Local SWC = Plant(P);
+                uint T = SWTOOLS.swtools.TimeToTime1980(DateTime.UtcNow.AddHours(-1));
+                File.WriteAllText(Path.Combine(P.Dir, "ALARMS.TXT"), T + ";7;1A2B3C4D;Überspannung L1;ON;2\r\n" + (T + 60) + ";8;1A2B3C4D;Überspannung L1;OFF;2;99\r\n", System.Text.Encoding.GetEncoding(1252));
+                EMIS_AlarmProtokoll AP = new EMIS_AlarmProtokoll(new EMIS_Alarms(SWC), 1, DateTime.UtcNow.AddDays(-1), 0);
+                Assert.Equal(AuftragsStatus.Erledigt, Read(AP));
+                Assert.Equal(2, AP.AlarmStrings.Count);
+                Assert.Contains("Überspannung", AP.AlarmStrings[0]);
+                Assert.Equal(8, AP.Refid);
+                Assert.Equal(SWTOOLS.swtools.Time1980ToTime(T + 60), AP.TBeginUTC);
+                Assert.Equal(5, SWC.DeviceTree.getDS(1).Alarmcounter);
+                Assert.Empty(Directory.GetFiles(Path.Combine(P.Dir, "FTP", "home", "garneno", "up")));
+
+                // The same counter again: nothing new to read.
+                Assert.Equal(AuftragsStatus.Erledigt, Read(AP));
+                Assert.Empty(AP.AlarmStrings);
+
+                P.Write("DEVICES.TXT", "EMIS 336 = 0600\n");
+                File.WriteAllText(Path.Combine(P.Dir, "ALARMS.TXT"), T + ";9;1A2B3C4D;Text;AUS;2\r\n");
+                Assert.Equal(AuftragsStatus.ErrFTPFehlerBeimParsenDerAlarme, Read(AP));
+            }
+        }
+
+        static AuftragsStatus Read(EMIS_AlarmProtokoll AP)
+        {
+            AP.StartExecuteRead();
+            System.Threading.Thread.Sleep(100);
+            System.Threading.SpinWait.SpinUntil(() => AP.Status == AuftragsStatus.Erledigt || AP.Status < 0, 60000);
+            return AP.Status;
+        }
+
+        [Theory]
+        [InlineData("{0};7;1A2B3C4D;Text;ON;2", null)]
+        [InlineData("{0};7;1A2B3C4D;Text;ON", "zu wenig Spalten")]
+        [InlineData("x;7;1A2B3C4D;Text;ON;2", "Uhrzeit ist ungültig")]
+        [InlineData("1;7;1A2B3C4D;Text;ON;2", "Zeitbereich")]
+        [InlineData("{0};7;1A2B3C4D; ;ON;2", "Alarmtext ist leer")]
+        [InlineData("{0};7;1A2B3C4D;Text;AN;2", "Zustand ist ungültig")]
+        [InlineData("{0};7;1A2B3C4D;Text;ON;2;x", "Alarm-ID ist ungültig")]
+        public void ParseLine_ChecksEachColumn(string Line, string Error)
+        {
+            EMIS_AlarmProtokoll AP = new EMIS_AlarmProtokoll(null, 1, DateTime.UtcNow, 0);
+            DateTime T;
+            ushort RefId, Status, Prio;
+            uint AlarmId, SysId;
+            string Text;
+            Exception e = AP.ParseLine(string.Format(Line, SWTOOLS.swtools.TimeToTime1980(DateTime.UtcNow)), out T, out RefId, out AlarmId, out SysId, out Text, out Status, out Prio);
+            if (Error == null)
+            {
+                Assert.Null(e);
+                // Without its own column the alarm ID is the low 24 bits of the system ID.
+                Assert.Equal(new object[] { (ushort)7, 0x1A2B3C4Du, 0x2B3C4Du, "Text", (ushort)1, (ushort)2 }, new object[] { RefId, SysId, AlarmId, Text, Status, Prio });
+            }
+            else
+                Assert.Contains(Error, Assert.IsType<AlarmLogParseException>(e).Message);
+        }
+    }
+
+    /// <summary>
+    /// Debian's vsftpd on 127.0.0.1:21 for the user ftpuser (.ci/ftp), serving the folder FTP of
+    /// the plant's system folder, where the collector stand-in puts its files.
+    /// </summary>
+    public class VsFtpd : IDisposable
+    {
+        readonly System.Diagnostics.Process Server;
+
+        public VsFtpd(SwcomPlant P)
+        {
+            string Up = Path.Combine(P.Dir, "FTP", "home", "garneno", "up");
+            Directory.CreateDirectory(Up);
+            Directory.CreateDirectory(Path.Combine(P.Dir, "empty"));
+            System.Diagnostics.Process.Start("chmod", "777 \"" + Up + "\"").WaitForExit();
+            P.Write("vsftpd.conf", "listen=YES\nlisten_ipv6=NO\nlisten_address=127.0.0.1\nlisten_port=21\nbackground=NO\nanonymous_enable=NO\n"
+                + "local_enable=YES\nwrite_enable=YES\nchroot_local_user=YES\nallow_writeable_chroot=YES\npam_service_name=vsftpd\nseccomp_sandbox=NO\n"
+                + "local_root=" + Path.Combine(P.Dir, "FTP") + "\nsecure_chroot_dir=" + Path.Combine(P.Dir, "empty") + "\n");
+            Server = System.Diagnostics.Process.Start(new System.Diagnostics.ProcessStartInfo("/usr/sbin/vsftpd", Path.Combine(P.Dir, "vsftpd.conf")) { UseShellExecute = false });
+            Assert.True(System.Threading.SpinWait.SpinUntil(() =>
+            {
+                try { using (new System.Net.Sockets.TcpClient("127.0.0.1", 21)) return true; }
+                catch (System.Net.Sockets.SocketException) { return false; }
+            }, 5000));
+        }
+
+        public void Dispose()
+        {
+            Server.Kill();
+            Server.WaitForExit();
         }
     }
 }

@@ -101,8 +101,8 @@ namespace SWCOM
                 // reading it back rather than by retrying.
                 A.AnzahlVersuche = 1;
 
-                // The write result is not evaluated; the readback below decides the outcome.
-                V.DoAuftrag(A);
+                // The write result goes to E; the readback below decides the outcome.
+                E = V.DoAuftrag(A);
                 // The device is given time to take the new address before it is queried there.
                 Thread.Sleep(500);
                 progress = 50;
@@ -120,13 +120,13 @@ namespace SWCOM
             }
             finally
             {
-                // Only a positive status combined with a negative E is replaced by E; in every
-                // other case the job is reported as finished with 100 percent.
+                // A positive status combined with a negative E is replaced by E; any other positive
+                // status is reported as finished with 100 percent, and an error stays.
                 if (Status > 0 && E < 0)
                 {
                     Status = (AuftragsStatus)E;
                 }
-                else
+                else if (Status > 0)
                 {
                     progress = 100;
                     Status = AuftragsStatus.Fertig;

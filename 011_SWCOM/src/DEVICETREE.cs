@@ -56,6 +56,21 @@ namespace SWCOM
             this.Name = Name;
             this.Description = Description;
         }
+
+        /// <summary>
+        /// The host of the collector, from "TCP=&lt;host&gt;:&lt;port&gt;" of its connection
+        /// string; "" when there is none.
+        /// </summary>
+        public string GetIPAddr()
+        {
+            foreach (string Part in VerbindungsStr.Split(';'))
+            {
+                string[] kv = Part.Split('=');
+                if (kv.Length == 2 && kv[0].Trim().ToUpper() == "TCP")
+                    return kv[1].Trim().Split(':')[0];
+            }
+            return string.Empty;
+        }
     }
 
     /// <summary>

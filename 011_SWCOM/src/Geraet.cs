@@ -55,7 +55,8 @@ namespace SWCOM
 
         /// <summary>
         /// Reads the device's data-point file into DP: first its measuring-point lines ("MP;..."),
-        /// then its data-point lines ("DP;..."); see MP_Base and DP_Base for the columns. Without a
+        /// then its data-point lines ("DP;..."); see MP_Base and DP_Base for the columns, and
+        /// TCFInfoEntry for the line "INFO;...". Without a
         /// file the device has no data points. Data points that are not read (HasNoMP,
         /// NoOnlineOrNebenDatenDP) are left out. Null on success, else the error.
         /// </summary>
@@ -76,7 +77,7 @@ namespace SWCOM
                         if (!MP.ReadLine(Columns)) return LineError(i, Lines[i]);
                         DP.MPList.Add(MP.ID, MP);
                     }
-                    else if (Kind != "DP" && Lines[i].Trim() != string.Empty)
+                    else if (Kind != "DP" && Kind != "INFO" && Lines[i].Trim() != string.Empty)
                         return LineError(i, Lines[i]);
                 }
                 for (int i = 0; i < Lines.Length; i++)

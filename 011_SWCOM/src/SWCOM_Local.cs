@@ -31,6 +31,51 @@ namespace SWCOM
         }
 
         /// <summary>
+        /// What the template of a device type says of it; null when it has none.
+        /// </summary>
+        public TCFInfoEntry GetEntryFromTypNr(UInt16 TypNr)
+        {
+            return TCFInfoEntry.Read(TypNr);
+        }
+
+        BusScanPNET Scan;
+        BusAdrProgPNET Prog;
+
+        /// <summary>
+        /// Starts a search of the P-NET coupler's bus for devices of the types TypNrMin to TypNrMax
+        /// with at least MinVersion; GetBusScanProgress tells what it has found.
+        /// </summary>
+        public void StartBusScan(Buskoppler BK, UInt16 TypNrMin, UInt16 TypNrMax, UInt16 MinVersion)
+        {
+            Scan = new BusScanPNET(this);
+            Scan.StartScan(BK, TypNrMin, TypNrMax, MinVersion);
+        }
+
+        /// <summary>
+        /// The devices found since the last call, the progress (100 at the end) and the state;
+        /// Abbrechen stops the search.
+        /// </summary>
+        public AuftragsStatus GetBusScanProgress(out List<GeräteInfo> Devices, bool Abbrechen, out float Progress)
+        {
+            return Scan.GetProgress(out Devices, Abbrechen, out Progress);
+        }
+
+        /// <summary>
+        /// Starts giving the device of type TypNr with serial number SerNr the bus address BusAdr;
+        /// GetBusAdrProgProgress tells the outcome (Fertig when the device answers there).
+        /// </summary>
+        public void StartBusAdrProg(Buskoppler BK, UInt16 TypNr, UInt32 SerNr, byte BusAdr)
+        {
+            Prog = new BusAdrProgPNET(this);
+            Prog.StartProg(BK, TypNr, SerNr, BusAdr);
+        }
+
+        public AuftragsStatus GetBusAdrProgProgress(out float Progress)
+        {
+            return Prog.GetProgress(out Progress);
+        }
+
+        /// <summary>
         /// True when the coupler is reached over a dial-up line (connection string "MODEM=...").
         /// </summary>
         public bool IsModemConnection(BKID ID)

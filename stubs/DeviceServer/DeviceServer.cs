@@ -1,9 +1,11 @@
 // Stand-in for the plant's bus couplers and devices (P-NET, Modbus, M-Bus, EIB) and the EMIS
 // collector, as FRAKOCOM.Verbindung talks to them: a TCP server on 127.0.0.1 that answers each job
-// line from the device memory in a text file. Not the maker's code.
+// line from the device memory in a text file; P-NET devices take a new bus address, and the
+// collector packs its alarm log for its FTP server. Not the maker's code.
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.IO.Compression;
 using System.Net;
 using System.Net.Sockets;
 using System.Text;
@@ -91,6 +93,8 @@ namespace DeviceServer
             string Key = string.Join(" ", t, 0, At < 0 ? rw : At);
             int Offset = At < 0 ? -1 : int.Parse(t[At].Substring(1));
             SortedDictionary<string, byte[]> Memory = Read();
+            if (Key == "EMIS 337" && t[rw] == "W") return AlarmLog(Hex(t[rw + 1]));
+            if (t[0] == "PNET" && t[2] == "126" && t[3] == "4" && t[rw] == "W") return NewBusAdr(Memory, t[1], Hex(t[rw + 1]));
             byte[] Area;
             if (!Memory.TryGetValue(Key, out Area)) return "ERR -1";
             if (t[rw] == "W" && Offset >= 0)
@@ -106,6 +110,53 @@ namespace DeviceServer
             byte[] Part = new byte[Count];
             if (Offset < Area.Length) Array.Copy(Area, Offset, Part, 0, Math.Min(Count, Area.Length - Offset));
             return "OK " + Hex(Part);
+        }
+
+        /// <summary>
+        /// EMIS command 337: packs ALARMS.TXT (beside the memory file) with gzip into
+        /// FTP\home\garneno\up\&lt;file name of the request&gt;.gz, the folder the collector's FTP
+        /// server serves, and answers with that file name.
+        /// </summary>
+        string AlarmLog(byte[] Request)
+        {
+            string Dir = Path.GetDirectoryName(MemoryFile);
+            string Name = Encoding.ASCII.GetString(Request, 11, Math.Min(40, Request.Length - 11)).TrimEnd('\0') + ".gz";
+            string Up = Path.Combine(Dir, "FTP", "home", "garneno", "up");
+            Directory.CreateDirectory(Up);
+            using (FileStream FS = File.Create(Path.Combine(Up, Name)))
+            using (GZipStream GZ = new GZipStream(FS, CompressionMode.Compress))
+            {
+                byte[] Log = File.ReadAllBytes(Path.Combine(Dir, "ALARMS.TXT"));
+                GZ.Write(Log, 0, Log.Length);
+            }
+            byte[] Reply = new byte[28];
+            Encoding.ASCII.GetBytes(Name).CopyTo(Reply, 0);
+            return "OK " + Hex(Reply);
+        }
+
+        /// <summary>
+        /// P-NET address 126 (0x7E), software number 4: the device of coupler Bk whose name (from
+        /// offset 3) is the one written takes the bus address written at offset 0; all its areas
+        /// move to that address.
+        /// </summary>
+        string NewBusAdr(SortedDictionary<string, byte[]> Memory, string Bk, byte[] Data)
+        {
+            string Name = Encoding.ASCII.GetString(Data, 3, Data.Length - 3).TrimEnd('\0');
+            foreach (KeyValuePair<string, byte[]> KV in Memory)
+            {
+                string[] k = KV.Key.Split(' ');
+                if (k[0] != "PNET" || k[1] != Bk || k[3] != "4" || KV.Value.Length < 4) continue;
+                if (Encoding.ASCII.GetString(KV.Value, 3, KV.Value.Length - 3).TrimEnd('\0') != Name) continue;
+                string Old = "PNET " + Bk + " " + k[2] + " ", New = "PNET " + Bk + " " + Data[0] + " ";
+                KV.Value[0] = Data[0];
+                Write(KV.Key, KV.Value);
+                string[] Lines = File.ReadAllLines(MemoryFile);
+                for (int i = 0; i < Lines.Length; i++)
+                    if (KeyOf(Lines[i]) != null && KeyOf(Lines[i]).StartsWith(Old)) Lines[i] = New + KeyOf(Lines[i]).Substring(Old.Length) + " =" + Lines[i].Substring(Lines[i].IndexOf('=') + 1);
+                File.WriteAllLines(MemoryFile, Lines);
+                return "OK";
+            }
+            return "ERR -1";
         }
 
         static string KeyOf(string Line)
