@@ -43,8 +43,8 @@ namespace FRAKOCOM
         public bool IsDisconnecting { get { return disconnecting; } }
 
         /// <summary>
-        /// Starts connecting; false when the connection string is not valid or a connection is
-        /// open. The events tell when it is connected or has failed.
+        /// Starts connecting, unless the connection is open or opening; false when the connection
+        /// string is not valid. The events tell when it is connected or has failed.
         /// </summary>
         public bool Open(string VerbindungsStr)
         {
@@ -62,7 +62,8 @@ namespace FRAKOCOM
                     if (!int.TryParse(Value.Substring(Value.LastIndexOf(':') + 1), out Port)) Host = null;
                 }
             }
-            if (Host == null || connected || !Ended.WaitOne(0)) return false;
+            if (Host == null) return false;
+            if (connected || !Ended.WaitOne(0)) return true;
             BkId = Bk;
             Ended.Reset();
             Thread T = new Thread(() => Run(Host, Port));

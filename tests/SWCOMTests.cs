@@ -556,9 +556,17 @@ namespace Tests
             using (SwcomPlant P = new SwcomPlant())
             {
                 SWCOM_Local SWC = Plant(P);
+                // Two requests while the connection is still opening.
                 SysAuftrag_Double D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5));
+                SysAuftrag_Bool B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 6));
+                float Progress;
+                bool Done;
+                SWC.DoAuftrag(D, out Progress, out Done);
+                SWC.DoAuftrag(B, out Progress, out Done);
                 Assert.Equal(AuftragsStatus.Fertig, Run(SWC, D));
                 Assert.Equal(123.4, D.Value, 9);
+                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, B));
+                Assert.False(B.Value);
 
                 SysAuftrag_Double W = new SysAuftrag_Double(AuftragsTyp.WriteOnce, new SysID(1, 1, 1, 5)) { Value = 50 };
                 Assert.Equal(AuftragsStatus.Fertig, Run(SWC, W));
@@ -567,10 +575,6 @@ namespace Tests
                 D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5));
                 Run(SWC, D);
                 Assert.Equal(50, D.Value, 9);
-
-                SysAuftrag_Bool B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 6));
-                Assert.Equal(AuftragsStatus.Fertig, Run(SWC, B));
-                Assert.False(B.Value);
 
                 D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 2, 2, 1));
                 Assert.Equal(AuftragsStatus.Fertig, Run(SWC, D));
@@ -686,7 +690,7 @@ namespace Tests
             SWC.StartBusAdrProg(SWC.DeviceTree.getDS(1).BKList[0], 300, SerNr, BusAdr);
             float Progress;
             System.Threading.Thread.Sleep(100);
-            System.Threading.SpinWait.SpinUntil(() => SWC.GetBusAdrProgProgress(out Progress) != AuftragsStatus.InArbeit && SWC.GetBusAdrProgProgress(out Progress) != AuftragsStatus.Unbekannt, 20000);
+            System.Threading.SpinWait.SpinUntil(() => SWC.GetBusAdrProgProgress(out Progress) == AuftragsStatus.Fertig || SWC.GetBusAdrProgProgress(out Progress) < 0, 20000);
             return SWC.GetBusAdrProgProgress(out Progress);
         }
 
@@ -735,6 +739,7 @@ namespace Tests
 
         static AuftragsStatus Read(EMIS_AlarmProtokoll AP)
         {
+            AP.Status = AuftragsStatus.Unbekannt;
             AP.StartExecuteRead();
             System.Threading.Thread.Sleep(100);
             System.Threading.SpinWait.SpinUntil(() => AP.Status == AuftragsStatus.Erledigt || AP.Status < 0, 60000);
