@@ -725,6 +725,7 @@ namespace Tests
                 Assert.Equal(8, AP.Refid);
                 Assert.Equal(SWTOOLS.swtools.Time1980ToTime(T + 60), AP.TBeginUTC);
                 Assert.Equal(5, SWC.DeviceTree.getDS(1).Alarmcounter);
+                Assert.Equal(5, AP.Alarmcounter);
                 Assert.Empty(Directory.GetFiles(Path.Combine(P.Dir, "FTP", "home", "garneno", "up")));
 
                 // The same counter again: nothing new to read.

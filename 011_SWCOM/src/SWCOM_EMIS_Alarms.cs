@@ -210,6 +210,7 @@ namespace SWCOM
 
                 istatus = EA.Read_AlarmCounter(DSid, out Alarmcounter);
                 if (istatus < 0) { Status = istatus; return; }
+                this.Alarmcounter = Alarmcounter;
 
                 // Dont need to read the Alarms
                 if (Alarmcounter == DS.Alarmcounter)
