@@ -41,8 +41,9 @@ namespace Tests
                 Directory.CreateDirectory(Path.Combine(Sys.Dir, "OPC"));
                 File.WriteAllText(Path.Combine(Sys.Dir, "OPC", "A.txt"), "K.Temp = 21.5\nK.Druck = 2.25\nK.Neu = 7\n");
                 File.WriteAllText(Path.Combine(Sys.Dir, "OPC", "B.txt"), "P.Flow = 3 ; BAD\n");
-                // Reads every second, the CSV import every 3 seconds.
-                Config.TimeEvents.Add(new TIMEEVENT_INTERVAL() { ID = 9, Interval = 1, Start = 1044576000 });
+                // Reads every 2 seconds (a second read within 1 s counts as a repeated event), the
+                // CSV import every 3 seconds.
+                Config.TimeEvents.Add(new TIMEEVENT_INTERVAL() { ID = 9, Interval = 2, Start = 1044576000 });
                 Config.TimeEvents.Add(new TIMEEVENT_INTERVAL() { ID = 10, Interval = 3, Start = 1044576000 });
                 Config.BasicSettings.CSV_Import_TimeEvent_ID = 10;
                 Config.OpcServers.Add(new OPCSERVER("opcda:///A"));
@@ -128,7 +129,7 @@ namespace Tests
                 for (int i = 0; i < 5 && !File.Exists(fast); i++)
                 {
                     Thread.Sleep(1000);
-                    File.WriteAllLines(Path.Combine(c.ConfigDir, "OPCCLIENT.INI"), new[] { "[CONTROL]", "BuildCsvFileForSetup=3" });
+                    File.WriteAllLines(Path.Combine(c.ConfigDir, "OPCCLIENT.INI"), new[] { "[CONTROL]", "BuildCsvFileForSetup=5" });
                     Thread.Sleep(1000);
                 }
                 string setup = Path.Combine(c.DataDir, "OPC_Export_Setup.csv");
@@ -152,8 +153,13 @@ namespace Tests
                 WaitFor(() => Text(Path.Combine(c.DataDir, "DATA_SERVER_01.DA_")).Contains("0004; "));
                 Assert.True(c.Manager.IsRunning);
                 Assert.False(c.Manager.CloseRequested);
-                Assert.True(new OpcClientController().SetRequestClose(true));
-                WaitFor(() => c.Manager.CloseRequested);
+                // As the service asks: again, if a write of the client's watchdog took it away.
+                for (int i = 0; i < 5 && !c.Manager.CloseRequested; i++)
+                {
+                    Assert.True(new OpcClientController().SetRequestClose(true));
+                    Thread.Sleep(2000);
+                }
+                Assert.True(c.Manager.CloseRequested);
             }
         }
 
