@@ -2,7 +2,8 @@
 # Builds the OPC client and the DatenLoader stand-in, lays out an installation below $GARNENO_ROOT
 # (default /tmp/garneno): system folder, program folder, registry, OPC server files from example/,
 # and starts the client in the foreground, as the service starts it. A configuration, system file
-# or server file already there is kept.
+# or server file already there is kept. "run.sh service" starts the service 009_CalmeLor instead,
+# under mono-service in the background (stop: kill $(cat $GARNENO_ROOT/CalmeLor.lock)).
 set -e
 cd "$(dirname "$0")/.."
 R=${GARNENO_ROOT:-/tmp/garneno}
@@ -17,4 +18,8 @@ cp -n 007_SyneTec/example/SYSTEM.XML $S/ && cp -n 007_SyneTec/example/OPCCLIENT_
 cp -n 007_SyneTec/example/Server?.txt $OPC_SERVER_DIR/
 printf '<values>\n<value name="SYSTEMDIR" type="string">%s</value>\n<value name="PROGRAMDIR" type="string">%s</value>\n</values>\n' \
        $S $P > $R/registry/LocalMachine/software/garneno/system/values.xml
+if [ "$1" = service ]; then
+  dotnet build -v q 009_CalmeLor/CalmeLor.csproj && mkdir -p $P/CalmeLor && cp 009_CalmeLor/bin/Debug/net48/*.* $P/CalmeLor/
+  exec mono-service -l:$R/CalmeLor.lock -d:$P/CalmeLor $P/CalmeLor/CalmeLor.exe
+fi
 exec mono $P/FRAKONET-OPC-CLIENT/GarnenoOpcClient.exe

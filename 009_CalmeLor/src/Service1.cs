@@ -91,7 +91,9 @@ namespace CalmeLor
                 CalmeLor.Properties.Settings.Default.LogLevel_Debug);
 
             programDir = FTools.GetProgrammpfad();
-            programPath = programDir + OpcClientDir + ServiceApplication_Name;
+            // The full path in the system's own form: Mono finds the program's assemblies beside
+            // the path it is started with.
+            programPath = System.IO.Path.GetFullPath(programDir + OpcClientDir + ServiceApplication_Name);
             oCC = new OpcClientController();
             // Clears a close request left by an earlier stop, so the newly started client is not
             // asked to close right away.
@@ -346,6 +348,8 @@ namespace CalmeLor
                 // Replaces the previous Process reference. A missing or unstartable file throws;
                 // the error is logged and false is returned.
                 Proc = Process.Start(programPath);
+                // StopServiceApplication has paused the run check: it watches the new process.
+                ApplicationRunCheckTimer.Change(new TimeSpan(0, 0, 5), new TimeSpan(0, 0, 5));
                 LogText.Write_Line(Loglevel.LL_1_Info, string.Format(Resources.MsgApplicationStartSuccess, Proc.ProcessName, Proc.Handle), TimeMode.TimeAsUTC);
                 return true;
             }
