@@ -101,7 +101,7 @@ namespace Tests
         }
 
         [Fact]
-        public void StaleWatchdog_RestartsTheClient()
+        public void StaleWatchdogOrValues_RestartTheClient()
         {
             using (Service s = Service.Create())
             {
@@ -113,7 +113,13 @@ namespace Tests
                 File.SetLastWriteTimeUtc(Path.Combine(s.Sys.Dir, "KONFIGPRGDATA", "FRAKONET-OPC-CLIENT", "OPCCLIENT.INI"), DateTime.UtcNow.AddMinutes(-1));
                 s.Watchdog();
                 Assert.True(first.HasExited);
-                NewClient(s, first);
+                Process second = NewClient(s, first);
+                // Values not read for more than twice their interval restart the client too.
+                s.WaitForClient(2);
+                Assert.True(new MireTo.OpcClientController().WriteOldestValueReadTimeStamp(DateTime.UtcNow.AddMinutes(-3), DateTime.UtcNow, 60, 0));
+                s.Watchdog();
+                Assert.True(second.HasExited);
+                NewClient(s, second);
             }
         }
     }

@@ -140,8 +140,8 @@ namespace SyneTec
                 opcServerThread.IsBackground = true;
                 opcServerThread.Priority = ThreadPriority.Lowest;
                 opcServerThread.Start();
-                // Each start adds another Elapsed handler, so every restart from the timer leaves
-                // one more subscription. Stop removes only one of them.
+                // One Elapsed handler, however often the timer restarts the thread; Stop removes it.
+                ThreadControlTimer.Elapsed -= new ElapsedEventHandler(ThreadControlTimer_Elapsed);
                 ThreadControlTimer.Elapsed += new ElapsedEventHandler(ThreadControlTimer_Elapsed);
                 LogText.Write_Line(Loglevel.DetailForDebugging, string.Format("{0} wird gestartet!", opcServerThread.Name), TimeMode.Ticks);
                 ThreadControlTimer.Start();

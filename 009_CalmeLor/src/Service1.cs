@@ -212,12 +212,17 @@ namespace CalmeLor
                 // Prüfung der Update-Sensoren auf Zeitablauf UpdateIntervall*2
 
                 diffSekOldestRead = DateTime.UtcNow.Subtract(TimeStampOldestValueRead).TotalSeconds;
-                // Example: MaxIntervalValueRead = 60 means stale after 120 s. This branch only
-                // logs and returns, so it neither restarts the client nor reaches the CSV check.
+                // Example: MaxIntervalValueRead = 60 means stale after 120 s. Stale values restart
+                // the client, as the other checks do.
                 MaxIntervalValueReadx2 = MaxIntervalValueRead*2;
                 if ((MaxIntervalValueRead > 0) && (diffSekOldestRead > MaxIntervalValueReadx2))
                 {
                     LogText.Write_Line(Loglevel.LLErrors, string.Format(Resources.MsgTimeoutOldestValueRead, TimeStampOldestValueRead.ToLocalTime()), TimeMode.TimeAsUTC);
+
+                    WatchdogTimer.Change(WDIntervallFirst,WDIntervall);
+
+                    if (StopServiceApplication())
+                        StartServiceApplication();
                     return;
                 }
                 
