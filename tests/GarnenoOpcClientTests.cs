@@ -6,6 +6,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Xunit;
 
@@ -74,6 +75,9 @@ namespace Tests
             public void Dispose()
             {
                 if (Manager != null && Manager.IsRunning) Manager.Stop();
+                // The program ends here; in the tests its watchdog would go on writing the next
+                // test's INI file.
+                if (Manager != null) ((Timer)typeof(GarnenoOPCClientsManagment).GetField("WatchdogTimer", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager)).Dispose();
                 Sys.Dispose();
             }
         }
