@@ -25,7 +25,7 @@ namespace Tests
                 TestSystem sys = new TestSystem();
                 string bin = AppDomain.CurrentDomain.BaseDirectory, dir = Path.Combine(sys.Dir, "PROGRAMM", "FRAKONET-OPC-CLIENT");
                 Directory.CreateDirectory(dir);
-                foreach (string f in new[] { "GarnenoOpcClient.exe", "ConfigFile.dll", "DrameNo.dll", "MireTo.dll", "SWTOOLS.dll", "FRAKONET_Tools.dll", "TELTATEC_Tools.dll", "Softing.OPCToolbox.dll" })
+                foreach (string f in new[] { "GarnenoOpcClient.exe", "ConfigFile.dll", "GeräteKonfiguration.dll", "DrameNo.dll", "MireTo.dll", "SWTOOLS.dll", "FRAKONET_Tools.dll", "TELTATEC_Tools.dll", "Softing.OPCToolbox.dll" })
                     File.Copy(Path.Combine(bin, f), Path.Combine(dir, f));
                 Assert.Null(Config_File.SaveToFile(Path.Combine(sys.Dir, "KONFIGPRGDATA", "FRAKONET-OPC-CLIENT", "OPCCLIENT_CONFIG.XML"), OPCCLIENT_SETTINGS.Create_OpcClientSettings()));
                 return new Service(sys, Path.Combine(dir, "LOG", "GarnenoOpcClient.LOG"));
