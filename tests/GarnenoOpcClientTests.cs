@@ -245,6 +245,21 @@ namespace Tests
         }
 
         [Fact]
+        public void Resultfile_ReadsStatusAndMessages_AndRefusesOtherFiles()
+        {
+            string f = Path.GetTempFileName();
+            File.WriteAllLines(f, new[] { "Status=-1025", "14.12.2026 10:00:00.000: INFO: DS_ID=3; keine gültige Lizenz" });
+            TELTATEC_Tools.Resultfile erg = new TELTATEC_Tools.Resultfile();
+            Assert.Null(erg.Load(f));
+            Assert.Equal(-1025, erg.Status);
+            Assert.Single(erg.ErrorList);
+            File.WriteAllText(f, "Fehler");
+            Assert.IsType<FormatException>(erg.Load(f));
+            File.Delete(f);
+            Assert.IsType<FileNotFoundException>(erg.Load(f));
+        }
+
+        [Fact]
         public void GetTimeStampNextIntervall_IsTheNextGridPointAfterNow()
         {
             DateTime start = new DateTime(2013, 2, 6), next = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(start, TimeSpan.FromMinutes(15));
