@@ -40,8 +40,8 @@ namespace Tests
                 return typeof(Service1).GetField(name, BindingFlags.NonPublic | BindingFlags.Instance).GetValue(this);
             }
 
-            public void Start() { OnStart(null); }
-            public void Stop() { OnStop(); }
+            public void StartService() { OnStart(null); }
+            public void StopService() { OnStop(); }
             public void Watchdog() { typeof(Service1).GetMethod("Watchdog", BindingFlags.NonPublic | BindingFlags.Instance).Invoke(this, new object[] { null }); }
 
             /// <summary>
@@ -84,7 +84,7 @@ namespace Tests
         {
             using (Service s = Service.Create())
             {
-                s.Start();
+                s.StartService();
                 Process first = s.Proc;
                 Assert.False(first.HasExited);
                 s.WaitForClient(1);
@@ -94,7 +94,7 @@ namespace Tests
                 second.Kill();
                 Process third = NewClient(s, second);
                 s.WaitForClient(3);
-                s.Stop();
+                s.StopService();
                 Assert.True(third.HasExited);
                 Assert.Contains("CloseRequested = TRUE", File.ReadAllText(s.ClientLog));
             }
@@ -105,7 +105,7 @@ namespace Tests
         {
             using (Service s = Service.Create())
             {
-                s.Start();
+                s.StartService();
                 Process first = s.Proc;
                 s.WaitForClient(1);
                 s.Watchdog();
