@@ -94,6 +94,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ReadIni_FileBeingWritten_IsReadOnceComplete()
+        {
+            using (new TestSystem())
+            {
+                string ini = FOpcTools.GetOpcClientIniFileName();
+                File.WriteAllText(ini, "");
+                System.Threading.Tasks.Task writer = System.Threading.Tasks.Task.Delay(300).ContinueWith(t => File.WriteAllLines(ini, new[] { "[CONTROL]", "CloseRequested=1" }));
+                List<string> lines;
+                Assert.Null(FOpcTools.ReadIni(ini, out lines));
+                Assert.Equal(new[] { "[CONTROL]", "CloseRequested=1" }, lines);
+                writer.Wait();
+            }
+        }
+
+        [Fact]
         public void ReadIni_MissingFile_GivesFileNotFoundAtOnce()
         {
             using (TestSystem sys = new TestSystem())

@@ -27,7 +27,8 @@ namespace MireTo
 
         /// <summary>
         /// Tries up to 5 times with 200 ms pauses and returns the last exception, or null on
-        /// success. A missing file stops at once, and Lines is then empty.
+        /// success; an empty file is tried as often. A missing file stops at once, and Lines is
+        /// then empty.
         /// </summary>
         public static Exception ReadIni(string Filename, out List<string> Lines)
         {
@@ -40,7 +41,10 @@ namespace MireTo
                 {
                     Lines = File.ReadAllLines(Filename).ToList();
                     exp = null;
-                    break;
+                    // Another process writing the file anew empties it first: an empty file is
+                    // read again.
+                    if (Lines.Count > 0) break;
+                    Thread.Sleep(200);
                 }
                 catch (Exception ex)
                 {
