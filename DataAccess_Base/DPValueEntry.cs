@@ -15,14 +15,12 @@ namespace DataAccess_Base
 
         public DP_Value DPV;
         public DP_Description DPD;
-        public ushort DpType;
 
         public event PropertyChangedEventHandler PropertyChanged;
 
         public DPValueEntry(DP_Value DPV, ushort DpType, DP_Description DPD)
         {
             this.DPV = DPV;
-            this.DpType = DpType;
             this.DPD = DPD;
         }
 

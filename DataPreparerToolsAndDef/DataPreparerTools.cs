@@ -22,7 +22,7 @@ namespace DataPreparerToolsAndDef
         public static string GetDataBasePath(DB_Type Type, DB_PREPRAW PrepRaw)
         {
             string name = PrepRaw == DB_PREPRAW.PREP ? "GARNENO_PREP_EMIS.FDB" : "GARNENO_RAW_EMIS.FDB";
-            return Path.Combine(Path.Combine(FTools.GetFirbirdPath(), "data"), name);
+            return Path.Combine(FTools.GetFirbirdPath(), "data", name);
         }
 
         /// <summary>

@@ -7,7 +7,7 @@ namespace GeräteKonfiguration
     /// <summary>
     /// Device configurations kept as XML files (XmlSerializer).
     /// </summary>
-    public static partial class Konfiguration
+    public static class Konfiguration
     {
         /// <summary>
         /// Reads an object of type t from the file; null on success, else the error (o is then
@@ -22,6 +22,23 @@ namespace GeräteKonfiguration
                 {
                     o = new XmlSerializer(t).Deserialize(fs);
                 }
+                return null;
+            }
+            catch (Exception e)
+            {
+                return e;
+            }
+        }
+
+        /// <summary>
+        /// Writes the object to the file as XML; null on success, else the error.
+        /// </summary>
+        public static Exception SaveToFile(string Filename, object o)
+        {
+            try
+            {
+                using (StreamWriter sw = new StreamWriter(Filename))
+                    new XmlSerializer(o.GetType()).Serialize(sw, o);
                 return null;
             }
             catch (Exception e)

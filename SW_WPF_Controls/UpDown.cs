@@ -6,17 +6,7 @@ using System.Windows.Controls.Primitives;
 
 namespace SW_WPF_Controls
 {
-    public class ValueChangedEventArgs : EventArgs
-    {
-        public double OldValue { get; private set; }
-        public double NewValue { get; private set; }
-
-        public ValueChangedEventArgs(double OldValue, double NewValue)
-        {
-            this.OldValue = OldValue;
-            this.NewValue = NewValue;
-        }
-    }
+    public class ValueChangedEventArgs : EventArgs { }
 
     public delegate void ValueChangedEventHandler(object sender, ValueChangedEventArgs e);
 
@@ -77,7 +67,7 @@ namespace SW_WPF_Controls
             double old = value;
             value = v;
             if (Show) tb.Text = v.ToString(CultureInfo.CurrentCulture);
-            if (old != v && ValueChangedEvent != null) ValueChangedEvent(this, new ValueChangedEventArgs(old, v));
+            if (old != v && ValueChangedEvent != null) ValueChangedEvent(this, new ValueChangedEventArgs());
         }
     }
 }

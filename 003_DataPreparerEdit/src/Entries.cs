@@ -40,14 +40,10 @@ namespace DataPreparerEdit
     public class DPEntry
     {
         public DP_Description DPD;
-        public GR_Description GRD;
-        public DS_Description DSD;
 
         public DPEntry(DP_Description DPD, GR_Description GRD, DS_Description DSD)
         {
             this.DPD = DPD;
-            this.GRD = GRD;
-            this.DSD = DSD;
         }
 
         public override string ToString()

@@ -10,16 +10,14 @@ namespace DataPreparerEdit
     /// A raw reading in the manual input's grid. TimeStamp is UTC; a local time that is set is
     /// converted. Power is the mean rise per hour since the reading before it in the owner.
     /// </summary>
-    public class RawDataEntry : IComparable<RawDataEntry>, IComparable
+    public class RawDataEntry : IComparable<RawDataEntry>
     {
         public HDB_Entry HDB;
-        public DP_Description DPD;
         readonly SortedObservableRawDataCollection Owner;
 
         public RawDataEntry(HDB_Entry HDB, DP_Description DPD, SortedObservableRawDataCollection Owner)
         {
             this.HDB = HDB;
-            this.DPD = DPD;
             this.Owner = Owner;
         }
 
@@ -66,11 +64,6 @@ namespace DataPreparerEdit
         public int CompareTo(RawDataEntry Other)
         {
             return HDB.TimeStamp_sec1980.CompareTo(Other.HDB.TimeStamp_sec1980);
-        }
-
-        public int CompareTo(object Other)
-        {
-            return CompareTo((RawDataEntry)Other);
         }
     }
 
