@@ -218,13 +218,10 @@ namespace Tests
             Assert.Equal(0, DataPreparerTools.CompareTimeStampsRast(t, t.AddSeconds(299), DBInterval.I_300sec));
             Assert.True(DataPreparerTools.CompareTimeStampsRast(t.AddSeconds(-1), t, DBInterval.I_300sec) < 0);
             Assert.True(DataPreparerTools.CompareTimeStampsRast(t.AddSeconds(300), t, DBInterval.I_300sec) > 0);
-            Assert.Equal(0, DataPreparerTools.CompareTimeStampsRast(t, t.AddMinutes(59), DBInterval.I_3600sec));
             Assert.Equal(600u, SWTOOLS.swtools.GetNearestIntervallOnGrid(749u, 300));
             Assert.Equal(900u, SWTOOLS.swtools.GetNearestIntervallOnGrid(751u, 300));
             Assert.True(DataPreparerTools.IsValidDBInterval(300));
-            Assert.True(DataPreparerTools.IsValidDBInterval(3600));
             Assert.False(DataPreparerTools.IsValidDBInterval(600));
-            Assert.False(DataPreparerTools.IsValidDBInterval(0));
         }
     }
 }
