@@ -1,4 +1,5 @@
 using Microsoft.Win32;
+using SWTOOLS;
 using System;
 
 namespace FRAKONET_Tools
@@ -25,8 +26,7 @@ namespace FRAKONET_Tools
             using (RegistryKey key = Registry.LocalMachine.OpenSubKey(RegKeySystem, false))
             {
                 string path = key == null ? null : key.GetValue(Name) as string;
-                if (String.IsNullOrEmpty(path)) return String.Empty;
-                return path.EndsWith(@"\") ? path : path + @"\";
+                return String.IsNullOrEmpty(path) ? String.Empty : swtools.ibksl(path);
             }
         }
     }

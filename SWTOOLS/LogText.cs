@@ -12,12 +12,10 @@ namespace SWTOOLS
     {
         LLErrors = 0x001, Error = LLErrors, Errors = LLErrors, ERROR = LLErrors,
         LL_1_Info = 0x002, Info = LL_1_Info,
-        LL_2 = 0x004, OnlyWarnings = LL_2,
-        LL_3 = 0x008, ShowOperationsState = LL_3,
-        LL_4 = 0x010, AllRequests = LL_4,
-        LL_5 = 0x020, OpcClient = LL_5,
-        LL_6 = 0x040,
-        LL_7 = 0x080,
+        OnlyWarnings = 0x004,
+        ShowOperationsState = 0x008,
+        AllRequests = 0x010,
+        OpcClient = 0x020,
         LLDebug = 0x100, DetailForDebugging = LLDebug, DETAIL = LLDebug
     }
 

@@ -1,7 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Collections.ObjectModel;
-using System.Collections.Specialized;
 using System.Linq;
 using System.Xml.Serialization;
 using DrameNo;
@@ -32,17 +31,14 @@ namespace ConfigFile
             TimeEvents = new List<TIMEEVENT>();
             OpcServers.CollectionChanged += (s, e) =>
             {
-                foreach (OPCSERVER os in Added(e)) if (os.ID == 0) os.ID = (ushort)(OpcServers.Max(o => o.ID) + 1);
+                if (e.NewItems != null)
+                    foreach (OPCSERVER os in e.NewItems) if (os.ID == 0) os.ID = (ushort)(OpcServers.Max(o => o.ID) + 1);
             };
             DataPoints.CollectionChanged += (s, e) =>
             {
-                foreach (DATAPOINT dp in Added(e)) if (dp.ID == 0) dp.ID = (ushort)(DataPoints.Max(d => d.ID) + 1);
+                if (e.NewItems != null)
+                    foreach (DATAPOINT dp in e.NewItems) if (dp.ID == 0) dp.ID = (ushort)(DataPoints.Max(d => d.ID) + 1);
             };
-        }
-
-        static IEnumerable<object> Added(NotifyCollectionChangedEventArgs e)
-        {
-            return e.NewItems == null ? Enumerable.Empty<object>() : e.NewItems.Cast<object>();
         }
 
         /// <summary>

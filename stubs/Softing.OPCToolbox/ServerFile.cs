@@ -88,7 +88,6 @@ namespace Softing.OPCToolbox.Client
                 }
                 item.ItemId = id;
                 string value = line.Substring(eq + 1);
-                item.Quality = EnumQuality.GOOD;
                 int semi = value.LastIndexOf(';');
                 if (semi >= 0 && Enum.TryParse(value.Substring(semi + 1).Trim(), true, out item.Quality)) value = value.Substring(0, semi);
                 else item.Quality = EnumQuality.GOOD;
