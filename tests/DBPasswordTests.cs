@@ -13,7 +13,7 @@ namespace Tests
     /// </summary>
     public class DBPasswordTests
     {
-        const string DialogKey = "CONFIG_ENCRYPTION_KEY_PLACEHOLDER";
+        const string DialogKey = "<encryption-key>";
 
         [Fact]
         public void ReadsDefault_ThenThePasswordStoredOnTheDialogsPath()

@@ -82,7 +82,7 @@ namespace DataPreparer_Config {
     }
 
 
-    const string key = "CONFIG_ENCRYPTION_KEY_PLACEHOLDER";
+    const string key = "<encryption-key>";
 
     public static Exception StoreConfig(DatapreparerConfig DC) {
       // Works on a copy so that encrypting the password does not change the caller's object, which

@@ -16,7 +16,7 @@ namespace DB_Password
         public string Cml_User;
         public static RoutedCommand OK_Zurück = new RoutedCommand();
         public static RoutedCommand Abbruch_Zurück = new RoutedCommand();
-        string key = "CONFIG_ENCRYPTION_KEY_PLACEHOLDER";
+        string key = "<encryption-key>";
       
       
         public ChangePasswordWin()

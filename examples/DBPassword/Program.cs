@@ -18,7 +18,7 @@ namespace DBPasswordExample
             using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"SOFTWARE\GARNENO\SYSTEM"))
                 key.SetValue("SYSTEMDIR", Path.GetFullPath(args[0]));
 
-            string pw = new DB_password("CONFIG_ENCRYPTION_KEY_PLACEHOLDER").Get_Firebird_PW_For_User_GARNENO();
+            string pw = new DB_password("<encryption-key>").Get_Firebird_PW_For_User_GARNENO();
             Console.WriteLine("Password of GARNENO: " + pw);
             Exception e = DB_password.ChangePassword("GARNENO", "wrong", "Example-1");
             Console.WriteLine("Change with a wrong old password: " + e.GetType().Name + ": " + e.Message.Trim());
