@@ -82,9 +82,7 @@ namespace FRAKOCOM
 
         public void wBytes(byte[] Value, UInt16 Offset, bool Swap)
         {
-            byte[] b = (byte[])Value.Clone();
-            if (Swap) Array.Reverse(b);
-            b.CopyTo(Daten, Offset);
+            (Swap ? SWTOOLS.swtools.SwapBytes(Value) : Value).CopyTo(Daten, Offset);
         }
 
         /// <summary>

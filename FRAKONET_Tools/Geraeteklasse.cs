@@ -11,7 +11,6 @@ namespace FRAKONET_Tools
         MBUS,
         MODBUS,
         EIBNK1,
-        NotPNET,
-        Virtual
+        NotPNET
     }
 }

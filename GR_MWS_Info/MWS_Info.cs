@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using System.Xml.Serialization;
 
 namespace GR_MWS_Info
 {
@@ -8,7 +7,6 @@ namespace GR_MWS_Info
     /// The measured-value stores (MWS) of a device: which data recordings it has and which of
     /// them each store group keeps.
     /// </summary>
-    [Serializable]
     public class MWS_Info
     {
         public List<GR_MWS> GR_MWSSettings { get; set; }
@@ -24,10 +22,8 @@ namespace GR_MWS_Info
     /// <summary>
     /// One store group (MWS_&lt;ID&gt;.DAT) and the IDs of the data recordings it keeps.
     /// </summary>
-    [Serializable]
     public class GR_MWS
     {
-        [XmlAttribute]
         public UInt16 ID { get; set; }
         public List<UInt16> DataRecordings { get; set; }
 
@@ -50,10 +46,8 @@ namespace GR_MWS_Info
     /// <summary>
     /// One data recording of the device.
     /// </summary>
-    [Serializable]
     public class GR_DATARECORDING
     {
-        [XmlAttribute]
         public UInt16 ID { get; set; }
     }
 }

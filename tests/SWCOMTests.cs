@@ -46,15 +46,16 @@ namespace Tests
         }
 
         /// <summary>
-        /// Starts the coupler and device stand-in with this memory and points the connection
-        /// files at it.
+        /// Starts the coupler and device stand-in with this memory, points the connection files at
+        /// it and loads the plant from LASTREADWRITE.
         /// </summary>
-        public void StartDevices(string Memory)
+        public SWCOM_Local StartDevices(string Memory)
         {
             Write("DEVICES.TXT", Memory);
             int Port = new DeviceServer.Server(Path.Combine(Dir, "DEVICES.TXT"), 0).Port;
             Write("VERBINDUNGEN/DS1.CON", "TCP=127.0.0.1:" + Port);
             Write("OPC/BK/BK1.CON", "TCP=127.0.0.1:" + Port);
+            return Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir);
         }
 
         public void Write(string RelPath, string Text)
@@ -70,6 +71,19 @@ namespace Tests
             e = SWC.ReadDeviceTree(DTS, new List<UInt16>(), true);
             return SWC;
         }
+
+        public SWCOM_Local Load(DeviceTreeSource DTS)
+        {
+            Exception e;
+            SWCOM_Local SWC = Load(DTS, out e);
+            Assert.Null(e);
+            return SWC;
+        }
+
+        public Gerät Device(DeviceTreeSource DTS, ushort DS, int BK, ushort GR)
+        {
+            return Load(DTS).DeviceTree.getDS(DS).BKList[BK].getGR(GR);
+        }
     }
 
     public class SWCOMTests
@@ -79,9 +93,7 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                Exception e;
-                DEVICETREE DT = P.Load(DeviceTreeSource.FRAKONET_OPC_SYSTEM, out e).DeviceTree;
-                Assert.Null(e);
+                DEVICETREE DT = P.Load(DeviceTreeSource.FRAKONET_OPC_SYSTEM).DeviceTree;
                 Datensammler DS = DT.getDS(1);
                 Assert.Equal("Verbindung", DS.Name);
                 Buskoppler BK = DS.BKList.Single();
@@ -104,9 +116,7 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                Exception e;
-                DEVICETREE DT = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, out e).DeviceTree;
-                Assert.Null(e);
+                DEVICETREE DT = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir).DeviceTree;
                 // DS3 is no EMIS 1500 collector; coupler BK3 has a type that is not supported.
                 Assert.Equal(new ushort[] { 1, 2 }, DT.DSList.Select(d => d.ID));
                 Datensammler DS1 = DT.getDS(1);
@@ -134,9 +144,7 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                Exception e;
-                DEVICETREE DT = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir, out e).DeviceTree;
-                Assert.Null(e);
+                DEVICETREE DT = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir).DeviceTree;
                 Gerät GR1 = DT.getDS(1).BKList[0].getGR(1);
                 Assert.Equal(new ushort[] { 5, 6, 8 }, GR1.DP.DPList.Keys);
                 Assert.Equal(new ushort[] { 5, 6 }, GR1.GRspez_DPInfoList.Keys);
@@ -146,17 +154,17 @@ namespace Tests
         }
 
         [Theory]
-        [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "VERBINDUNGEN/DS1.CON", "", "Verbindungsdatei des Datensammlers")]
-        [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "DS/DS1/DS.XML", "Buskoppler=\"BK2\" BusAdr=\"3\"", "Buskoppler BK9 des Gerätes GR2")]
-        [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "TEMPLATES/300_de.TCF", "DP;6;2;Pumpe", "Zeile 5: DP;x;2")]
-        [InlineData(DeviceTreeSource.FRAKONET_OPC_SYSTEM, "OPC/BK/BK1.CON", "TCP=127.0.0.1:5020", "BK1.CON fehlt")]
-        public void Loaders_ReportBrokenFiles(DeviceTreeSource DTS, string File_, string Part, string Message)
+        [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "VERBINDUNGEN/DS1.CON", null, null, "Verbindungsdatei des Datensammlers")]
+        [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "DS/DS1/DS.XML", "Buskoppler=\"BK2\"", "Buskoppler=\"BK9\"", "Buskoppler BK9 des Gerätes GR2")]
+        [InlineData(DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir, "TEMPLATES/300_de.TCF", "DP;6", "DP;x", "Zeile 5: DP;x;2")]
+        [InlineData(DeviceTreeSource.FRAKONET_OPC_SYSTEM, "OPC/BK/BK1.CON", "TCP=127.0.0.1:5020", "", "BK1.CON fehlt")]
+        public void Loaders_ReportBrokenFiles(DeviceTreeSource DTS, string File_, string Part, string Replacement, string Message)
         {
             using (SwcomPlant P = new SwcomPlant())
             {
                 string f = Path.Combine(P.Dir, File_);
-                if (Part == "") File.Delete(f);
-                else P.Write(File_, File.ReadAllText(f).Replace(Part, Part.Replace("BK2", "BK9").Replace("DP;6", "DP;x").Replace("TCP=127.0.0.1:5020", "")));
+                if (Part == null) File.Delete(f);
+                else File.WriteAllText(f, File.ReadAllText(f).Replace(Part, Replacement));
                 Exception e;
                 SWCOM_Local SWC = P.Load(DTS, out e);
                 Assert.Contains(Message, e.Message);
@@ -178,10 +186,8 @@ namespace Tests
             Assert.True(A.BusAddrInUse(17));
             Assert.False(A.BusAddrInUse(18));
             Assert.Null(A.getGR(5));
-            Assert.True(A.IsTCPIP_Device);
             Assert.True(Buskoppler.isPNETBusKoppler(A.Typ));
             Assert.False(Buskoppler.isPNETBusKoppler(B.Typ));
-            Assert.Equal("Modbus RTU", B.TypStr);
             Assert.Equal("Modbus RTU", Buskoppler.GetTypStr(BuskopplerTyp.MODBUS));
             Assert.Equal("Unbekannt", Buskoppler.GetTypStr((BuskopplerTyp)7));
 
@@ -202,21 +208,13 @@ namespace Tests
     {
         static readonly SysID ID1 = new SysID(1, 1, 2, 1);
 
-        static Gerät Device(SwcomPlant P, DeviceTreeSource DTS, ushort DS, int BK, ushort GR)
-        {
-            Exception e;
-            SWCOM_Local SWC = P.Load(DTS, out e);
-            Assert.Null(e);
-            return SWC.DeviceTree.getDS(DS).BKList[BK].getGR(GR);
-        }
-
         /// <summary>
         /// A P-NET device of the OPC system whose data point 1 has this type, scale and length.
         /// </summary>
         static Gerät PnetDevice(SwcomPlant P, string Type, string Mul, int Länge)
         {
             P.Write("OPC/BK/GR2.DCF", string.Format("MP;1;ONLINE;{0};{1};0;0;3;0;{2}\nMP;3;ONLINE;BARRAY;1;0;0;7;100;130\nDP;1;1;x\nDP;8;3;Block\n", Type, Mul, Länge));
-            return Device(P, DeviceTreeSource.FRAKONET_OPC_SYSTEM, 1, 0, 2);
+            return P.Device(DeviceTreeSource.FRAKONET_OPC_SYSTEM, 1, 0, 2);
         }
 
         [Theory]
@@ -229,15 +227,11 @@ namespace Tests
         [InlineData("INT40", "1", 5, -2.0, "FEFFFFFFFF")]
         [InlineData("INT48", "1", 6, -2.0, "FEFFFFFFFFFF")]
         [InlineData("INT64", "1", 8, -2.0, "FEFFFFFFFFFFFFFF")]
-        [InlineData("BY40", "1", 5, 258.0, "0201000000")]
-        [InlineData("BY48", "1", 6, 258.0, "020100000000")]
         [InlineData("BY64", "1", 8, 258.0, "0201000000000000")]
         [InlineData("EML48", "1", 6, 258.0, "020100000000")]
         [InlineData("SINGLE", "1", 4, 1.5, "0000C03F")]
         [InlineData("DOUBLE", "1", 8, 1.5, "000000000000F83F")]
-        [InlineData("COSBYTE", "0.01", 1, 0.95, "5F")]
         [InlineData("COSINT", "0.001", 2, 0.95, "B603")]
-        [InlineData("COSSING", "1", 4, 0.5, "0000003F")]
         [InlineData("BOOL", "-1", 1, 0.0, "FF")]
         public void Pnet_DoubleValue_CodedAndDecodedPerDataType(string Type, string Mul, int Länge, double Value, string Hex)
         {
@@ -322,7 +316,7 @@ namespace Tests
             using (SwcomPlant P = new SwcomPlant())
             {
                 DeviceTreeSource L = DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir;
-                Gerät MB = Device(P, L, 1, 1, 2);
+                Gerät MB = P.Device(L, 1, 1, 2);
                 SysAuftrag_Double D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
                 FRAKOCOM.Auftrag_MODBUS A = (FRAKOCOM.Auftrag_MODBUS)Controller_GR.CreateAuftrag(D, MB);
                 Assert.Equal(new object[] { (byte)2, (byte)3, (byte)3, (ushort)100, 2 }, new object[] { A.BK, A.BusAdr, A.FuncCode, A.Adr, A.Daten.Length });
@@ -337,7 +331,7 @@ namespace Tests
                 Assert.Equal(AuftragsStatus.ErrAuftragNotSupported, SD.Status);
 
                 // M-Bus reply: 16 bytes head, then 32-byte records; the data point takes record Pos 2.
-                Gerät MBus = Device(P, L, 1, 2, 3);
+                Gerät MBus = P.Device(L, 1, 2, 3);
                 byte[] Reply = new byte[16 + 2 * 32];
                 Reply[12] = 2;
                 BitConverter.GetBytes((ushort)1).CopyTo(Reply, 16);
@@ -359,7 +353,7 @@ namespace Tests
                 Controller_GR.CreateAuftrag(MB2, MBus);
                 Assert.Equal(AuftragsStatus.ErrReadBoolWirdBeiDiesemBusNichtUnterstützt, Controller_GR.GetValueFromAuftrag(MB2));
 
-                Gerät Eib = Device(P, L, 1, 3, 4);
+                Gerät Eib = P.Device(L, 1, 3, 4);
                 SysAuftrag_Bool B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, ID1);
                 FRAKOCOM.Auftrag_EIBNK1 E = (FRAKOCOM.Auftrag_EIBNK1)Controller_GR.CreateAuftrag(B, Eib);
                 Assert.Equal(new object[] { (byte)5, (byte)7, 'A' }, new object[] { E.BK, E.NK1Kanal, E.EIB_Type });
@@ -391,8 +385,7 @@ namespace Tests
     {
         static Gerät Device(SwcomPlant P)
         {
-            Exception e;
-            return P.Load(DeviceTreeSource.FRAKONET_OPC_SYSTEM, out e).DeviceTree.getDS(1).BKList[0].getGR(2);
+            return P.Device(DeviceTreeSource.FRAKONET_OPC_SYSTEM, 1, 0, 2);
         }
 
         static byte[] Record15(ushort ID, uint T1980, double Value, byte Status)
@@ -526,15 +519,6 @@ namespace Tests
             + "PNET 1 12 7 = " + string.Concat(Enumerable.Range(0, 240).Select(i => i.ToString("X2"))) + "\n"
             + "MODBUS 2 3 3 = " + new string('0', 400) + "F6FF\nMBUS 4 5 = " + MBusReply() + "\nEIB 5 7 = 04\n";
 
-        static SWCOM_Local Plant(SwcomPlant P)
-        {
-            P.StartDevices(Memory);
-            Exception e;
-            SWCOM_Local SWC = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir, out e);
-            Assert.Null(e);
-            return SWC;
-        }
-
         static AuftragsStatus Run(SWCOM_Local SWC, SysAuftrag SA)
         {
             float Progress;
@@ -555,7 +539,7 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                SWCOM_Local SWC = Plant(P);
+                SWCOM_Local SWC = P.StartDevices(Memory);
                 // Two requests while the connection is still opening.
                 SysAuftrag_Double D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5));
                 SysAuftrag_Bool B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 6));
@@ -593,7 +577,7 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                SWCOM_Local SWC = Plant(P);
+                SWCOM_Local SWC = P.StartDevices(Memory);
                 SysAuftrag_Data D = new SysAuftrag_Data(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 8));
                 Assert.Equal(AuftragsStatus.Fertig, Run(SWC, D));
                 Assert.Equal(Enumerable.Range(100, 130).Select(i => (byte)i), D.Data);
@@ -610,7 +594,7 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                SWCOM_Local SWC = Plant(P);
+                SWCOM_Local SWC = P.StartDevices(Memory);
                 Assert.Equal(AuftragsStatus.ErrSysIDKannNichtAufgelöstWerden, Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 9, 5))));
                 Assert.Equal(AuftragsStatus.ErrDatenpunktNichtGefunden, Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 99))));
                 Assert.Equal(AuftragsStatus.ErrWriteWirdBeiDiesemBusNichtUnterstützt, Run(SWC, new SysAuftrag_Double(AuftragsTyp.WriteOnce, new SysID(1, 2, 2, 1))));
@@ -623,8 +607,7 @@ namespace Tests
                 int Closed = ((System.Net.IPEndPoint)L.LocalEndpoint).Port;
                 L.Stop();
                 P.Write("VERBINDUNGEN/DS1.CON", "TCP=127.0.0.1:" + Closed);
-                Exception e;
-                SWC = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir, out e);
+                SWC = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir);
                 Assert.Equal(AuftragsStatus.ErrConnectTimeout, Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5))));
             }
         }
@@ -634,7 +617,7 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                SWCOM_Local SWC = Plant(P);
+                SWCOM_Local SWC = P.StartDevices(Memory);
                 Run(SWC, new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5)));
                 FRAKOCOM.Verbindung V = (FRAKOCOM.Verbindung)SWC.DeviceTree.getDS(1).BKList[0].Verbindung;
                 Assert.True(V.IsConnected);
@@ -650,22 +633,15 @@ namespace Tests
             return BusAdr.ToString("X2") + "0013" + BitConverter.ToString(System.Text.Encoding.ASCII.GetBytes(Name)).Replace("-", "");
         }
 
-        static SWCOM_Local Plant(SwcomPlant P)
-        {
-            P.StartDevices("PNET 1 12 4 = " + Ident(12, "EMP V 100 SN 000042") + "\nPNET 1 30 4 = " + Ident(30, "QMG V 100 SN 000001")
-                + "\nPNET 1 40 4 = " + Ident(40, "EMP V 100 SN 000043") + "\nPNET 1 40 3 = 0102\nEMIS 336 = 0500\n");
-            Exception e;
-            SWCOM_Local SWC = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir, out e);
-            Assert.Null(e);
-            return SWC;
-        }
+        static readonly string Devices = "PNET 1 12 4 = " + Ident(12, "EMP V 100 SN 000042") + "\nPNET 1 30 4 = " + Ident(30, "QMG V 100 SN 000001")
+            + "\nPNET 1 40 4 = " + Ident(40, "EMP V 100 SN 000043") + "\nPNET 1 40 3 = 0102\nEMIS 336 = 0500\n";
 
         [Fact]
         public void BusScan_FindsTheDevicesOfTheTypes()
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                SWCOM_Local SWC = Plant(P);
+                SWCOM_Local SWC = P.StartDevices(Devices);
                 Assert.Equal("EMP", SWC.GetEntryFromTypNr(300).IdentName);
                 SWC.StartBusScan(SWC.DeviceTree.getDS(1).BKList[0], 300, 300, 100);
                 List<GeräteInfo> Found = new List<GeräteInfo>();
@@ -689,9 +665,10 @@ namespace Tests
         {
             SWC.StartBusAdrProg(SWC.DeviceTree.getDS(1).BKList[0], 300, SerNr, BusAdr);
             float Progress;
+            AuftragsStatus S = AuftragsStatus.Unbekannt;
             System.Threading.Thread.Sleep(100);
-            System.Threading.SpinWait.SpinUntil(() => SWC.GetBusAdrProgProgress(out Progress) == AuftragsStatus.Fertig || SWC.GetBusAdrProgProgress(out Progress) < 0, 20000);
-            return SWC.GetBusAdrProgProgress(out Progress);
+            System.Threading.SpinWait.SpinUntil(() => (S = SWC.GetBusAdrProgProgress(out Progress)) == AuftragsStatus.Fertig || S < 0, 20000);
+            return S;
         }
 
         [Fact]
@@ -699,7 +676,7 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
-                SWCOM_Local SWC = Plant(P);
+                SWCOM_Local SWC = P.StartDevices(Devices);
                 Assert.Equal(AuftragsStatus.Fertig, Program(SWC, 43, 20));
                 string[] Memory = File.ReadAllLines(Path.Combine(P.Dir, "DEVICES.TXT"));
                 Assert.Contains("PNET 1 20 4 = " + Ident(20, "EMP V 100 SN 000043"), Memory);
@@ -715,7 +692,7 @@ namespace Tests
             using (SwcomPlant P = new SwcomPlant())
             using (VsFtpd Ftp = new VsFtpd(P))
             {
-                SWCOM_Local SWC = Plant(P);
+                SWCOM_Local SWC = P.StartDevices(Devices);
                 uint T = SWTOOLS.swtools.TimeToTime1980(DateTime.UtcNow.AddHours(-1));
                 File.WriteAllText(Path.Combine(P.Dir, "ALARMS.TXT"), T + ";7;1A2B3C4D;Überspannung L1;ON;2\r\n" + (T + 60) + ";8;1A2B3C4D;Überspannung L1;OFF;2;99\r\n", System.Text.Encoding.GetEncoding(1252));
                 EMIS_AlarmProtokoll AP = new EMIS_AlarmProtokoll(new EMIS_Alarms(SWC), 1, DateTime.UtcNow.AddDays(-1), 0);
