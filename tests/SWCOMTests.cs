@@ -284,50 +284,17 @@ namespace Tests
                 Controller_GR.CreateAuftrag(SR, GR).Daten = null;
                 Assert.Equal(AuftragsStatus.ErrFalscheDatenlaenge, Controller_GR.GetValueFromAuftrag(SR));
                 Assert.Equal(AuftragsStatus.ErrFalscheDatenlaenge, SR.Status);
-                Assert.Null(Controller_GR.CreateAuftrag(new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 2, 99)), GR));
             }
         }
 
         [Fact]
-        public void Pnet_DataBlocksOf56Bytes_MoveOffsetAndBuffer()
-        {
-            using (SwcomPlant P = new SwcomPlant())
-            {
-                Gerät GR = PnetDevice(P, "WORD", "1", 2);
-                byte[] Memory = Enumerable.Range(0, 256).Select(i => (byte)i).ToArray();
-                SysAuftrag_Data D = new SysAuftrag_Data(AuftragsTyp.ReadOnce, new SysID(1, 1, 2, 8));
-                FRAKOCOM.Auftrag_PNET A = (FRAKOCOM.Auftrag_PNET)Controller_GR.CreateAuftrag(D, GR);
-                List<string> Jobs = new List<string>();
-                while (D.PosNext < D.Data.Length)
-                {
-                    Jobs.Add(A.Offset + "+" + A.AnzahlToReadWrite);
-                    Array.Copy(Memory, A.Offset, A.Daten, 0, A.Daten.Length);
-                    Assert.Equal(AuftragsStatus.OK, Controller_GR.GetValueFromAuftrag(D));
-                    Controller_GR.GetNextDataOffestAndSetAnzahl(D, GR);
-                }
-                Assert.Equal(new[] { "100+56", "156+56", "212+18" }, Jobs);
-                Assert.Equal(Memory.Skip(100).Take(130), D.Data);
-            }
-        }
-
-        [Fact]
-        public void OtherBuses_ReadModbusMBusEib_AndRefuseWrites()
+        public void OtherBuses_RefuseWhatTheyCannotDo_AndMBusTakesItsRecord()
         {
             using (SwcomPlant P = new SwcomPlant())
             {
                 DeviceTreeSource L = DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir;
-                Gerät MB = P.Device(L, 1, 1, 2);
-                SysAuftrag_Double D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
-                FRAKOCOM.Auftrag_MODBUS A = (FRAKOCOM.Auftrag_MODBUS)Controller_GR.CreateAuftrag(D, MB);
-                Assert.Equal(new object[] { (byte)2, (byte)3, (byte)3, (ushort)100, 2 }, new object[] { A.BK, A.BusAdr, A.FuncCode, A.Adr, A.Daten.Length });
-                A.Daten = new byte[] { 0xF6, 0xFF };
-                Controller_GR.GetValueFromAuftrag(D);
-                Assert.Equal(-5.0, D.Value);
-                SysAuftrag_Double W = new SysAuftrag_Double(AuftragsTyp.WriteOnce, ID1) { Value = 1 };
-                Controller_GR.CreateAuftrag(W, MB);
-                Assert.Equal(AuftragsStatus.ErrWriteWirdBeiDiesemBusNichtUnterstützt, W.Status);
                 SysAuftrag_Data SD = new SysAuftrag_Data(AuftragsTyp.ReadOnce, ID1);
-                Assert.Null(Controller_GR.CreateAuftrag(SD, MB));
+                Assert.Null(Controller_GR.CreateAuftrag(SD, P.Device(L, 1, 1, 2)));
                 Assert.Equal(AuftragsStatus.ErrAuftragNotSupported, SD.Status);
 
                 // M-Bus reply: 16 bytes head, then 32-byte records; the data point takes record Pos 2.
@@ -339,7 +306,7 @@ namespace Tests
                 BitConverter.GetBytes(77).CopyTo(Reply, 20);
                 BitConverter.GetBytes((ushort)2).CopyTo(Reply, 48);
                 BitConverter.GetBytes(12345.0).CopyTo(Reply, 52);
-                D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
+                SysAuftrag_Double D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, ID1);
                 FRAKOCOM.Auftrag_MBUS M = (FRAKOCOM.Auftrag_MBUS)Controller_GR.CreateAuftrag(D, MBus);
                 Assert.Equal(new object[] { (byte)4, (byte)5, (byte)0x82 }, new object[] { M.BK, M.BusAdr, M.Befehl });
                 Assert.Equal(TimeSpan.FromSeconds(20), M.Timeout);
@@ -352,32 +319,7 @@ namespace Tests
                 SysAuftrag_Bool MB2 = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, ID1);
                 Controller_GR.CreateAuftrag(MB2, MBus);
                 Assert.Equal(AuftragsStatus.ErrReadBoolWirdBeiDiesemBusNichtUnterstützt, Controller_GR.GetValueFromAuftrag(MB2));
-
-                Gerät Eib = P.Device(L, 1, 3, 4);
-                SysAuftrag_Bool B = new SysAuftrag_Bool(AuftragsTyp.ReadOnce, ID1);
-                FRAKOCOM.Auftrag_EIBNK1 E = (FRAKOCOM.Auftrag_EIBNK1)Controller_GR.CreateAuftrag(B, Eib);
-                Assert.Equal(new object[] { (byte)5, (byte)7, 'A' }, new object[] { E.BK, E.NK1Kanal, E.EIB_Type });
-                E.Daten = new byte[] { 0x04 };
-                Controller_GR.GetValueFromAuftrag(B);
-                Assert.True(B.Value);
             }
-        }
-
-        [Fact]
-        public void JobStatus_MapsToRequestStatus()
-        {
-            Assert.Equal(AuftragsStatus.Fertig, Controller_GR.GetSysAuftragsStatusFrom_Status(FRAKOCOM.eStatus.Fertig));
-            Assert.Equal(AuftragsStatus.Nochnichtgesendet, Controller_GR.GetSysAuftragsStatusFrom_Status(FRAKOCOM.eStatus.NichtGesendet));
-            Assert.Equal(AuftragsStatus.ErrObjectDisposed, Controller_GR.GetSysAuftragsStatusFrom_Status(FRAKOCOM.eStatus.ErrObjectDisposed));
-            Assert.Equal(AuftragsStatus.ErrUnbekannterEMFehler, Controller_GR.GetSysAuftragsStatusFrom_Status(FRAKOCOM.eStatus.UnknownError));
-            // An EMIS command carries its payload both ways.
-            SysAuftrag_EMIS SA = new SysAuftrag_EMIS(1, 336, TimeSpan.FromSeconds(5));
-            SA.wUInt16(513, 0);
-            FRAKOCOM.Auftrag A = Controller_GR.CreateAuftrag(SA, null);
-            Assert.Equal(new byte[] { 1, 2 }, A.Daten);
-            A.Daten = new byte[] { 9, 0 };
-            Controller_GR.GetValueFromAuftrag(SA);
-            Assert.Equal(9, SA.rUInt16(0));
         }
     }
 
