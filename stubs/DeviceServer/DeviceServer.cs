@@ -152,7 +152,10 @@ namespace DeviceServer
                 Write(KV.Key, KV.Value);
                 string[] Lines = File.ReadAllLines(MemoryFile);
                 for (int i = 0; i < Lines.Length; i++)
-                    if (KeyOf(Lines[i]) != null && KeyOf(Lines[i]).StartsWith(Old)) Lines[i] = New + KeyOf(Lines[i]).Substring(Old.Length) + " =" + Lines[i].Substring(Lines[i].IndexOf('=') + 1);
+                {
+                    string Key = KeyOf(Lines[i]);
+                    if (Key != null && Key.StartsWith(Old)) Lines[i] = New + Key.Substring(Old.Length) + " =" + Lines[i].Substring(Lines[i].IndexOf('=') + 1);
+                }
                 File.WriteAllLines(MemoryFile, Lines);
                 return "OK";
             }
