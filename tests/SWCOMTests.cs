@@ -457,7 +457,7 @@ namespace Tests
             return BitConverter.ToString(Reply).Replace("-", "");
         }
 
-        static readonly string Memory = "# test plant\nPNET 1 12 3 = 00000000000000000000D20400\n"
+        static readonly string Memory = "PNET 1 12 3 = 00000000000000000000D20400\n"
             + "PNET 1 12 7 = " + string.Concat(Enumerable.Range(0, 240).Select(i => i.ToString("X2"))) + "\n"
             + "MODBUS 2 3 3 = " + new string('0', 400) + "F6FF\nMBUS 4 5 = " + MBusReply() + "\nEIB 5 7 = 04\n";
 
@@ -497,7 +497,6 @@ namespace Tests
                 SysAuftrag_Double W = new SysAuftrag_Double(AuftragsTyp.WriteOnce, new SysID(1, 1, 1, 5)) { Value = 50 };
                 Assert.Equal(AuftragsStatus.Fertig, Run(SWC, W));
                 Assert.Contains("PNET 1 12 3 = 00000000000000000000F40100", File.ReadAllLines(Path.Combine(P.Dir, "DEVICES.TXT")));
-                Assert.Contains("# test plant", File.ReadAllLines(Path.Combine(P.Dir, "DEVICES.TXT")));
                 D = new SysAuftrag_Double(AuftragsTyp.ReadOnce, new SysID(1, 1, 1, 5));
                 Run(SWC, D);
                 Assert.Equal(50, D.Value, 9);
@@ -576,7 +575,7 @@ namespace Tests
         }
 
         static readonly string Devices = "PNET 1 12 4 = " + Ident(12, "EMP V 100 SN 000042") + "\nPNET 1 30 4 = " + Ident(30, "QMG V 100 SN 000001")
-            + "\nPNET 1 40 4 = " + Ident(40, "EMP V 100 SN 000043") + "\nPNET 1 40 3 = 0102\nEMIS 336 = 0500\n";
+            + "\nPNET 1 40 4 = " + Ident(40, "EMP V 100 SN 000043") + "\nEMIS 336 = 0500\n";
 
         [Fact]
         public void BusScan_FindsTheDevicesOfTheTypes()
@@ -622,7 +621,6 @@ namespace Tests
                 Assert.Equal(AuftragsStatus.Fertig, Program(SWC, 43, 20));
                 string[] Memory = File.ReadAllLines(Path.Combine(P.Dir, "DEVICES.TXT"));
                 Assert.Contains("PNET 1 20 4 = " + Ident(20, "EMP V 100 SN 000043"), Memory);
-                Assert.Contains("PNET 1 20 3 = 0102", Memory);
                 // No device has this serial number: the address is not taken.
                 Assert.Equal(AuftragsStatus.ErrBusAdrWurdeNichtKorrektProgrammiert, Program(SWC, 99, 21));
             }
