@@ -110,14 +110,20 @@ namespace Tests
         [Fact]
         public void Job2_ExportsThroughDatenLoaderPerProjectAndDS_AndDeletesTheFiles()
         {
-            using (Client c = new Client().Start())
+            using (Client c = new Client())
             {
-                string archive = Path.Combine(c.LoaderDir, "ARCHIV_Kessel_DS03.CSV");
-                WaitFor(() => File.Exists(archive) && !File.Exists(Path.Combine(c.DataDir, "OPC_Export.csv")));
+                // Project Pumpe has two used DSs: DS 4 with bad values only, and DS 5.
+                c.Config.DataPoints.Add(new DATAPOINT() { OpcServer_Id = 1, OpcItem = "K.Neu", TimeEvent_Id = 9, DS_Id = 5, GR_Id = 1 });
+                c.Save();
+                c.Start();
+                string archive = Path.Combine(c.LoaderDir, "ARCHIV_Kessel_DS03.CSV"), ds5 = Path.Combine(c.LoaderDir, "ARCHIV_Pumpe_DS05.CSV");
+                WaitFor(() => File.Exists(archive) && File.Exists(ds5) && !File.Exists(Path.Combine(c.DataDir, "OPC_Export.csv")));
                 Assert.Contains("10300; 00770; 001; 00;;;; ", File.ReadAllText(archive));
-                // DS 4 has bad values only, and DS 5 no data points: no run for DS 5.
-                Assert.StartsWith("Status=-1030", File.ReadAllText(Path.Combine(c.LoaderDir, "DatenLoader_" + Environment.UserName + "_Pumpe.ERG")));
-                Assert.False(File.Exists(Path.Combine(c.LoaderDir, "ARCHIV_Pumpe_DS05.CSV")));
+                Assert.Equal("", File.ReadAllText(Path.Combine(c.LoaderDir, "ARCHIV_Pumpe_DS04.CSV")));
+                // One loader run per DS and export: each row is imported once.
+                string[] rows = File.ReadAllLines(ds5);
+                Assert.NotEmpty(rows);
+                Assert.Equal(rows.Distinct().Count(), rows.Length);
                 Assert.False(File.Exists(Path.Combine(c.DataDir, "DATA_SERVER_01.DAT")));
             }
         }

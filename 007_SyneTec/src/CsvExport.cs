@@ -297,7 +297,7 @@ namespace SyneTec
 				if (e != null)
 					ex = e;
 
-				if (prj != null)
+				if (prj != null && !Projects.Exists(p => p.ID == prj.ID))
 					Projects.Add(prj);
 			}
 
