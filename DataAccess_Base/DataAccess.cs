@@ -263,11 +263,16 @@ namespace DataAccess_Base
         }
 
         /// <summary>
-        /// Deletes the prepared values of the point, of every interval, from the time on.
+        /// Deletes the prepared values of the point, of every interval, from the time on, and moves
+        /// its LastValidTimeStamp back to that time, so that they are prepared again.
         /// </summary>
         public Exception Delete_DpValues(uint SysId, DateTime From)
         {
-            return Run(DB_PREPRAW.PREP, (con, tr) => Exec(con, tr, "DELETE FROM DP_VALUES WHERE SYSID = @p0 AND TS >= @p1", (long)SysId, From));
+            return Run(DB_PREPRAW.PREP, (con, tr) =>
+            {
+                Exec(con, tr, "DELETE FROM DP_VALUES WHERE SYSID = @p0 AND TS >= @p1", (long)SysId, From);
+                Exec(con, tr, "UPDATE DP_DESCRIPTION SET LAST_VALID_TS = @p1 WHERE SYSID = @p0 AND LAST_VALID_TS > @p1", (long)SysId, From);
+            });
         }
 
         /// <summary>

@@ -179,8 +179,12 @@ namespace Tests
                 Assert.Null(t.DA.Read_DpDescriptions(0, 0, out read));
                 Assert.Equal(h1, read[sys].LastValidTimeStamp);
 
-                // Deleted from a mark on, the values come back from the saved script.
+                // Deleted from a mark on, the point is prepared again from the mark, and the values
+                // come back from the saved script.
+                t.Sql("UPDATE DP_DESCRIPTION SET LAST_VALID_TS = @p0", h1.AddHours(2));
                 Assert.Null(t.DA.Delete_DpValues(sys, h1.AddMinutes(30)));
+                Assert.Null(t.DA.Read_DpDescriptions(0, 0, out read));
+                Assert.Equal(h1.AddMinutes(30), read[sys].LastValidTimeStamp);
                 Assert.Null(t.DA.Read_DpValues(sys, DBInterval.I_300sec, h1, h1.AddHours(1), out replayed));
                 Assert.Equal(5, replayed.Count);
                 Assert.Null(t.DA.Read_DpValues(sys, DBInterval.I_3600sec, h1, h1.AddHours(5), out dpvs));
