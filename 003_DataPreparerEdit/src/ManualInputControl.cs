@@ -239,9 +239,10 @@ namespace DataPreparerEdit
 
     /// <summary>
     /// Returns false when the user cancels or when saving fails; callers then keep the current
-    /// selection so unsaved data is not replaced by another device's data.
+    /// selection so unsaved data is not replaced by another device's data. Yes saves GE, or the
+    /// selected device when GE is null.
     /// </summary>
-    private bool CanExit()
+    private bool CanExit(GREntry GE = null)
       {
       if(DP_Geändert)
         {
@@ -255,7 +256,7 @@ namespace DataPreparerEdit
           case MessageBoxResult.Cancel:
             return false;
           case MessageBoxResult.Yes:
-            Exception exx = SaveInDatabase((GREntry)cbGR.SelectedItem);
+            Exception exx = SaveInDatabase(GE ?? (GREntry)cbGR.SelectedItem);
             if(exx != null) MessageBox.Show(Properties.Resources.Beim_Speichern_der_geänderten_Messwert_ist_folgender_Fehler_aufgetretenn +
                exx, Properties.Resources.FEHLER, MessageBoxButton.OK, MessageBoxImage.Warning);
             // A failed save returns false so the other device is not loaded over the unsaved
@@ -272,9 +273,8 @@ namespace DataPreparerEdit
     #region Command-Funktionen
     private void cb_OK_zurück_Executed(object sender, ExecutedRoutedEventArgs e)
       {
-      // The control is hidden even when CanExit returns false; only Handled reflects the answer.
       e.Handled = !CanExit();
-      HideControl();
+      if(!e.Handled) HideControl();
       }
     private SortedList<uint, DP_Description> Get_DP_Description_of_GR(GREntry GE)
       {
@@ -380,7 +380,8 @@ namespace DataPreparerEdit
       if(!cbGR_SelectionChanged_Blocked)
         {
         cbGR_SelectionChanged_Blocked = true;
-        if(!CanExit())
+        // SelectedItem is already the new device: the readings in HDBData are those of the one left.
+        if(!CanExit(e.RemovedItems.Count > 0 ? (GREntry)e.RemovedItems[0] : null))
           {
           // Same guard as for the collector combo: a cancelled CanExit restores the previous
           // device without running CanExit again.

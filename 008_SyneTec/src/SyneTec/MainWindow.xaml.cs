@@ -319,9 +319,8 @@ namespace SyneTec
         {
             ConfigFile.DATAPOINT DP = (ConfigFile.DATAPOINT)oDP;
             // A GR or DS filter of 0 means "no filter" for that part, so without command-line IDs
-            // every data point of the selected server is listed. AktServer must be set before this
-            // filter runs.
-            return DP.OpcServer_Id == AktServer.ID && (cml_GR_Id == 0 || DP.GR_Id == cml_GR_Id) && (cml_DS_Id == 0 || DP.DS_Id == cml_DS_Id);
+            // every data point of the selected server is listed. With no server selected no point is.
+            return AktServer != null && DP.OpcServer_Id == AktServer.ID && (cml_GR_Id == 0 || DP.GR_Id == cml_GR_Id) && (cml_DS_Id == 0 || DP.DS_Id == cml_DS_Id);
         }
 
         private void SetBinding()
