@@ -4,6 +4,7 @@ using System.Linq;
 using System.Text.RegularExpressions;
 using System.Diagnostics;
 using System.IO;
+using System.Threading.Tasks;
 using Microsoft.Win32;
 using FRAKONET_Tools;
 namespace DB_Password
@@ -32,7 +33,7 @@ namespace DB_Password
             {
                 string sysPath = (string)key.GetValue("SYSTEMDIR");
                 if (sysPath == null)
-                    return null;
+                    return String.Empty;
                 else
                     return SWTOOLS.swtools.ibksl(sysPath);
             }
@@ -108,12 +109,13 @@ namespace DB_Password
 
                 if (ChangePW.Start())
                 {
-                    Outputdata = ChangePW.StandardError.ReadToEnd();
+                    Task<string> errorText = ChangePW.StandardError.ReadToEndAsync();
                     if (!ChangePW.WaitForExit(10000))
                     {
                         ChangePW.Kill();
                         return new ProgramExcecutionException(string.Format(DB_Password.Properties.Resources._0_wurde_nicht_innerhalb_der_erwarteten_Zeit_beendet, ChangePW.StartInfo.FileName));
                     }
+                    Outputdata = errorText.Result;
                     if (Outputdata != String.Empty)
                     {
                         Outputdata = Outputdata.Replace("use gsec -? to get help\r\n", "");
@@ -127,6 +129,10 @@ namespace DB_Password
             catch (Exception ex)
             {
                 return ex;
+            }
+            finally
+            {
+                ChangePW.Dispose();
             }
 
             return null;
