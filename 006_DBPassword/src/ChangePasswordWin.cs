@@ -34,6 +34,11 @@ namespace DB_Password
 
         private void cbOK_Zurück_Executed(object sender, ExecutedRoutedEventArgs e)
         {
+            if (Cml_User.ToUpper() != DB_password.UserADMIN && Cml_User.ToUpper() != DB_password.UserGARNENO)
+            {
+                MessageBox.Show(Application.Current.MainWindow,DB_Password.Properties.Resources.Ungültiger_Benutzername_Das_Passwort_kann_nur_von_Benutzer_GARNENO_oder_SYSDBA_geändert_werden, "OK!", MessageBoxButton.OK, MessageBoxImage.Information);
+                return;
+            }
             Exception err = DB_password.ChangePassword(Cml_User,tbOldPasswort.Password, tbNewPasswort1.Password);
             DB_password pw=new DB_password(key);
 
