@@ -251,8 +251,8 @@ namespace SyneTec
             {
                 //Statuszeilenmeldung für 3 Sekunden
                 ShowStatusText(Properties.Resources.StatTxtSaveOK, 3000, AnzeigeMode.OK);
+                ConfigChanged = false;
             }
-            ConfigChanged = false;
             return Ex;
         }
         #endregion
@@ -876,11 +876,10 @@ namespace SyneTec
                         e.Cancel = true;
                         break;
                     case MessageBoxResult.Yes:
-                        // The window closes after saving even if the save failed; the error has
-                        // already been shown by SaveConfigFile.
                         // Saved as by the Save command, with a new version, so that the client restarts.
+                        // If the save failed (SaveConfigFile has shown the error) the window stays open.
                         cbSave_Executed(sender, null);
-                        e.Cancel = false;
+                        e.Cancel = ConfigChanged;
                         break;
                 }
             }
