@@ -352,13 +352,20 @@ namespace SyneTec
             string URL = OPC_Server_Browser.OpcForm.Select_OPC_Server();
             Cursor = Cursors.Arrow;
 
-            // An empty URL means the user cancelled the selection.
-            if (string.IsNullOrEmpty(URL)) return;
+            // An empty URL means the user cancelled the selection: the selected server is
+            // connected again.
+            if (string.IsNullOrEmpty(URL))
+            {
+                lbOpcServers_SelectionChanged(sender, null);
+                return;
+            }
             //Gibt es den Server schon?
             ConfigFile.OPCSERVER OS = ConfigFile.OPCSERVER.Find(URL);
-            // A known URL only selects the existing entry instead of adding a duplicate.
+            // A known URL only selects the existing entry instead of adding a duplicate. If it is
+            // selected already, no SelectionChanged follows, so it is connected again here.
             if (OS != null)
             {
+                if (lbOpcServers.SelectedItem == OS) lbOpcServers_SelectionChanged(sender, null);
                 lbOpcServers.SelectedItem = OS;
                 return;
             }
