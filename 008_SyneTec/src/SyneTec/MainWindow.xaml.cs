@@ -637,7 +637,9 @@ namespace SyneTec
                     return;
                 }
                 Res |= opcClient.InitializeDaObjects(url);
-                InitOPCTree();
+                // Only a connected server is browsed; otherwise its tree stays empty.
+                if (ResultCode.SUCCEEDED(Res)) InitOPCTree();
+                else tvAvailableDPs.Items.Clear();
             }
             catch (Exception ex)
             {
