@@ -825,6 +825,7 @@ namespace SyneTec
             }
             catch (Exception ex)
             {
+                tvAvailableDPs.Cursor = Cursors.Arrow;
                 MessageBox.Show(ex.ToString());
             }
         }
