@@ -748,8 +748,13 @@ namespace SyneTec
         {
             if (opcClient != null) CloseOPC();
             AktServer = lbOpcServers.SelectedItem as ConfigFile.OPCSERVER;
-            // With nothing selected AktServer is left null and no connection is made.
-            if (lbOpcServers.SelectedItem == null) return;
+            // With nothing selected AktServer is left null, no connection is made and the tree of
+            // the closed connection is cleared.
+            if (lbOpcServers.SelectedItem == null)
+            {
+                tvAvailableDPs.Items.Clear();
+                return;
+            }
             // Only one OPC connection is kept: the previous one is closed first, then the server's
             // URL from ToString is used to connect.
             InitOPC(lbOpcServers.SelectedItem.ToString());
