@@ -465,9 +465,9 @@ namespace Diagramm
         }
         private double FindLastTickPos(double Max, double Intervall)
         {
-            // (int) truncates toward zero. For a negative Max the product lies above Max and the
+            // Truncate rounds toward zero. For a negative Max the product lies above Max and the
             // loop steps down: Max -7 with interval 5 gives -5, then -10.
-            double ltp = (int)((Max) / Intervall) * Intervall;
+            double ltp = Math.Truncate(Max / Intervall) * Intervall;
             while (ltp > Max) { ltp -= Intervall; }
             return ltp;
         }
