@@ -504,9 +504,10 @@ namespace Diagramm
                     {
                         OnFloatTickTextDraw(tpos, ref text);
                     }
-                    D.DrawText(dc, text[0], tpos, D.AktYAxis.Min, 0, 4, 10, C, TextAlignment.Center);
-                    // The second line is drawn only when a handler filled it in.
-                    if (text[1] != string.Empty) D.DrawText(dc, text[1], tpos, D.AktYAxis.Min, 0, 15, 10, C, TextAlignment.Center);
+                    // The handler may replace or shorten the array; a missing first entry keeps the
+                    // default text. The second line is drawn only when a handler filled it in.
+                    D.DrawText(dc, text.Length > 0 ? text[0] : t, tpos, D.AktYAxis.Min, 0, 4, 10, C, TextAlignment.Center);
+                    if (text.Length > 1 && text[1] != string.Empty) D.DrawText(dc, text[1], tpos, D.AktYAxis.Min, 0, 15, 10, C, TextAlignment.Center);
                 }
                 tpos += TickInterv / 2; haveMajorTick = !haveMajorTick;
             }
