@@ -2627,10 +2627,10 @@ namespace Diagramm
                 if (YA.Min < -1) YA.Min = -1; if (YA.Max > 1) YA.Max = 1;
             }                     
         }
-        else
+        else if (YAxismin != double.MaxValue)
         {
             // Flat data gets ±0.1 % around the value, e.g. 50 gives 49.95..50.05. Values near zero
-            // get ±0.001.
+            // get ±0.001. With no value at all the axis keeps its range.
             if (Math.Abs(YAxismin) > 0.0000001)
             {
                 YA.Min = YAxismin - 0.001 * Math.Abs(YAxismin);
