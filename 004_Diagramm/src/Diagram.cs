@@ -1520,14 +1520,13 @@ namespace Diagramm
         #region CursorWerte
         /// <summary>
         /// Rebuilds the cursor window rows. With ShowDelta the value column holds the difference to
-        /// the point captured on mouse down. Rows are paired by position N with CPsAtFirstClick, so
-        /// both lists must come from the same curve order. Shown absolute values include the curve
-        /// offset; in the delta the offset cancels.
+        /// the point of the same curve captured on mouse down; a curve that had none there keeps
+        /// its absolute value. Shown absolute values include the curve offset; in the delta the
+        /// offset cancels.
         /// </summary>
         public void ShowCursorValues(List<CurvePoint> CPs, bool ShowDelta)
         {
             CVs.Clear();
-            int N = 0;
             foreach (CurvePoint CP in CPs)
             {
                 if (!CP.Curve.ShowInCursorWindow) continue;
@@ -1542,8 +1541,7 @@ namespace Diagramm
 
                 if (ShowDelta)
                 {
-                    CurvePoint DeltaCP = null;
-                    if (N < CPsAtFirstClick.Count) DeltaCP = CPsAtFirstClick[N];
+                    CurvePoint DeltaCP = CPsAtFirstClick.Find(FirstCP => FirstCP.Curve == CP.Curve);
                     if (DeltaCP != null)
                     {
                         // No delta is computed for state curves; they keep the absolute value.
@@ -1563,7 +1561,6 @@ namespace Diagramm
                 if (OnShowCursorValue != null) OnShowCursorValue(CP, ref Zeit, ref Wert, ref Offset);
                 CursorValue CV = new CursorValue(this.CW.CA, CP.Curve, Zeit, Wert, Offset, TimeOffset);
                 CVs.Add(CV);
-                N += 1;
             }
         }
         #endregion
