@@ -155,7 +155,7 @@ namespace Diagramm
         {
             int[] faktors = { 1, 2, 5 };
             double interv = 0;
-            double len = max - min;
+            double len = Max - Min;
 
             for (int i = -9; i <= 9; i++)
             {
