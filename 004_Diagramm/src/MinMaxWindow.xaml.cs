@@ -108,6 +108,14 @@ namespace Diagramm
         this.Hide();
     }
 
+    /// <summary>
+    /// The running timer would keep ticking and keep the closed window alive.
+    /// </summary>
+    private void Window_Closed(object sender, EventArgs e)
+    {
+      if (this.Timer != null) this.Timer.Stop();
+    }
+
     private void DG_SelectionChanged(object sender, SelectionChangedEventArgs e)
     {
       // AddedItems is empty when the selection is cleared, and nothing is raised then.
