@@ -253,7 +253,7 @@ namespace Diagramm
             set
             {
                 xAxis = value;
-                if (xAxis.AxisType == XAxisType.DateTime)
+                if (xAxis.AxisType != XAxisType.DateTime)
                 {
                     MenuItemDiagAutoDateVisible = false;
                     MenuItemDiagRangeTodayVisibile = false;
