@@ -51,7 +51,7 @@ namespace Diagramm
             Pen = new Pen(Brushes.Red, 1);
             Pen.DashStyle = DashStyles.Dash;
             visible = true;
-            uX = D.XAxis.Min + (D.XAxis.Max - D.XAxis.Min);
+            uX = D.XAxis.Min + (D.XAxis.Max - D.XAxis.Min) / 2;
             PText = new Path();
         }
 
