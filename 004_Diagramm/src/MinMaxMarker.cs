@@ -68,7 +68,7 @@ namespace Diagramm
         this.D = D;
         Pen = new Pen(Brushes.Red, 1);
         Pen.DashStyle = DashStyles.Dash;
-        uX = D.XAxis.Min + (D.XAxis.Max - D.XAxis.Min);
+        uX = D.XAxis.Min + (D.XAxis.Max - D.XAxis.Min) / 2;
         // Create runs again so the dash style, set after the Pen setter's own Create, reaches L.
         Create();
       }
