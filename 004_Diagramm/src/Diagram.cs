@@ -855,18 +855,17 @@ namespace Diagramm
         #region eventually obsolete Functions
 
         /// <summary>
-        /// Marker and cursor line positions are in screen coordinates and stale after a resize, so
-        /// they are removed. A selected min/max entry gets its markers rebuilt at the new size.
+        /// Marker and cursor line positions are in screen coordinates and stale after a resize. The
+        /// cursor line is removed; the shown min/max markers are rebuilt at the new size (the
+        /// selection cannot name them, as ShowMinMaxMarker clears it).
         /// </summary>
         private void Diagram_SizeChanged(object sender, SizeChangedEventArgs e)
         {
-            
-            if (MinMaxModeAktiv) RemoveMinMaxMarkers();
             if (CursorModeActive) HideCursorLine();
 
             diagramWidth = e.NewSize.Width - DiagramLeft - DiagramRight;
             diagramHeight = e.NewSize.Height - DiagramTop - DiagramBottom;
-            if (MinMaxModeAktiv && MW.SelectedMinMaxEntry != null) ShowMinMaxMarker(MW.SelectedMinMaxEntry);
+            foreach (MinMaxMarker M in MarkersMinMax) M.Refresh();
         }
 
         /// <summary>
