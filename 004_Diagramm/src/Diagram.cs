@@ -1093,7 +1093,7 @@ namespace Diagramm
                 // The delta label sits on the side of the cursor facing the start point, 11 px
                 // above the bottom of the axis.
                 if (OLDDATE < ACTDATE)
-                    DeltaCursorTextGeometry = Delta_CursorText.BuildGeometry(new Point(X - Akt_CursorText.Width, this.AktYAxis.UserCordToScreen(AktYAxis.Min) - 11));
+                    DeltaCursorTextGeometry = Delta_CursorText.BuildGeometry(new Point(X - Delta_CursorText.Width, this.AktYAxis.UserCordToScreen(AktYAxis.Min) - 11));
                 else
                     DeltaCursorTextGeometry = Delta_CursorText.BuildGeometry(new Point(X + 2, this.AktYAxis.UserCordToScreen(AktYAxis.Min) - 11));
                 DeltaCursorTextGeometry.Freeze();
