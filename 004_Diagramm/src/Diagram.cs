@@ -1458,10 +1458,10 @@ namespace Diagramm
                 case XAxisShiftState.EineWoche:
                     Diff = 604800000000;
                     Ink = 604800000000;
-                    // DayOfWeek counts Sunday as 0 and Monday as 1. For those two days the snapped
-                    // start is moved six days later (offset −518400000000); otherwise it is moved
-                    // one day earlier (offset 86400000000).
-                    if ((int)xAxis.Tmin.DayOfWeek < 2)
+                    // Whole weeks from 01.01.1980 snap to a Tuesday. On a Monday the snapped start
+                    // is moved six days later to that Monday (offset −518400000000); on any other
+                    // day one day earlier to the Monday before (offset 86400000000).
+                    if (xAxis.Tmin.DayOfWeek == DayOfWeek.Monday)
                         GetNewBereich(dir, FromContextMenü, Diff, Ink, -518400000000, true, out NewXmin, out NewXmax);
                     else
                         GetNewBereich(dir, FromContextMenü, Diff, Ink, 86400000000, true, out NewXmin, out NewXmax);
