@@ -1567,8 +1567,8 @@ namespace Diagramm
         #region Zoom-Wiederherstellung
         /// <summary>
         /// Pops one level from the X stack and from each Y stack. Returns true while X levels
-        /// remain, which keeps Back enabled. Returns false at once when a Y axis has no stored
-        /// level.
+        /// remain, which keeps Back enabled. A Y axis with no stored level (added after the zoom
+        /// was stored) keeps its range.
         /// </summary>
         public bool RestoreLastZoomRange()
         {
@@ -1584,8 +1584,6 @@ namespace Diagramm
                         ZYbereich = YA.ZoomRangeStack.Pop();
                         YA.SetYRange(ZYbereich.Min, ZYbereich.Max);
                     }
-                    else
-                        return false;
                 }
                 Redraw();
             }
