@@ -928,10 +928,13 @@ namespace Diagramm
 
         /// <summary>
         /// Adds one dashed Path per visible curve to HelpLines, tagged with the curve so
-        /// GetHelpLine can find it. Hidden curves have theirs removed.
+        /// GetHelpLine can find it. The Paths of the last call are dropped first, also from the
+        /// children, so each curve has one.
         /// </summary>
         private void InitCursorLine()
         {
+            foreach (Path p in HelpLines) this.Children.Remove(p);
+            HelpLines.Clear();
             CursorlineX.SnapsToDevicePixels = true;
             CursorlineX.Stroke = Brushes.Black;
             SolidColorBrush scb = new SolidColorBrush(Colors.Black);
