@@ -1877,16 +1877,25 @@ namespace Diagramm
 
 
         /// <summary>
-        /// Converts a GDI+ bitmap via a GDI HBITMAP into a WPF BitmapSource.
+        /// Converts a GDI+ bitmap via a GDI HBITMAP into a WPF BitmapSource. The BitmapSource
+        /// holds a copy, so the HBITMAP is freed afterwards.
         /// </summary>
         public static BitmapSource LoadBitmap(System.Drawing.Bitmap source)
         {
-            return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
-                          source.GetHbitmap(),
-                          IntPtr.Zero,
-                          Int32Rect.Empty,
-                          BitmapSizeOptions.FromEmptyOptions());
+            IntPtr hBitmap = source.GetHbitmap();
+            try
+            {
+                return System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(
+                              hBitmap,
+                              IntPtr.Zero,
+                              Int32Rect.Empty,
+                              BitmapSizeOptions.FromEmptyOptions());
+            }
+            finally { DeleteObject(hBitmap); }
         }
+
+        [DllImport("gdi32.dll")]
+        private static extern bool DeleteObject(IntPtr hObject);
         #endregion
 
         #region private Functions
