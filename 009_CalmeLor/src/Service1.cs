@@ -178,12 +178,11 @@ namespace CalmeLor
             {
                 LogText.Write_Line(Loglevel.LL_1_Info, string.Format(Resources.MsgRestartAfterRunTimeElapsed, ST_ServiceApplicationRunTime.Elapsed.TotalHours), TimeMode.TimeAsUTC);
 
-                // Delays the next watchdog run before restarting, so the new client has time to
-                // refresh the watchdog file.
-                WatchdogTimer.Change(WDIntervallFirst, WDIntervall);
-
+                // The stop pauses the watchdog; it resumes 30 s after the restart, so the new client
+                // has time to refresh the watchdog file.
                 if (StopServiceApplication())
                     StartServiceApplication();
+                WatchdogTimer.Change(WDIntervallFirst, WDIntervall);
                 return;
             }
 
@@ -202,10 +201,9 @@ namespace CalmeLor
                     LogText.Write_Line(Loglevel.LLErrors, string.Format(Resources.MsgWatchdogFileToOld, TimeStampWatchdogFile.ToLocalTime()), TimeMode.TimeAsUTC);
                     ErrFound = true;
 
-                    WatchdogTimer.Change(WDIntervallFirst,WDIntervall);
-
                     if (StopServiceApplication())
                         StartServiceApplication();
+                    WatchdogTimer.Change(WDIntervallFirst,WDIntervall);
                     return;
                 }
                 
@@ -219,10 +217,9 @@ namespace CalmeLor
                 {
                     LogText.Write_Line(Loglevel.LLErrors, string.Format(Resources.MsgTimeoutOldestValueRead, TimeStampOldestValueRead.ToLocalTime()), TimeMode.TimeAsUTC);
 
-                    WatchdogTimer.Change(WDIntervallFirst,WDIntervall);
-
                     if (StopServiceApplication())
                         StartServiceApplication();
+                    WatchdogTimer.Change(WDIntervallFirst,WDIntervall);
                     return;
                 }
                 
@@ -234,10 +231,9 @@ namespace CalmeLor
                     LogText.Write_Line(Loglevel.LLErrors, string.Format(Resources.MsgTimeoutCsvImport, TimeStampLastCsvExport.ToLocalTime()), TimeMode.TimeAsUTC);
                     ErrFound = true;
 
-                    WatchdogTimer.Change(WDIntervallFirst,WDIntervall);
-
                     if (StopServiceApplication())
                         StartServiceApplication();
+                    WatchdogTimer.Change(WDIntervallFirst,WDIntervall);
                 } else
                     if (ErrFound == false)
                         LogText.Write_Line(Loglevel.LLDebug | Loglevel.LLErrors, string.Format(Resources.MsgWatchdogCheckSuccess, diffSekWatchdogFile, 15, diffSekOldestRead, MaxIntervalValueReadx2, diffSekLastCsvRun, MaxIntervalCsvImport), TimeMode.TimeAsUTC);
@@ -245,11 +241,11 @@ namespace CalmeLor
             } 
             else
             {
-                // A failed read is handled like stale data and the client is restarted. The
-                // watchdog keeps its current interval here.
+                // A failed read is handled like stale data and the client is restarted.
                 LogText.Write_Line(Loglevel.LLErrors, Resources.MsgReadingWatchdogFailed, TimeMode.TimeAsUTC);
                 if (StopServiceApplication())
                     StartServiceApplication();
+                WatchdogTimer.Change(WDIntervallFirst,WDIntervall);
             }
 
         }
@@ -296,12 +292,15 @@ namespace CalmeLor
         /// <summary>
         /// First asks the client to close itself and waits up to 20 s. It falls back to Kill if the
         /// request could not be set or the client did not exit. Returns true only once the process
-        /// has exited. Requires Proc to be non-null.
+        /// has exited. Requires Proc to be non-null. It pauses the watchdog: the callers that restart
+        /// the client resume it, OnStop leaves it paused.
         /// </summary>
         private bool StopServiceApplication()
         {
             // Erst Prüffunktion stoppen
             ApplicationRunCheckTimer.Change(Timeout.Infinite, Timeout.Infinite);
+            // A watchdog tick during the stop would start a second stop and start.
+            WatchdogTimer.Change(Timeout.Infinite, Timeout.Infinite);
 
             // The run check is stopped first so the exit caused here is not seen as an unexpected
             // stop.
