@@ -211,7 +211,7 @@ namespace DataPreparerEdit
       if(exx != null) MessageBox.Show(
          Properties.Resources.Beim_Einlesen_der_ZählerBeschreibung_ist_folgender_Fehler_aufgetretenn +
            exx, Properties.Resources.FEHLER, MessageBoxButton.OK, MessageBoxImage.Error);
-      FillcbDS();
+      else FillcbDS();
       dtpTimeStamp.Value = DateTime.Now;
 
       // Closing the window goes through CanExit, so unsaved changes can cancel the close;
