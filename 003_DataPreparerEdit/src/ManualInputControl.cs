@@ -263,6 +263,8 @@ namespace DataPreparerEdit
             // changes.
             return exx == null;// wenn DB-Save fehlschlägt, dann anderen Gerät nicht einlesen
           default:
+            // No drops the unsaved changes.
+            DP_Geändert = false;
             return true;
           }
         }
