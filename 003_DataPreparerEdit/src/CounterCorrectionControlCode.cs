@@ -576,7 +576,7 @@ namespace DataPreparerEdit
 
 
             int i = DPValueEntries.Count - 1;
-            while (i > 0)
+            while (i >= 0)
             {
                 DPValueEntry dpe = DPValueEntries[i];
                 // The scan runs from the newest record backwards, skipping everything at or after
@@ -704,7 +704,7 @@ namespace DataPreparerEdit
             DPValueEntry dpveCurrent = null;
 
             int i = DPValueEntries.Count - 1;
-            while (i > 0)
+            while (i >= 0)
             {
                 DPValueEntry dpe = DPValueEntries[i];
                 if (dpvActual != null && dpe.DPV.TimeStamp >= dpvActual.DPV.TimeStamp)
