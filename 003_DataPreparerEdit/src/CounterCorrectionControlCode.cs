@@ -798,7 +798,7 @@ namespace DataPreparerEdit
             else
             {
                 ShowStatus(String.Format(Properties.Resources.Daten_von_DP_0konnten_nicht_gelöscht_werden, dpd.ToString(), dpv.TimeStamp), AnzeigeMode.Error);
-                MessageBox.Show(String.Format(Properties.Resources.Beim_Löschen_der_Einträge_des_aktuell_gewählten_Datenpunktes_ist_folgender_Fehler_aufgetretenn0, e1.Message), Properties.Resources.FEHLER, MessageBoxButton.YesNo, MessageBoxImage.Question);
+                MessageBox.Show(String.Format(Properties.Resources.Beim_Löschen_der_Einträge_des_aktuell_gewählten_Datenpunktes_ist_folgender_Fehler_aufgetretenn0, e1.Message), Properties.Resources.FEHLER, MessageBoxButton.OK, MessageBoxImage.Error);
             }
         }
 
