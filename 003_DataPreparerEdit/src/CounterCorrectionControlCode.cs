@@ -451,9 +451,10 @@ namespace DataPreparerEdit
 
                     Get5MinEntries_From_NativeEntry((DBInterval)de.DP.Native_Interval_sec, dpe.DPV, ref DCEs);
 
-                    // With a single value, LastValidTimeStamp is set to the start of its interval
-                    // whether that is earlier or later than before.
-                    de.DP.LastValidTimeStamp = dpe.DPV.TimeStamp.AddSeconds(-de.DP.Native_Interval_sec);
+                    // As with several rows, LastValidTimeStamp only moves back to the start of its
+                    // interval.
+                    if (dpe.DPV.TimeStamp.AddSeconds(-de.DP.Native_Interval_sec) < de.DP.LastValidTimeStamp)
+                        de.DP.LastValidTimeStamp = dpe.DPV.TimeStamp.AddSeconds(-de.DP.Native_Interval_sec);
                 }
 
                 // The corrections are written to the database before the script is saved. If
