@@ -427,6 +427,8 @@ namespace Tests
                     }
                     File.WriteAllBytes(Path.Combine(Dir, "record" + (1614556800 + File_ * 60) + "-1.dat"), MS.ToArray());
                 }
+                // A file of another kind in the folder is no recording.
+                File.WriteAllText(Path.Combine(Dir, "trace.txt"), "x");
                 GR_MWS_Info.MWS_Info Info = new GR_MWS_Info.MWS_Info();
                 Info.GR_MWSSettings.Add(new GR_MWS_Info.GR_MWS { ID = 1, DataRecordings = { 10 } });
                 Info.GR_MWSSettings.Add(new GR_MWS_Info.GR_MWS { ID = 2, DataRecordings = { 20 } });
@@ -441,7 +443,7 @@ namespace Tests
                 Assert.Equal(new[] { 2.0, 5.0 }, new Messwertspeicher(GR, 2).GetRange(20, DateTime.MinValue, DateTime.MaxValue).Values.Select(e => e.Value));
 
                 Assert.Null(R.Sweep_Recordingfiles(1));
-                Assert.Equal(new[] { "record1614556920-1.dat" }, Directory.GetFiles(Dir).Select(Path.GetFileName));
+                Assert.Equal(new[] { "record1614556920-1.dat", "trace.txt" }, Directory.GetFiles(Dir).Select(Path.GetFileName).OrderBy(f => f));
             }
         }
     }

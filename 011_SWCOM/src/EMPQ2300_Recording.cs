@@ -62,7 +62,7 @@ namespace SWCOM
         private List<string> GetFilesNewer(DateTime DatumVon)
         {
 
-            List<string> Dir = Directory.GetFiles(MWSFilesDir).ToList();
+            List<string> Dir = Directory.GetFiles(MWSFilesDir, "record*.dat").ToList();
             List<string> FileList = new List<string>();
             Dir.Sort();
             // Walks from newest to oldest name. It also keeps the first file that starts at or
