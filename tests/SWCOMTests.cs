@@ -144,6 +144,8 @@ namespace Tests
         {
             using (SwcomPlant P = new SwcomPlant())
             {
+                // Channels without their device or a data point of theirs are skipped.
+                P.Write("DS/DS1/LASTREADWRITE/DS.XML", SwcomPlant.DsXml.Replace("<KA_ZU ", "<KA_ZU NAME=\"A\"/><KA_ZU GERAET=\"GR1\" NAME=\"B\"/><KA_ZU "));
                 DEVICETREE DT = P.Load(DeviceTreeSource.FRAKONET_System_DsXmlFromDsLastReadWriteDir).DeviceTree;
                 Gerät GR1 = DT.getDS(1).BKList[0].getGR(1);
                 Assert.Equal(new ushort[] { 5, 6, 8 }, GR1.DP.DPList.Keys);

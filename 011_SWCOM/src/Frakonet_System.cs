@@ -684,7 +684,7 @@ namespace SWCOM
     {
       UInt16 GID, DPID;
 
-      String IdStr = R.GetAttribute("GERAET").Replace("GR", String.Empty);
+      String IdStr = R.GetAttribute("GERAET")?.Replace("GR", String.Empty);
       if (!UInt16.TryParse(IdStr, out GID))
         return new KAReadException(string.Format(FRAKONET_System_Res.KAReadException, DS.ID));
 
@@ -693,7 +693,7 @@ namespace SWCOM
 
       Gerät G = GRs[GID];
 
-      IdStr = R.GetAttribute(Attribute).Replace("DP", String.Empty);
+      IdStr = R.GetAttribute(Attribute)?.Replace("DP", String.Empty);
       if (!UInt16.TryParse(IdStr, out DPID))
         return new KAReadException(string.Format(FRAKONET_System_Res.KAReadException, DS.ID));
 
