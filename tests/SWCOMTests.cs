@@ -233,7 +233,7 @@ namespace Tests
         [InlineData("EML48", "1", 6, 258.0, "020100000000")]
         [InlineData("SINGLE", "1", 4, 1.5, "0000C03F")]
         [InlineData("DOUBLE", "1", 8, 1.5, "000000000000F83F")]
-        [InlineData("COSINT", "0.001", 2, 0.95, "B603")]
+        [InlineData("COSINT", "0.001", 2, -0.95, "4AFC")]
         [InlineData("BOOL", "-1", 1, 0.0, "FF")]
         public void Pnet_DoubleValue_CodedAndDecodedPerDataType(string Type, string Mul, int Länge, double Value, string Hex)
         {

@@ -679,9 +679,8 @@ namespace SWCOM
                 case DataType.DOUBLE: A.wDouble(Value / DP.Mul, 0x00); break;
 
                 case DataType.COSBYTE: A.wByte(Convert.ToByte(Value / DP.Mul), 0x00); break;
-                // Unlike the read side, COSINT is written through the unsigned conversion, so
-                // negative values throw here.
-                case DataType.COSINT: A.wUInt16(Convert.ToUInt16(Value / DP.Mul), 0x00); break;
+                // Like the read side, COSINT is signed.
+                case DataType.COSINT: A.wUInt16((ushort)Convert.ToInt16(Value / DP.Mul), 0x00); break;
                 case DataType.COSSING: A.wSingle(Convert.ToSingle(Value / DP.Mul), 0x00); break;
                 case DataType.EML48: A.wBytes(FTools.Int64ToEML48(Convert.ToInt64(Value / DP.Mul)), 0x00, false); break;
 
