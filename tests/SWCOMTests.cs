@@ -656,6 +656,11 @@ namespace Tests
                 P.Write("DEVICES.TXT", "EMIS 336 = 0600\n");
                 File.WriteAllText(Path.Combine(P.Dir, "ALARMS.TXT"), T + ";9;1A2B3C4D;Text;AUS;2\r\n");
                 Assert.Equal(AuftragsStatus.ErrFTPFehlerBeimParsenDerAlarme, Read(AP));
+                // The counter is kept only with a log read, so the log is fetched again.
+                File.WriteAllText(Path.Combine(P.Dir, "ALARMS.TXT"), T + ";9;1A2B3C4D;Text;OFF;2\r\n");
+                Assert.Equal(AuftragsStatus.Erledigt, Read(AP));
+                Assert.Single(AP.AlarmStrings);
+                Assert.Equal(6, SWC.DeviceTree.getDS(1).Alarmcounter);
             }
         }
 

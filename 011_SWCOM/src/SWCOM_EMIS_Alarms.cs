@@ -220,9 +220,6 @@ namespace SWCOM
                     lock (SyncObj) { AlarmStrings = new List<string>(); } // initiate as empty for correct data-binding
                     return;
                 }
-                // The counter is stored before the log has been fetched. If a later step fails,
-                // the next run sees an equal counter and skips.
-                DS.Alarmcounter = Alarmcounter;
                 istatus = EA.Request_AlarmProtokoll(DSid, TBeginUTC, Refid, out Filename);
             }
             finally
@@ -294,6 +291,9 @@ namespace SWCOM
                 }
             }
           
+            // The counter is stored only once the log has been read, so a failed or cancelled
+            // read is tried again on the next run.
+            DS.Alarmcounter = Alarmcounter;
 
             Status = AuftragsStatus.Erledigt;
             Progress = 100.0f;
