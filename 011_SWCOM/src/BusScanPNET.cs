@@ -76,7 +76,7 @@ namespace SWCOM
                     return;
                 }
 
-                devices.Clear();
+                lock (devices) devices.Clear();
                 PNETGeraete PG = new PNETGeraete(BK);
                 PG.GerätFound += PG_GerätFound;
                 PG.NewBusAdr += PG_NewBusAdr;

@@ -466,11 +466,11 @@ namespace SWCOM
                         _s = AuftragsStatus.ErrTypNrWirdNichtUnterstützt;
                         break;
                 }
-                // This read starts at record offset 11, which overlaps the last byte of a kind-0
-                // double at offsets 4 to 11.
-                _mw.Speichernummer = BitConverter.ToDouble(_d, _i + 11);
-                _mw.Tarif = BitConverter.ToInt32(_d, _i + 19);
-                _mw.Beschreibung = GarnenoData.getBytes(_d, _i + 23, 4, false);
+                // Memory number, tariff and description follow the value at record offsets 12, 20
+                // and 24.
+                _mw.Speichernummer = BitConverter.ToDouble(_d, _i + 12);
+                _mw.Tarif = BitConverter.ToInt32(_d, _i + 20);
+                _mw.Beschreibung = GarnenoData.getBytes(_d, _i + 24, 4, false);
                 _mw.Funktion = _d[_i + 28];
                 _mw.Einheit = _d[_i + 29];
                 _mw.Code_F = _d[_i + 30];
