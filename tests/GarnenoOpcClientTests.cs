@@ -67,6 +67,11 @@ namespace Tests
                 return this;
             }
 
+            public GarnenoOpcClient OpcClient(ushort server)
+            {
+                return ((List<GarnenoOpcClient>)typeof(GarnenoOPCClientsManagment).GetField("GarnenoOpcClients", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(Manager)).Single(x => x.OpcServerId == server);
+            }
+
             public string Ini()
             {
                 return File.ReadAllText(Path.Combine(ConfigDir, "OPCCLIENT.INI"));
@@ -184,6 +189,34 @@ namespace Tests
                 Thread.Sleep(2000);
                 File.Move(b + ".off", b);
                 WaitFor(() => File.Exists(Path.Combine(c.DataDir, "DATA_SERVER_02.DA_")), 30);
+                Assert.False(c.OpcClient(2).ServerConnectionLost);
+            }
+        }
+
+        static Thread ReadingThread(GarnenoOpcClient client)
+        {
+            return (Thread)typeof(GarnenoOpcClient).GetField("opcServerThread", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(client);
+        }
+
+        [Fact]
+        public void ReadingThread_IsStartedAnew_AfterThreeReadTimeoutsOrAnException()
+        {
+            using (Client c = new Client())
+            {
+                // Server 1 reads once an hour, so no read completes meanwhile; server 2's time
+                // event has no length, and preparing its group throws.
+                c.Config.TimeEvents.Add(new TIMEEVENT_INTERVAL() { ID = 11, Interval = 3600, Start = 1044576000 });
+                c.Config.TimeEvents.Add(new TIMEEVENT_INTERVAL() { ID = 12, Interval = 0, Start = 1044576000 });
+                foreach (DATAPOINT dp in c.Config.DataPoints) dp.TimeEvent_Id = (ushort)(dp.OpcServer_Id == 1 ? 11 : 12);
+                c.Save();
+                c.Start();
+                GarnenoOpcClient a = c.OpcClient(1), b = c.OpcClient(2);
+                Thread ta = ReadingThread(a), tb = ReadingThread(b);
+                WaitFor(() => a.OPCClientBereit);
+                // The timeouts of three reads in a row, as the group's timer raises them.
+                MethodInfo timeout = typeof(GarnenoOpcClient).GetMethod("G_Read_Timeout", BindingFlags.NonPublic | BindingFlags.Instance);
+                for (int i = 0; i < 3; i++) timeout.Invoke(a, new object[] { new Group(111, null, null, null) });
+                WaitFor(() => ReadingThread(a) != ta && ReadingThread(b) != tb, 30);
             }
         }
 

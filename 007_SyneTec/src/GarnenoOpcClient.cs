@@ -219,12 +219,13 @@ namespace SyneTec
                 LogText.Write_Line(Loglevel.ShowOperationsState, string.Format("OPC-Server {0}, Thread {1} gestartet: OPC-Connect, Ergebnis: {2}", OpcServerId, ThreadNr, r), TimeMode.Ticks);
 
                 // A failed connect counts as a lost connection: the thread ends, and the timer
-                // starts it anew.
+                // starts it anew. A good connect clears the flag.
                 if (r != OPCErrors.OK)
                 {
                     serverConnectionLost = true;
                     beenden_des_OpcServerThreads_Angefordert = true;
                 }
+                else serverConnectionLost = false;
                 oPCClientBereit = true;
                 // Gives the session a second to settle before the first poll.
                 System.Threading.Thread.Sleep(1000);
@@ -268,12 +269,15 @@ namespace SyneTec
                     else
                         Thread.Sleep(200);
 
-                    if (beenden_des_OpcServerThreads_Angefordert)
+                    // Three read timeouts in a row end the thread too, so the timer starts it anew.
+                    if (beenden_des_OpcServerThreads_Angefordert || Count_NoReadEventDetected == 0)
                         break;
                 } while (!disposed);
             }
             catch (Exception EX)
             {
+                // An exception counts as a lost connection, so the timer starts the thread anew.
+                serverConnectionLost = true;
                 LogText.Write_Line(Loglevel.OnlyWarnings, String.Format("OPC-Server {0}, Thread {1}: Exception aufgetreten!: {2}", OpcServerId, ThreadNr, EX), TimeMode.Ticks);
             }
             finally
