@@ -190,6 +190,10 @@ namespace Tests
                 File.Move(b + ".off", b);
                 WaitFor(() => File.Exists(Path.Combine(c.DataDir, "DATA_SERVER_02.DA_")), 30);
                 Assert.False(c.OpcClient(2).ServerConnectionLost);
+                // A server that is not in the configuration: its session ends without one.
+                Softing_OPC_DaSession s = new Softing_OPC_DaSession(9, c.Config);
+                Assert.Equal(OPCErrors.errServerIdNotFound, s.Init_and_Connect());
+                Assert.Equal(OPCErrors.OK, s.DeInit());
             }
         }
 

@@ -34,6 +34,11 @@ namespace SyneTec
         /// process.
         /// </summary>
         public static object SyncStatic = new object();
+        /// <summary>
+        /// Sessions of the process created and not yet de-initialised; they share the one toolkit
+        /// application, which the last of them terminates.
+        /// </summary>
+        static int activeSessions = 0;
 
         public Softing_OPC_DaSession(ushort OpcServerId, OPCCLIENT_SETTINGS Config)
         {
@@ -54,6 +59,7 @@ namespace SyneTec
             if (opcs == null) return OPCErrors.errServerIdNotFound;
 
             daSession = new DaSession(opcs.URL);
+            lock (SyncStatic) activeSessions++;
             if (!daSession.Valid) return OPCErrors.errDataSessionNotValid;
 
             exOp = new ExecutionOptions();
@@ -90,22 +96,26 @@ namespace SyneTec
         {
             lock (SyncStatic)
             {
+                // No session was created when the server is not in the configuration.
+                if (daSession == null) return OPCErrors.OK;
                 if (daSession.CurrentState != EnumObjectState.UNCONNECTED)
                 {
-                    // Waits with no timeout; if the state never becomes UNCONNECTED this loop and
-                    // the lock never end.
+                    // Waits at most 10 s for the state UNCONNECTED, as the connect does; the
+                    // session is removed either way.
                     daSession.Disconnect(new ExecutionOptions());
+                    Stopwatch sw = Stopwatch.StartNew();
                     do
                     {
                         Thread.Sleep(200);
                     }
-                    while (daSession.CurrentState != EnumObjectState.UNCONNECTED);
+                    while (daSession.CurrentState != EnumObjectState.UNCONNECTED && sw.ElapsedMilliseconds <= 10000);
                 }
                 int sc = opcApplication.RemoveDaSession(daSession);
                 daSession.ReadCompleted -= daSession_ReadCompleted;
                 daSession.StateChangeCompleted -= daSession_StateChangeCompleted;
-                // Terminate runs only if removing the session succeeded.
-                if (ResultCode.SUCCEEDED(sc)) sc = opcApplication.Terminate();
+                // The last session of the process terminates the shared application, and only if
+                // removing the session succeeded.
+                if (--activeSessions == 0 && ResultCode.SUCCEEDED(sc)) sc = opcApplication.Terminate();
 
                 if (ResultCode.SUCCEEDED(sc))
                 {
