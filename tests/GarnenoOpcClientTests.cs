@@ -134,6 +134,23 @@ namespace Tests
         }
 
         [Fact]
+        public void Export_WithoutDatenLoader_KeepsTheDataForTheNextExport()
+        {
+            using (Client c = new Client())
+            {
+                string loader = Path.Combine(c.LoaderDir, "DatenLoader.exe");
+                File.Move(loader, loader + ".off");
+                c.Start();
+                string dat = Path.Combine(c.DataDir, "DATA_SERVER_01.DAT"), csv = Path.Combine(c.DataDir, "OPC_Export.csv");
+                WaitFor(() => File.Exists(dat) && File.Exists(csv));
+                Thread.Sleep(4000);
+                Assert.True(File.Exists(dat) && File.Exists(csv));
+                File.Move(loader + ".off", loader);
+                WaitFor(() => File.Exists(Path.Combine(c.LoaderDir, "ARCHIV_Kessel_DS03.CSV")) && !File.Exists(dat));
+            }
+        }
+
+        [Fact]
         public void Job3_SetupRequest_WritesSetupCsvWithDummyRows()
         {
             using (Client c = new Client().Start())

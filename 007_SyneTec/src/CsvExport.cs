@@ -456,9 +456,9 @@ namespace SyneTec
 			}
 			catch (Exception e)
 			{
-				// Exceptions are only logged, and the rc gathered so far is returned, so a failed
-				// start can still look like OK to the caller.
+				// A loader that could not run has imported nothing: the caller keeps the files.
 				LogText.Write_Line(Loglevel.Errors, String.Format("Fehler beim Start des Datenloaders für den CSV-Export nach TELTATEC!\n{0}", swtools.GetCompleteExceptionMessage(e)));
+				rc = OPCErrors.errDatenloaderExportFailed;
 			}
 
 			return rc;
