@@ -249,6 +249,8 @@ namespace Tests
                 OPCCLIENTSETTINGS_MEMBER.OpcClientSettings = c.Config;
                 ServerHistoryData shd = new ServerHistoryData(1, c.Config, c.DataDir + "/", new OpcClientController());
                 Assert.Equal(OPCErrors.OK, shd.Write_Entry(109, "K.Temp", new ValueQT(21.5, EnumQuality.GOOD, new DateTime(2026, 12, 14, 8, 0, 0))));
+                // A boolean value is no reading to export, and no bad row.
+                Assert.Equal(OPCErrors.OK, shd.Write_Entry(109, "K.Druck", new ValueQT(true, EnumQuality.GOOD, DateTime.UtcNow)));
                 Assert.Equal(OPCErrors.errDatapointNotFound, shd.Write_Entry(109, "K.Unbekannt", new ValueQT(1.0, EnumQuality.GOOD, DateTime.UtcNow)));
                 Assert.Null(shd.RenameDataFile());
                 List<ServerHistoryEntry> entries;
@@ -282,6 +284,13 @@ namespace Tests
                 Assert.Equal(new[] { "[DEVICE]", "[CHANNEL]", "[TYPE]", "[DATA]" }, lines.Where(l => l.StartsWith("[")));
                 Assert.Equal("10300; 01025; 003; P.Flow", lines[lines.ToList().IndexOf("[TYPE]") - 2]);
                 Assert.Equal("10300; 00770; 001; 00;;;; 14.12.2026; 07:20:00;                   21,5; °C", lines.Last());
+                // Fewer than 10 % bad rows are left out; more fail the file, which the export then keeps.
+                string dat = Path.Combine(c.DataDir, "DATA_SERVER_01.DAT");
+                File.AppendAllLines(dat, Enumerable.Repeat("0001; 1481700000; 14.12.2026 08:00:00; 21,5; 00192", 9).Concat(new[] { "0001; x; 14.12.2026 08:00:00; 1; 00192" }));
+                Assert.Equal(OPCErrors.OK, new CsvFile(csv, c.Config, c.DataDir + "/", new OpcClientController()).Write_CSV(out good, false));
+                Assert.Equal(10u, good);
+                File.AppendAllLines(dat, new[] { "0002; x; 14.12.2026 08:00:00; 1; 00192" });
+                Assert.Equal(OPCErrors.errReadFromServerHistoryFileFailed, new CsvFile(csv, c.Config, c.DataDir + "/", new OpcClientController()).Write_CSV(out good, false));
                 OPCCLIENTSETTINGS_MEMBER.OpcClientSettings = null;
             }
         }

@@ -172,6 +172,9 @@ namespace SyneTec
 				ServerHistoryData ohDat = new ServerHistoryData(server.ID, config, dataDir, oCC);
 				List<ServerHistoryEntry> Entries;
 				OPCErrors ec = ohDat.ReadAllEntries(out Entries);
+				// Fewer than 10 % bad rows are ignored: the rows read are written.
+				if (ec == OPCErrors.errReadFromServerHistoryFilePartialyFailed)
+					ec = OPCErrors.OK;
 
 				// Keeps the first error across all servers, while the remaining servers are still
 				// written.
@@ -185,10 +188,9 @@ namespace SyneTec
 						ConfigFile.DATAPOINT dp = ConfigFile.DATAPOINT.Find(e.DP_Id);
 						if (dp == null)
 						{
+							// The rows of a data point taken out of the configuration can never be
+							// imported: they are skipped, and do not keep the files for a later export.
 							LogText.Write_Line(Loglevel.Errors, String.Format("beim Erstellen der CSV-Datei wurde der Datenpunkt {0} in der Konfiguration nicht gefunden!", e.DP_Id), TimeMode.Local);
-
-							if (result == OPCErrors.OK)
-								result = OPCErrors.errCreateCSVDatapointNotFound;
 						}
 						else
 						{
@@ -228,8 +230,8 @@ namespace SyneTec
                 {
 
                     OPCErrors rc = Write_DEVICE();
-                    // The return values of the later sections are ignored, so only a failure in
-                    // DEVICE changes rc.
+                    // CHANNEL and TYPE fail only when DEVICE does; a server whose data could not
+                    // be read fails the file, so the caller keeps the data files.
                     if (rc == OPCErrors.OK)
 						Write_CHANNEL();
 
@@ -237,7 +239,7 @@ namespace SyneTec
 						Write_TYPE();
 
 					if (rc == OPCErrors.OK)
-						Write_DATA(out AnzahlGood, MakeDummyEntryForEachDatapoint);
+						rc = Write_DATA(out AnzahlGood, MakeDummyEntryForEachDatapoint);
 
 					if (rc != OPCErrors.OK)
 						LogText.Write_Line(Loglevel.Errors, String.Format("Erstellen der CSV-Datei fehlgeschlagen! ({0})", rc), TimeMode.Local);

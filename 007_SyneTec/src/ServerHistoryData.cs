@@ -95,9 +95,9 @@ namespace SyneTec
                     groupId_Old = GroupId;
                     dp.LastTimeRead = DateTime.UtcNow;
                     string ValueAsString = string.Empty;
-                    // A null value writes an empty field; ReadAllEntries later skips such rows
-                    // without counting an error.
-                    if (value.Data != null) ValueAsString = value.Data.ToString();
+                    // A null or boolean value writes an empty field; ReadAllEntries later skips
+                    // such rows without counting an error.
+                    if (value.Data != null && !(value.Data is bool)) ValueAsString = value.Data.ToString();
 
                     string filename;
                     if (oCC.BuildCsvFileForSetup > 0)
@@ -165,6 +165,8 @@ namespace SyneTec
                 // Only a mode of exactly 1 reads the fast file; the writer uses it for any value
                 // above 0.
                 if (oCC.BuildCsvFileForSetup == 1) filename = filename_ForFastData; else filename = filename_ForCsvExport;
+                // A server that delivered no readings has no file: nothing to read, no error.
+                if (!File.Exists(filename)) return OPCErrors.OK;
                 using (StreamReader sr = File.OpenText(filename))
                 {
                     while (!sr.EndOfStream)
