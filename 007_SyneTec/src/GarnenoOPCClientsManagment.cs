@@ -38,6 +38,11 @@ namespace SyneTec
 
         Timer WatchdogTimer;
         private readonly object SyncConfigChanged = new object();
+        /// <summary>
+        /// Taken around each switch of FSW_IniFile, so a state saved on one thread is not restored
+        /// over a switch made meanwhile on another.
+        /// </summary>
+        private readonly object SyncIniWatcher = new object();
 
         public GarnenoOPCClientsManagment()
         {
@@ -66,26 +71,30 @@ namespace SyneTec
         public bool WriteOldestValueReadTimeStamp(DateTime TimeStampOldestValueRead, DateTime TimeStampLastCsvExport,
         int MaxIntervalValueRead, int IntervalCsvImport)
         {
-            bool enabled_saved = FSW_IniFile.EnableRaisingEvents;
-            FSW_IniFile.EnableRaisingEvents = false;
+            lock (SyncIniWatcher)
+            {
+                bool enabled_saved = FSW_IniFile.EnableRaisingEvents;
+                FSW_IniFile.EnableRaisingEvents = false;
 
-            bool fileWritten = oCC.WriteOldestValueReadTimeStamp(TimeStampOldestValueRead, TimeStampLastCsvExport,
-                                                             MaxIntervalValueRead, IntervalCsvImport);
+                bool fileWritten = oCC.WriteOldestValueReadTimeStamp(TimeStampOldestValueRead, TimeStampLastCsvExport,
+                                                                 MaxIntervalValueRead, IntervalCsvImport);
 
-            FSW_IniFile.EnableRaisingEvents = enabled_saved;
-            return fileWritten;
+                FSW_IniFile.EnableRaisingEvents = enabled_saved;
+                return fileWritten;
+            }
         }
 
         private void Watchdog(Object StateInfo)
         {
-            // Pauses the timer so a slow pass cannot overlap the next tick; the early return below
-            // leaves it paused.
-            WatchdogTimer.Change(-1, -1);
+            // Until Start has created csvExport the tick does nothing, and the timer runs on.
             if (csvExport == null) return;
+            // Pauses the timer so a slow pass cannot overlap the next tick.
+            WatchdogTimer.Change(-1, -1);
             try
             {
                 DateTime DT = DateTime.UtcNow;
-                foreach (GarnenoOpcClient foc in GarnenoOpcClients)
+                // A copy: a restart on the config watcher's thread clears and refills the list.
+                foreach (GarnenoOpcClient foc in GarnenoOpcClients.ToArray())
                 {
                     // DT ends as the oldest DateOfOldestValue of all clients, or the current UTC
                     // time if the list is empty or none is older.
@@ -182,16 +191,19 @@ namespace SyneTec
         /// </summary>
         private Exception UpdateIni(string Info)
         {
-            bool enabled_saved = false;
-            if (FSW_IniFile != null)
+            lock (SyncIniWatcher)
             {
-                enabled_saved = FSW_IniFile.EnableRaisingEvents;
-                FSW_IniFile.EnableRaisingEvents = false;
-            }
-            Exception ex = oCC.Update(Info);
-            if (FSW_IniFile != null) FSW_IniFile.EnableRaisingEvents = enabled_saved;
+                bool enabled_saved = false;
+                if (FSW_IniFile != null)
+                {
+                    enabled_saved = FSW_IniFile.EnableRaisingEvents;
+                    FSW_IniFile.EnableRaisingEvents = false;
+                }
+                Exception ex = oCC.Update(Info);
+                if (FSW_IniFile != null) FSW_IniFile.EnableRaisingEvents = enabled_saved;
 
-            return ex;
+                return ex;
+            }
         }
         /// <summary>
         /// Each call creates new watchers, reloads the configuration and replaces the client list
@@ -230,9 +242,10 @@ namespace SyneTec
             {
                 GarnenoOpcClient foc = new GarnenoOpcClient(opc.ID, config, DataDir, oCC);
                 // Clients whose thread fails to start are left out of the list, but startup
-                // continues; sc keeps only the result of the last server.
-                sc = foc.Start_OpcServerThread();
-                if (sc == OPCErrors.OK) GarnenoOpcClients.Add(foc);
+                // continues; sc keeps the failure.
+                OPCErrors scClient = foc.Start_OpcServerThread();
+                if (scClient == OPCErrors.OK) GarnenoOpcClients.Add(foc);
+                else sc = scClient;
             }
             // The export receives only the clients that started.
             csvExport = new CsvExport(config, DataDir, GarnenoOpcClients, oCC);
@@ -245,10 +258,10 @@ namespace SyneTec
 
             // Startup values: the current time for both timestamps and 9999 for both intervals.
             WriteOldestValueReadTimeStamp(DateTime.UtcNow, DateTime.UtcNow, 9999, 9999);
-            FSW_IniFile.EnableRaisingEvents = true;
+            lock (SyncIniWatcher) FSW_IniFile.EnableRaisingEvents = true;
             UpdateIni(GetInfoString());
 
-            // A client error from the last server takes precedence over the export thread result.
+            // A client error takes precedence over the export thread result.
             if (sc != OPCErrors.OK) return sc;
             else return sc1;
         }
@@ -287,7 +300,7 @@ namespace SyneTec
         /// </summary>
         private void FSW_IniFile_ChangedOrCreated(object sender, FileSystemEventArgs e)
         {
-            FSW_IniFile.EnableRaisingEvents = false;
+            lock (SyncIniWatcher) FSW_IniFile.EnableRaisingEvents = false;
 
             try
             {
@@ -329,15 +342,16 @@ namespace SyneTec
                 LogText.Write_Line(Loglevel.Error, ex.GetCompleteExceptionMessage());
                 CloseRequested = true;
             }
-            FSW_IniFile.EnableRaisingEvents = true;
+            lock (SyncIniWatcher) FSW_IniFile.EnableRaisingEvents = true;
         }
         /// <summary>
         /// Needs a prior successful Start; FSW_IniFile, FSW_OPCConfig and csvExport are
-        /// dereferenced without null checks. Watchers are unhooked but not disposed.
+        /// dereferenced without null checks. Watchers are unhooked and switched off, not disposed.
         /// </summary>
         public OPCErrors Stop()
         {
-            FSW_IniFile.EnableRaisingEvents = false;
+            lock (SyncIniWatcher) FSW_IniFile.EnableRaisingEvents = false;
+            FSW_OPCConfig.EnableRaisingEvents = false;
             // Removing a newly built delegate works because delegate equality compares target and
             // method.
             FSW_OPCConfig.Changed -= new FileSystemEventHandler(FSW_Changed);
