@@ -17,10 +17,10 @@ namespace SyneTec
 	class CsvExport : IDisposable
 	{
 		/// <summary>
-		/// Guards LastDateCsvExport and Dispose; the worker flags are read and written without this
-		/// lock.
+		/// Guards LastDateCsvExport; the worker flags are read and written without this lock.
 		/// </summary>
 		public object Sync = new object();
+		private object SyncDispose = new object();
 		private bool disposed = false;
 
 		public static string CsvFilename = "OPC_Export.csv";
@@ -95,6 +95,8 @@ namespace SyneTec
 				// The interval is in seconds and TimeSpan counts 100 ns ticks, so 3600 s becomes
 				// 3600 * 10000000 = 36000000000 ticks.
 				nextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(swtools.Time1980ToTime(csvExportIntervall.Start), new TimeSpan((long)csvExportIntervall.Interval * 10000000));
+				// Cleared before the thread runs, so a Stop right after this start is not lost.
+				beenden_des_CsvExportThreads_Angefordert = false;
 				csvExportThread.Start();
 			}
 			catch (Exception ex)
@@ -155,8 +157,6 @@ namespace SyneTec
 
 		private void DoCsvExport()
 		{
-			beenden_des_CsvExportThreads_Angefordert = false;
-
 			try
 			{
 				csvExportThreadBereit = true;
@@ -171,6 +171,7 @@ namespace SyneTec
 						// The next boundary is computed before the work, so a long or failed run
 						// does not shift the schedule.
 						SetNextIntervallStart();
+						bool fuerSetup = oCC.BuildCsvFileForSetup == MireTo.BuildCsvFileForSetup_Common.IsBuilding;
 
 						LogText.Write_Line(Loglevel.Info, String.Empty);
 
@@ -250,8 +251,9 @@ namespace SyneTec
 							LogText.Write_Line(Loglevel.Errors, String.Format("FEHLER! Der CSV-Export nach TELTATEC ist fehlgeschlagen! ({0})", rc), TimeMode.Local | TimeMode.TimeStamp);
 
 						// Resetting to Done ends the setup request; without it the loop would
-						// rebuild the setup file on every pass.
-						if (oCC.BuildCsvFileForSetup == MireTo.BuildCsvFileForSetup_Common.IsBuilding)
+						// rebuild the setup file on every pass. A request that came during a normal
+						// export stays for the next pass.
+						if (fuerSetup && oCC.BuildCsvFileForSetup == MireTo.BuildCsvFileForSetup_Common.IsBuilding)
 						{
 							oCC.BuildCsvFileForSetup = MireTo.BuildCsvFileForSetup_Common.Done;
                             LogText.Write_Line(Loglevel.AllRequests, "DoCsvExport: oCC.BuildCsvFileForSetup auf 0 gesetzt!");
@@ -386,6 +388,7 @@ namespace SyneTec
 						Process process = Process.Start(pathDatLdr, args);
 						LogText.Write_Line(Loglevel.AllRequests, String.Format("Datenloader gestartet!\n{0} {1}", pathDatLdr, args), TimeMode.Local | TimeMode.TimeStamp);
 
+						using (process)
 						if (process.WaitForExit(2 * 60 * 1000))    // 2 Minuten Timeout
 						{
 							LogText.Write_Line(Loglevel.AllRequests, "Datenloader hat sich ordnungsgemäß beendet!", TimeMode.Local | TimeMode.TimeStamp);
@@ -559,10 +562,11 @@ namespace SyneTec
 
 		public void Dispose()
 		{
-			lock (Sync)
+			// Its own lock, so the worker can still set LastDateCsvExport while Stop waits for it.
+			lock (SyncDispose)
 			{
-				// The thread is stopped before disposed is set, and Sync is held, so the loop
-				// condition does not see disposed until Stop returns.
+				// The thread is stopped before disposed is set, so the loop condition does not see
+				// disposed until Stop returns.
 				if (!disposed)
 				{
 					Stop_CsvExportThread();

@@ -18,12 +18,13 @@ namespace SyneTec
     {
         private static int ThreadNr = 0;
         /// <summary>
-        /// Shared by all instances. It serialises group reads, completion handling, data file
-        /// renaming and Dispose across every server.
+        /// Shared by all instances. It serialises group reads, completion handling and data file
+        /// renaming across every server.
         /// </summary>
         public static object SyncStatic = new object();
 
         private object Sync = new object();
+        private object SyncDispose = new object();
         private bool disposed = false;
 
         public ushort OpcServerId;
@@ -139,6 +140,8 @@ namespace SyneTec
                 opcServerThread.SetApartmentState(ApartmentState.STA);
                 opcServerThread.IsBackground = true;
                 opcServerThread.Priority = ThreadPriority.Lowest;
+                // Cleared before the thread runs, so a Stop right after this start is not lost.
+                beenden_des_OpcServerThreads_Angefordert = false;
                 opcServerThread.Start();
                 // One Elapsed handler, however often the timer restarts the thread; Stop removes it.
                 ThreadControlTimer.Elapsed -= new ElapsedEventHandler(ThreadControlTimer_Elapsed);
@@ -201,9 +204,8 @@ namespace SyneTec
         private void DoOpcServerReading()
         {
             Softing_OPC_DaSession Session = null;
-            beenden_des_OpcServerThreads_Angefordert = false;
-            // The flag and the timeout budget are reset first, so a restart after three timeouts
-            // does not trip again at once.
+            // The timeout budget is reset first, so a restart after three timeouts does not trip
+            // again at once.
             Reset_Count_noReadEventDetected();
             try
             {
@@ -392,13 +394,14 @@ namespace SyneTec
 
         public void Dispose()
         {
-            // This holds SyncStatic while waiting up to 10 s for the thread to stop, so other
-            // instances' reads and completions block meanwhile. Repeated calls do nothing.
-            lock (SyncStatic)
+            // Waits up to 10 s for the thread to stop; its own lock leaves the reads and completions
+            // of all servers free meanwhile. Repeated calls do nothing.
+            lock (SyncDispose)
             {
                 if (!disposed)
                 {
                     Stop_OpcServerThread();
+                    ThreadControlTimer.Dispose();
                     disposed = true;
                     System.GC.SuppressFinalize(this);
                 }

@@ -214,7 +214,7 @@ namespace SyneTec
                         eintrag = swtools.MoveEintrag(ref lg, ";");
                         if (!int.TryParse(eintrag, out iQuality))
                         {
-                            LogText.Write_Line(Loglevel.Error, string.Format("Fehler beim Lesen der Quality von {0}!\n===>{1}!", filename_ForCsvExport, zeile));
+                            LogText.Write_Line(Loglevel.Error, string.Format("Fehler beim Lesen der Quality von {0}!\n===>{1}!", filename, zeile));
                             ErrorCount++;
                             continue;
                         }

@@ -123,7 +123,7 @@ namespace SyneTec
                             if (!ushort.TryParse(sID, out ID))
                                 return new SystemXmlReadException("Die Projekt-ID konne nicht gelesen werden!");
                             sID = nreader.GetAttribute("Name");
-                            if (sID == string.Empty)
+                            if (string.IsNullOrEmpty(sID))
                                 return new SystemXmlReadException("Der Projektname konnte nicht gelesen werden!");
                             P = new Projekt(ID, sID);
                             Projects.Add(P);
