@@ -40,7 +40,7 @@ namespace SyneTec
         private readonly object SyncConfigChanged = new object();
         /// <summary>
         /// Taken around each switch of FSW_IniFile, so a state saved on one thread is not restored
-        /// over a switch made meanwhile on another.
+        /// over a switch made meanwhile on another, and around the INI handler.
         /// </summary>
         private readonly object SyncIniWatcher = new object();
 
@@ -300,49 +300,54 @@ namespace SyneTec
         /// </summary>
         private void FSW_IniFile_ChangedOrCreated(object sender, FileSystemEventArgs e)
         {
-            lock (SyncIniWatcher) FSW_IniFile.EnableRaisingEvents = false;
-
-            try
+            // The events of one write can come at once on two threads: one handler at a time, so
+            // the second one's Update cannot reset the close request the first has just read.
+            lock (SyncIniWatcher)
             {
-                // Captures the mode before UpdateIni; together with the check after it, this
-                // detects a switch from aggregation (0) to setup (>0).
-                bool buildCsvFileForSetup1 = oCC.BuildCsvFileForSetup == 0;
+                FSW_IniFile.EnableRaisingEvents = false;
 
-                UpdateIni(GetInfoString());
-
-                // Wenn eine neue Setup-CSV-Datei erstellt werden soll, 
-                // ist es sinnvoll, alle Datendateien zu löschen!
-                if (buildCsvFileForSetup1 && oCC.BuildCsvFileForSetup > 0)
+                try
                 {
-                    LogText.Write_Line(Loglevel.OpcClient, "OCC-FSW_IniFile_ChangedOrCreated 1:  BuildCsvFileForSetup = " + oCC.BuildCsvFileForSetup);
-                    string DataDir = Path.Combine(configFilePath, "DATA\\");
-                    try
+                    // Captures the mode before UpdateIni; together with the check after it, this
+                    // detects a switch from aggregation (0) to setup (>0).
+                    bool buildCsvFileForSetup1 = oCC.BuildCsvFileForSetup == 0;
+
+                    UpdateIni(GetInfoString());
+
+                    // Wenn eine neue Setup-CSV-Datei erstellt werden soll, 
+                    // ist es sinnvoll, alle Datendateien zu löschen!
+                    if (buildCsvFileForSetup1 && oCC.BuildCsvFileForSetup > 0)
                     {
-                        // GetFiles already returns full paths; Path.Combine with an absolute
-                        // second part returns that part unchanged.
-                        string[] datafiles = Directory.GetFiles(DataDir, "*" + ServerHistoryData.DataFilenameExtForFastData);
-                        foreach (var file in datafiles)
-                            File.Delete(Path.Combine(DataDir, file));
+                        LogText.Write_Line(Loglevel.OpcClient, "OCC-FSW_IniFile_ChangedOrCreated 1:  BuildCsvFileForSetup = " + oCC.BuildCsvFileForSetup);
+                        string DataDir = Path.Combine(configFilePath, "DATA\\");
+                        try
+                        {
+                            // GetFiles already returns full paths; Path.Combine with an absolute
+                            // second part returns that part unchanged.
+                            string[] datafiles = Directory.GetFiles(DataDir, "*" + ServerHistoryData.DataFilenameExtForFastData);
+                            foreach (var file in datafiles)
+                                File.Delete(Path.Combine(DataDir, file));
+                        }
+                        catch (Exception ex)
+                        {
+                            LogText.Write_Line(Loglevel.Error, string.Format("Alte Datendateien konnten nicht gelöscht werden!\n{0}",
+                                                           ex.GetCompleteExceptionMessage()));
+                        }
                     }
-                    catch (Exception ex)
+                    LogText.Write_Line(Loglevel.OpcClient, "OCC-FSW_IniFile_ChangedOrCreated 2:  BuildCsvFileForSetup = " + oCC.BuildCsvFileForSetup);
+                    if (oCC.CloseRequested)
                     {
-                        LogText.Write_Line(Loglevel.Error, string.Format("Alte Datendateien konnten nicht gelöscht werden!\n{0}",
-                                                       ex.GetCompleteExceptionMessage()));
+                        CloseRequested = true;
+                        LogText.Write_Line(Loglevel.OpcClient, "OCC-FSW_IniFile_ChangedOrCreated 3:  CloseRequested = TRUE");
                     }
                 }
-                LogText.Write_Line(Loglevel.OpcClient, "OCC-FSW_IniFile_ChangedOrCreated 2:  BuildCsvFileForSetup = " + oCC.BuildCsvFileForSetup);
-                if (oCC.CloseRequested)
+                catch (Exception ex)
                 {
+                    LogText.Write_Line(Loglevel.Error, ex.GetCompleteExceptionMessage());
                     CloseRequested = true;
-                    LogText.Write_Line(Loglevel.OpcClient, "OCC-FSW_IniFile_ChangedOrCreated 3:  CloseRequested = TRUE");
                 }
+                FSW_IniFile.EnableRaisingEvents = true;
             }
-            catch (Exception ex)
-            {
-                LogText.Write_Line(Loglevel.Error, ex.GetCompleteExceptionMessage());
-                CloseRequested = true;
-            }
-            lock (SyncIniWatcher) FSW_IniFile.EnableRaisingEvents = true;
         }
         /// <summary>
         /// Needs a prior successful Start; FSW_IniFile, FSW_OPCConfig and csvExport are
