@@ -237,6 +237,10 @@ namespace Tests
                 // The timeouts of three reads in a row, as the group's timer raises them.
                 MethodInfo timeout = typeof(GarnenoOpcClient).GetMethod("G_Read_Timeout", BindingFlags.NonPublic | BindingFlags.Instance);
                 for (int i = 0; i < 3; i++) timeout.Invoke(a, new object[] { new Group(111, null, null, null) });
+                // The last read's reply comes late, once the thread has left its loop.
+                WaitFor(() => !a.OPCClientBereit);
+                typeof(GarnenoOpcClient).GetMethod("OPC_ReadCompleted", BindingFlags.NonPublic | BindingFlags.Instance)
+                    .Invoke(a, new object[] { null, 111u, new string[0], new string[0], new ValueQT[0], new int[0], 0 });
                 WaitFor(() => ReadingThread(a) != ta && ReadingThread(b) != tb, 30);
             }
         }

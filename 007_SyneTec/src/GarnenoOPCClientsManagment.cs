@@ -365,8 +365,9 @@ namespace SyneTec
 
             FOpcTools.Write_Info("");
             OPCErrors sc = OPCErrors.OK;
+            // The clients are dropped below: Dispose stops each thread and releases its timer.
             foreach (GarnenoOpcClient foc in GarnenoOpcClients)
-                foc.Stop_OpcServerThread();
+                foc.Dispose();
             GarnenoOpcClients.Clear();
             sc = csvExport.Stop_CsvExportThread();
             IsRunning = false;

@@ -271,8 +271,10 @@ namespace SyneTec
                     else
                         Thread.Sleep(200);
 
-                    // Three read timeouts in a row end the thread too, so the timer starts it anew.
-                    if (beenden_des_OpcServerThreads_Angefordert || Count_NoReadEventDetected == 0)
+                    // Three read timeouts in a row end the thread too, marked as a lost connection so
+                    // the timer starts it anew even when a late reply restores the count meanwhile.
+                    if (Count_NoReadEventDetected == 0) serverConnectionLost = true;
+                    if (beenden_des_OpcServerThreads_Angefordert || serverConnectionLost)
                         break;
                 } while (!disposed);
             }
