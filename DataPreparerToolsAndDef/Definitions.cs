@@ -16,7 +16,7 @@ namespace DataPreparerToolsAndDef
 
     /// <summary>
     /// Where raw readings were read from: ROGPASarchive is the raw database itself; Messwertspeicher
-    /// the measured-value files that the communication (011_SWCOM) keeps per device.
+    /// the measured-value files that the communication (SWCOM) keeps per device.
     /// </summary>
     public enum RawDataSource { ROGPASarchive, Messwertspeicher }
 

@@ -3,7 +3,7 @@ using System;
 namespace FRAKONET_Tools
 {
     /// <summary>
-    /// Members of FTools that the communication library (011_SWCOM) calls: the OPC-system folder
+    /// Members of FTools that the communication library (SWCOM) calls: the OPC-system folder
     /// and what follows from the type number of a collector, a coupler or a device.
     /// </summary>
     public static partial class FTools

@@ -17,7 +17,7 @@ namespace HDBreader
     /// <summary>
     /// The raw readings of the devices, per data point (SysId) in HDBData, sorted by time.
     /// LoadRawData takes a device's readings from the raw database where it holds any, else from
-    /// the measured-value files of the communication (011_SWCOM):
+    /// the measured-value files of the communication (SWCOM):
     /// &lt;ConfigProgDataPath&gt;MWS\DS&lt;ds&gt;_GR&lt;gr&gt;\MWS_*.DAT, records of 19 bytes: point id (2),
     /// time (DateTime.ToBinary, 8), value (8), status (1).
     /// </summary>

@@ -13,7 +13,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// The rules of the editing screens of 003_DataPreparerEdit that live outside the WPF controls,
+    /// The rules of the editing screens of DataPreparerEdit that live outside the WPF controls,
     /// which Mono cannot run: the manual input's readings, the counter correction's rows and the
     /// screens' texts.
     /// </summary>

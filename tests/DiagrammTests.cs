@@ -7,7 +7,7 @@ using Xunit;
 namespace Tests
 {
     /// <summary>
-    /// What of 004_Diagramm runs without WPF, which Mono lacks: the µs times of the X axis and the
+    /// What of Diagramm runs without WPF, which Mono lacks: the µs times of the X axis and the
     /// resources that the control reads when it is built and its menus are made.
     /// </summary>
     public class DiagrammTests

@@ -1,5 +1,5 @@
 // Example: the DataPreparer editor's window. Its panel shows a start screen with one button for each
-// editing screen of 003_DataPreparerEdit; a screen swaps itself into the panel and puts the start
+// editing screen of DataPreparerEdit; a screen swaps itself into the panel and puts the start
 // screen back when it closes. The data layer works on the databases of the DataPreparer's
 // configuration (DATAPREPARER.XML, else the defaults). It builds here; WPF runs on Windows only.
 using System;

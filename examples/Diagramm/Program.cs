@@ -1,4 +1,4 @@
-// Example: a window with the chart control of 004_Diagramm and two curves on two Y axes. The
+// Example: a window with the chart control of Diagramm and two curves on two Y axes. The
 // control asks for the data of each range it shows (start, zoom, shift buttons, "Heute").
 // It builds here; WPF runs on Windows only.
 using System;
