@@ -1521,9 +1521,9 @@ namespace Diagramm
 
         #region CursorWerte
         /// <summary>
-        /// Rebuilds the cursor window rows. With ShowDelta the value column holds the difference to
+        /// Rebuilds the cursor window rows. With ShowDelta the delta column holds the difference to
         /// the point of the same curve captured on mouse down; a curve that had none there keeps
-        /// its absolute value. Shown absolute values include the curve offset; in the delta the
+        /// it empty. Shown absolute values include the curve offset; in the delta the
         /// offset cancels.
         /// </summary>
         public void ShowCursorValues(List<CurvePoint> CPs, bool ShowDelta)
@@ -1537,9 +1537,9 @@ namespace Diagramm
                 // State curves show no unit and StateProz shows percent, whatever the axis unit.
                 if (CP.Curve.Style == CurveStyle.StateFirstPoint || CP.Curve.Style == CurveStyle.StateLastPoint) Unit = string.Empty;
                 else if (CP.Curve.Style == CurveStyle.StateProz) Unit = "%";
-                string Zeit, Wert, Offset;
-                string TimeOffset = string.Empty;
-                CursorValue.GetCursorAnzeige(CP.Curve, SWTOOLS.swtools.Time1980µsToTime((long)CP.UX), Unit, CP.UY + CP.Curve.Offset, out Zeit, out Wert, out Offset);
+                string WertName, Zeit, Wert;
+                string DeltaWert = string.Empty;
+                CursorValue.GetCursorAnzeige(CP.Curve, SWTOOLS.swtools.Time1980µsToTime((long)CP.UX), Unit, CP.UY + CP.Curve.Offset, out WertName, out Zeit, out Wert);
 
                 if (ShowDelta)
                 {
@@ -1550,18 +1550,18 @@ namespace Diagramm
                         if (CP.Curve.Style != CurveStyle.StateFirstPoint && CP.Curve.Style != CurveStyle.StateLastPoint && CP.Curve.Style != CurveStyle.StateProz)
                         {
                             double Delta = CP.UY - DeltaCP.UY;
-                            // Zeit and Wert are overwritten with the delta display. The offset
-                            // string of this call goes to TimeOffset, while Offset keeps the one
+                            // WertName and Zeit are overwritten with the delta display. The value
+                            // string of this call goes to DeltaWert, while Wert keeps the one
                             // from the absolute call.
                             CursorValue.GetCursorAnzeige(CP.Curve, SWTOOLS.swtools.Time1980µsToTime((long)CP.UX), Unit,
-                                Delta, out Zeit, out Wert, out TimeOffset);
+                                Delta, out WertName, out Zeit, out DeltaWert);
                         }
                     }
                 }
 
                 // The host may rewrite the three display strings before the row is created.
-                if (OnShowCursorValue != null) OnShowCursorValue(CP, ref Zeit, ref Wert, ref Offset);
-                CursorValue CV = new CursorValue(this.CW.CA, CP.Curve, Zeit, Wert, Offset, TimeOffset);
+                if (OnShowCursorValue != null) OnShowCursorValue(CP, ref WertName, ref Zeit, ref Wert);
+                CursorValue CV = new CursorValue(this.CW.CA, CP.Curve, WertName, Zeit, Wert, DeltaWert);
                 CVs.Add(CV);
             }
         }
