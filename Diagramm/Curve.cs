@@ -664,7 +664,7 @@ namespace Diagramm
             // averaged over its own count ii.
             for (int i = 0; i < (int)L.Count; i+=skip)
             {
-                double yMinMax=0,x=0,yMedia;
+                double ySumme=0,x=0,yMedia;
                 int ii = 0;
                 bool iValid=true;
                 CurvePoint P=L[i];
@@ -678,17 +678,17 @@ namespace Diagramm
                     P = L[j];
                     if (P.Valid==false)  iValid=false;
                     if (YAxis.AxisType != YAxisType.CosPhi)
-                        yMinMax += P.UY;
+                        ySumme += P.UY;
                     else
                     {
                         double iCosPhi = YAxis.AnzeigeWertAusCos(P.UY) + 1.0;//+1 Damit sehr kleine Werte nicht verloren gehen
-                        yMinMax += iCosPhi;
+                        ySumme += iCosPhi;
                     }
                 }
                 // The merged point takes x, Visible, Type and Color from the group's last point
                 // and is invalid if any member is invalid; it has no Curve back link.
                 x = P.UX;
-                yMedia = yMinMax / ii;
+                yMedia = ySumme / ii;
                 if (YAxis.AxisType == YAxisType.CosPhi) yMedia = YAxis.AnzeigeWertAusCos(yMedia - 1.0);
                 CurvePoint CP = new CurvePoint(x, yMedia, iValid, P.Visible, P.Type, P.Color);
                 LO.Add(CP);

@@ -1664,10 +1664,10 @@ namespace Diagramm
             if (Curves.Count > 0)
             {
                 Curve C = Curves[0];
-                string a = C.D.XAxis.getDateTimeStr(C.D.XAxis.Tmin, C.D.XAxis.TickInterv / 100);
-                string b = C.D.XAxis.getDateTimeStr(C.D.XAxis.Tmax, C.D.XAxis.TickInterv / 100);
+                string Von = C.D.XAxis.getDateTimeStr(C.D.XAxis.Tmin, C.D.XAxis.TickInterv / 100);
+                string Bis = C.D.XAxis.getDateTimeStr(C.D.XAxis.Tmax, C.D.XAxis.TickInterv / 100);
 
-                MW.Header = String.Format(Diagramm.Properties.Resources.Header, a, b);
+                MW.Header = String.Format(Diagramm.Properties.Resources.Header, Von, Bis);
             }
 
             // werte aktualisieren

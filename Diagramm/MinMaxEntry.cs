@@ -124,8 +124,8 @@ namespace Diagramm
     /// </summary>
     public object Convert(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      MinMaxEntry T = value as MinMaxEntry;
-      return new SolidColorBrush(T.Curve.Color);
+      MinMaxEntry ME = value as MinMaxEntry;
+      return new SolidColorBrush(ME.Curve.Color);
     }
 
     public object ConvertBack(object value, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
@@ -146,9 +146,9 @@ namespace Diagramm
     /// </summary>
     public object Convert(object[] values, System.Type targetType, object parameter, System.Globalization.CultureInfo culture)
     {
-      double DiffMinMax = (double)values[0];
+      double Wert = (double)values[0];
       string Unit = (string)values[1];
-      return string.Format("{0,12} {1,-6}", DiffMinMax.ToString("F3"), Unit);
+      return string.Format("{0,12} {1,-6}", Wert.ToString("F3"), Unit);
     }
 
     public object[] ConvertBack(object value, System.Type[] targetTypes, object parameter, System.Globalization.CultureInfo culture)

@@ -175,10 +175,10 @@ namespace Diagramm
       /// </summary>
       internal void Refresh()
       {
-        bool Pop = Visible;
+        bool IsVisible = Visible;
         if (Visible) Hide();
         Create();
-        if (Pop) Show();  
+        if (IsVisible) Show();  
       }
 
       public void Show()
