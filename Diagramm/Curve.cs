@@ -262,7 +262,7 @@ namespace Diagramm
             // Marker colour is the curve colour darkened by 0.1 per scRGB channel, e.g. ScR 0.6
             // becomes 0.5; alpha is kept.
             Color Cp = new Color();
-            Cp.ScA = (float)color.ScA;
+            Cp.ScA = color.ScA;
             double f = 0.1;
             Cp.ScR = (float)(color.ScR - f);
             Cp.ScG = (float)(color.ScG - f);
@@ -312,7 +312,7 @@ namespace Diagramm
             // Nichts zeichnen, wenn die Kurve nicht sichtbar ist
             if (!visible) return;
             Color Cp = new Color();
-            Cp.ScA = (float)color.ScA;
+            Cp.ScA = color.ScA;
             double fak = 0.1;
             Cp.ScR = (float)(color.ScR - fak);
             Cp.ScG = (float)(color.ScG - fak);
@@ -370,7 +370,7 @@ namespace Diagramm
             // Nichts zeichnen, wenn die Kurve nicht sichtbar ist
             if (!visible) return;
             Color Cp = new Color();
-            Cp.ScA = (float)color.ScA;
+            Cp.ScA = color.ScA;
             double fak = 0.1;
             Cp.ScR = (float)(color.ScR - fak);
             Cp.ScG = (float)(color.ScG - fak);
@@ -453,7 +453,7 @@ namespace Diagramm
             if (!visible) return;
             Rect R;
             Color Cp = new Color();
-            Cp.ScA = (float)color.ScA;
+            Cp.ScA = color.ScA;
             double f = 0.1;
             Cp.ScR = (float)(color.ScR - f);
             Cp.ScG = (float)(color.ScG - f);
@@ -498,7 +498,7 @@ namespace Diagramm
             if (!visible) return;
             Rect R;
             Color Cp = new Color();
-            Cp.ScA = (float)color.ScA;
+            Cp.ScA = color.ScA;
             double f = 0.1;
             Cp.ScR = (float)(color.ScR - f);
             Cp.ScG = (float)(color.ScG - f);
@@ -662,7 +662,7 @@ namespace Diagramm
             // Each group of skip consecutive points becomes one point. Example: 2500 points with
             // MaxCurvePoints 1000 give skip 3 and 834 points; the last group may be shorter and is
             // averaged over its own count ii.
-            for (int i = 0; i < (int)L.Count; i+=skip)
+            for (int i = 0; i < L.Count; i+=skip)
             {
                 double ySumme=0,x=0,yMedia;
                 int ii = 0;

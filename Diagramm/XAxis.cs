@@ -256,14 +256,14 @@ namespace Diagramm
         internal string getTimeSpanStr(TimeSpan TS)
         {
             if (Math.Abs(TS.TotalDays) >= 1)
-                return string.Format("{0}T {1}h {2}m {3}s", (object)TS.Days, (object)TS.Hours, (object)TS.Minutes, (object)TS.Seconds).Trim();
+                return string.Format("{0}T {1}h {2}m {3}s", TS.Days, TS.Hours, TS.Minutes, TS.Seconds).Trim();
             if (Math.Abs(TS.TotalHours) >= 1)
-                return string.Format("{0}h {1}m {2}s", (object)TS.Hours, (object)TS.Minutes, (object)TS.Seconds).Trim();
+                return string.Format("{0}h {1}m {2}s", TS.Hours, TS.Minutes, TS.Seconds).Trim();
             if (Math.Abs(TS.TotalMinutes) >= 1)
-                return string.Format("{0}m {1}s {2:D3}ms", (object)TS.Minutes, (object)TS.Seconds, (object)TS.Milliseconds).Trim();
+                return string.Format("{0}m {1}s {2:D3}ms", TS.Minutes, TS.Seconds, TS.Milliseconds).Trim();
             if (Math.Abs(TS.TotalSeconds) >= 1)
-                return string.Format("{0}s {1:D3}ms", (object)TS.Seconds, (object)TS.Milliseconds).Trim();
-            return string.Format("{0:G}ms", (object)TS.TotalMilliseconds);
+                return string.Format("{0}s {1:D3}ms", TS.Seconds, TS.Milliseconds).Trim();
+            return string.Format("{0:G}ms", TS.TotalMilliseconds);
         }
         private void DrawDateTime(DrawingContext dc)
         {
@@ -336,7 +336,7 @@ namespace Diagramm
         {
             double ScreenSize = UserCordToScreen(max) - UserCordToScreen(min);
             TimeSpan diff = Tmax.Subtract(Tmin);
-            var days = (int)diff.Days;
+            var days = diff.Days;
 
             // About 55 px per labelled day. Example: 600 px over 30 days is 20 px per day, so
             // every 3rd day is labelled (55/20 rounded) and every day gets a minor tick. Under one
