@@ -681,8 +681,7 @@ namespace Diagramm
                         ySumme += P.UY;
                     else
                     {
-                        double iCosPhi = YAxis.AnzeigeWertAusCos(P.UY) + 1.0;//+1 Damit sehr kleine Werte nicht verloren gehen
-                        ySumme += iCosPhi;
+                        ySumme += YAxis.AnzeigeWertAusCos(P.UY) + 1.0;//+1 Damit sehr kleine Werte nicht verloren gehen
                     }
                 }
                 // The merged point takes x, Visible, Type and Color from the group's last point
@@ -690,8 +689,7 @@ namespace Diagramm
                 x = P.UX;
                 yMedia = ySumme / ii;
                 if (YAxis.AxisType == YAxisType.CosPhi) yMedia = YAxis.AnzeigeWertAusCos(yMedia - 1.0);
-                CurvePoint CP = new CurvePoint(x, yMedia, iValid, P.Visible, P.Type, P.Color);
-                LO.Add(CP);
+                LO.Add(new CurvePoint(x, yMedia, iValid, P.Visible, P.Type, P.Color));
             }
             return LO;
         }

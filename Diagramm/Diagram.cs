@@ -937,8 +937,6 @@ namespace Diagramm
             HelpLines.Clear();
             CursorlineX.SnapsToDevicePixels = true;
             CursorlineX.Stroke = Brushes.Black;
-            SolidColorBrush scb = new SolidColorBrush(Colors.Black);
-            scb.Freeze();
             CursorlineX.StrokeThickness = 0.7;
             CursorlineX.StrokeDashArray = new DoubleCollection() { 10, 5 };
             foreach (Curve C in Curves)
@@ -963,7 +961,6 @@ namespace Diagramm
         {
             CursorlineRange.SnapsToDevicePixels = true;
             CursorlineRange.Stroke = Brushes.Green;
-            SolidColorBrush scb = new SolidColorBrush(Colors.Green);
             CursorlineRange.StrokeThickness = 0.7;
             CursorlineRange.StrokeDashArray = new DoubleCollection() { 10, 5 };
         }
@@ -1116,9 +1113,6 @@ namespace Diagramm
 
         private void ShowCursorLineRange(double X)
         {
-            double UX;
-            UX = xAxis.ScreenToUserCord(X);
-
             LineGeometry LGX = new LineGeometry(new Point(X, AktYAxis.UserCordToScreen(AktYAxis.Min)), new Point(X, AktYAxis.UserCordToScreen(AktYAxis.Max)));
             LGX.Freeze();
             CursorlineRange.Data = LGX;
@@ -1561,8 +1555,7 @@ namespace Diagramm
 
                 // The host may rewrite the three display strings before the row is created.
                 if (OnShowCursorValue != null) OnShowCursorValue(CP, ref WertName, ref Zeit, ref Wert);
-                CursorValue CV = new CursorValue(this.CW.CA, CP.Curve, WertName, Zeit, Wert, DeltaWert);
-                CVs.Add(CV);
+                CVs.Add(new CursorValue(this.CW.CA, CP.Curve, WertName, Zeit, Wert, DeltaWert));
             }
         }
         #endregion
@@ -1599,12 +1592,10 @@ namespace Diagramm
         /// </summary>
         public void StoreZoomRange()
         {
-            ZoomRange ZBereich = new ZoomRange(xAxis.Min, xAxis.Max);
-            xAxis.ZoomRangeStack.Push(ZBereich);
+            xAxis.ZoomRangeStack.Push(new ZoomRange(xAxis.Min, xAxis.Max));
             foreach (YAxis YA in YAxisList)
             {                
-                ZoomRange YZoomBereich = new ZoomRange(YA.Min, YA.Max);
-                YA.ZoomRangeStack.Push(YZoomBereich);
+                YA.ZoomRangeStack.Push(new ZoomRange(YA.Min, YA.Max));
             }
 
         }
@@ -1680,8 +1671,7 @@ namespace Diagramm
                 if ((C.Style != CurveStyle.StairAfterPoint) && (C.Style != CurveStyle.StairBeforePoint) && (C.Style != CurveStyle.PointToPoint)) continue;
                 if (C.CP_Min == null) continue;
                 if (C.CP_Max == null) continue;
-                MinMaxEntry ME = new MinMaxEntry(C);
-                MEs.Add(ME);
+                MEs.Add(new MinMaxEntry(C));
             }
             // Restoring the old index after refilling MEs must not draw markers, hence the
             // suppression flag around it.
@@ -1709,8 +1699,7 @@ namespace Diagramm
             PrintDialog pd = new PrintDialog();
             // Landscape is preset, and printing happens only when the dialog returns true.
             pd.PrintTicket.PageOrientation = PageOrientation.Landscape;
-            Nullable<bool> dlgResult = pd.ShowDialog();
-            if (dlgResult == true)
+            if (pd.ShowDialog() == true)
             {
                 try
                 {
@@ -2352,8 +2341,7 @@ namespace Diagramm
 
         public Point userPointToPoint(YAxis yA, Point uP)
         {
-            Point P = new Point(xAxis.UserCordToScreen(uP.X), yA.UserCordToScreen(uP.Y));
-            return P;
+            return new Point(xAxis.UserCordToScreen(uP.X), yA.UserCordToScreen(uP.Y));
         }
         public Point userPointToPoint(Point uP)
         {
@@ -2362,8 +2350,7 @@ namespace Diagramm
 
         public Point PointToUserPoint(YAxis yA, Point P)
         {
-            Point uP = new Point(xAxis.ScreenToUserCord(P.X), yA.ScreenToUserCord(P.Y));
-            return uP;
+            return new Point(xAxis.ScreenToUserCord(P.X), yA.ScreenToUserCord(P.Y));
         }
         public Point PointToUserPoint(Point P)
         {
@@ -2505,8 +2492,7 @@ namespace Diagramm
             Path p = new Path();
             p.Stroke = brush;
             p.StrokeThickness = size;
-            LineGeometry lg = new LineGeometry(userPointToPoint(yA, uP1), userPointToPoint(yA, uP2));            
-            p.Data = lg;
+            p.Data = new LineGeometry(userPointToPoint(yA, uP1), userPointToPoint(yA, uP2));
             this.Children.Add(p);
             return p;
         }

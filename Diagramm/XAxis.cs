@@ -269,8 +269,7 @@ namespace Diagramm
         {
             // Major ticks sit on multiples of TickInterv, minor ticks halfway between.
             TickInterv = GetZeitInterv((long)min, (long)max, MajorTickCount);
-            double lasttickpos = FindLastTickPos((long)max, (long)TickInterv);
-            double tpos = lasttickpos;
+            double tpos = FindLastTickPos((long)max, (long)TickInterv);
 
             Pen P = new Pen(Brushes.Black, axisThickness);
             D.DrawLine(dc, min, D.AktYAxis.Min, max, D.AktYAxis.Min, P, false);
@@ -406,9 +405,7 @@ namespace Diagramm
             int Months = (int)Math.Round(45 / PixelPerMonth);    //  180 Pixel / 4 (3 MonatsTicks) = 45 Pixel pro Monats tick
             if (Months < 1) Months = 1;
 
-            DateTime Tzeitpos = FindFirstMonth(Tmin);
-
-            DateTime Tpos = Tzeitpos;
+            DateTime Tpos = FindFirstMonth(Tmin);
             double tpos = swtools.TimeToTime1980µs(Tpos);
 
             Pen P = new Pen(Brushes.Black, axisThickness);
@@ -476,8 +473,7 @@ namespace Diagramm
         {
             // Same half-step tick walk as DrawDateTime: multiples of TickInterv are major.
             TickInterv = GetFloatInterv(min, max, MajorTickCount);
-            double lasttickpos = FindLastTickPos(max, TickInterv);
-            double tpos = lasttickpos;
+            double tpos = FindLastTickPos(max, TickInterv);
 
             Pen P = new Pen(Brushes.Black, axisThickness);
             D.DrawLine(dc, min, D.AktYAxis.Min, max, D.AktYAxis.Min, P, false);
