@@ -34,30 +34,30 @@ namespace SWCOM
       // the failure.
       try
       {
-        UInt16 u16;
-        UInt16 u16_2;
-        DateTime dt;
-        Double d;
-        Byte b3;
+        UInt16 SourceID;
+        UInt16 DataRecordingID;
+        DateTime Timestamp;
+        Double Value;
+        Byte State;
         MinMaxAvg mma;
-        Byte b1, b2;
+        Byte TimeEventID, Dummy;
 
-        u16 = BR.ReadUInt16();
-        u16_2 = BR.ReadUInt16();
+        SourceID = BR.ReadUInt16();
+        DataRecordingID = BR.ReadUInt16();
 
         UInt32 u32 = BR.ReadUInt32();
-        dt = swtools.Time1980ToTime(u32);
+        Timestamp = swtools.Time1980ToTime(u32);
 
-        d = BR.ReadDouble();
-        b3 = BR.ReadByte();
+        Value = BR.ReadDouble();
+        State = BR.ReadByte();
         mma = (MinMaxAvg)BR.ReadByte();
-        b1 = BR.ReadByte();
-        b2 = BR.ReadByte();
+        TimeEventID = BR.ReadByte();
+        Dummy = BR.ReadByte();
 
         // Layout is fixed and read in order: two UInt16, a UInt32 time in the 1980 format, a
         // Double, then four bytes, 20 bytes per entry. The last byte is consumed only to keep the
         // stream aligned for the next entry.
-        RE = new EMPQ2300_RecordingEntry(u16, u16_2, dt, d, b3, mma, b1);
+        RE = new EMPQ2300_RecordingEntry(SourceID, DataRecordingID, Timestamp, Value, State, mma, TimeEventID);
         return null;
       }
       catch (Exception e)
