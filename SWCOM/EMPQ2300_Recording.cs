@@ -149,16 +149,16 @@ namespace SWCOM
         }
 
         /// <summary>
-        /// The names are swapped: this comparer sorts ascending.
+        /// Sorts in ascending order, oldest name first.
         /// </summary>
-        private static int CompareFileDesc(string x, string y)
+        private static int CompareFileAsc(string x, string y)
         {
             return x.CompareTo(y);
         }
         /// <summary>
         /// Sorts in descending order, newest name first.
         /// </summary>
-        private static int CompareFileAsc(string x, string y)
+        private static int CompareFileDesc(string x, string y)
         {
             return y.CompareTo(x);
         }
@@ -170,7 +170,7 @@ namespace SWCOM
         {
 
             List<String> Dir = Directory.GetFiles(MWSFilesDir, "record*.dat").ToList();
-            Dir.Sort(new Comparison<String>(CompareFileAsc));
+            Dir.Sort(new Comparison<String>(CompareFileDesc));
             if (Dir.Count < MaxFiles) return null;
             Dir.RemoveRange(0, MaxFiles);
             try
@@ -211,7 +211,7 @@ namespace SWCOM
                 /* Dateidatum vor dem letzten Zeitstempel eines MWS wird nicht ausgelesen Performance */
                 DateTime d = GetOldestLastTimestamp();
                 List<string> FileList = GetFilesNewer(d);
-                FileList.Sort(new Comparison<string>(CompareFileDesc));
+                FileList.Sort(new Comparison<string>(CompareFileAsc));
 
                 uint files = 0, maxfiles = 0;
                 /* Datendateien auslesen */
