@@ -100,7 +100,7 @@ namespace SWCOM
 
         private DateTime GetOldestLastTimestamp()
         {
-            DateTime l, EarliestDate = DateTime.MaxValue;
+            DateTime LastTimeStamp, EarliestDate = DateTime.MaxValue;
             foreach (GR_MWS MWS in MWSInfo.GR_MWSSettings)
             {
                 Messwertspeicher MWS_S;
@@ -113,13 +113,13 @@ namespace SWCOM
                 }
                 MWS_S.CopyAllToList(MWSInfo);
                 if (MWS_S.Count > 0)
-                    l = MWS_S.Last.Key.TimeStamp;
+                    LastTimeStamp = MWS_S.Last.Key.TimeStamp;
                 else
-                    l = DateTime.MinValue;
+                    LastTimeStamp = DateTime.MinValue;
 
                 // The oldest of the per-store last timestamps is taken so that no store misses
                 // data. An empty store forces MinValue, which makes every file be read.
-                if (l < EarliestDate) EarliestDate = l;
+                if (LastTimeStamp < EarliestDate) EarliestDate = LastTimeStamp;
             }
 
 
@@ -213,7 +213,7 @@ namespace SWCOM
                 List<string> FileList = GetFilesNewer(d);
                 FileList.Sort(new Comparison<string>(CompareFileAsc));
 
-                uint files = 0, maxfiles = 0;
+                uint files = 0, records = 0;
                 /* Datendateien auslesen */
                 foreach (string s in FileList)
                 {
@@ -224,7 +224,7 @@ namespace SWCOM
                     using (MWS_File)
                     {
 
-                        maxfiles = 0;
+                        records = 0;
                         do
                         {
                             EMPQ2300_RecordingEntry EmpRecord;
@@ -241,7 +241,7 @@ namespace SWCOM
                                 if (MWSDR == null)
                                 {
                                     // The 'continue' jumps to the loop condition, which skips the
-                                    // maxfiles++ below; so skipped records don't count toward
+                                    // records++ below; so skipped records don't count toward
                                     // progress.
                                     continue;
                                 }
@@ -254,15 +254,15 @@ namespace SWCOM
                                     MWSDR.MEs.Add(Ms);
 
                                 /* Fortschritt einmal pro 100 Datensätze anzeigen */
-                                if (maxfiles % 100 == 0)
+                                if (records % 100 == 0)
                                 {
                                     if (FileList.Count > 0 && records_Maxfile != 0)
-                                        progress = (float)(files * records_Maxfile + maxfiles) / (FileList.Count * records_Maxfile) * 100.0f;
+                                        progress = (float)(files * records_Maxfile + records) / (FileList.Count * records_Maxfile) * 100.0f;
 
                                     if (Progress != null) Progress(progress, s);
                                 }
                             }
-                            maxfiles++;
+                            records++;
 
                         } while (e == null);
 
@@ -278,11 +278,11 @@ namespace SWCOM
 
                 }
 
-                foreach (Messwertspeicher MWSss in GR.MWSList.Values)
+                foreach (Messwertspeicher MWS in GR.MWSList.Values)
                 {
                     // Stores are saved only after every file has been read, so a failure part-way
                     // saves nothing.
-                    MWSss.SaveAllFromList();
+                    MWS.SaveAllFromList();
                 }
 
 
