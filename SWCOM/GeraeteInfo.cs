@@ -32,9 +32,9 @@ namespace SWCOM
         public static TCFInfoEntry Read(UInt16 TypNr)
         {
             if (TypNr >= 1000) return null;
-            string File_ = new DPLIST(TypNr, null, DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir).GeräteTemplateDateiname;
-            if (File_ == string.Empty) return null;
-            foreach (string Line in System.IO.File.ReadAllLines(File_))
+            string FileName = new DPLIST(TypNr, null, DeviceTreeSource.FRAKONET_System_DsXmlFromDsDir).GeräteTemplateDateiname;
+            if (FileName == string.Empty) return null;
+            foreach (string Line in System.IO.File.ReadAllLines(FileName))
             {
                 string[] Columns = Line.Split(';');
                 if (Columns[0].Trim() == "INFO" && Columns.Length > 1) return new TCFInfoEntry { IdentName = Columns[1].Trim() };
