@@ -343,7 +343,7 @@ namespace SWCOM
             }
 
             SysAuftrag_String SAS = SA as SysAuftrag_String;
-            FRAKOCOM.Auftrag _a = SA.Auftrag as FRAKOCOM.Auftrag;
+            FRAKOCOM.Auftrag _a = SA.Auftrag;
 
             DataType _dt = SA.DP.Type;
             switch (_dt)
@@ -369,7 +369,7 @@ namespace SWCOM
             }
 
             SysAuftrag_String SAS = SA as SysAuftrag_String;
-            FRAKOCOM.Auftrag _a = SA.Auftrag as FRAKOCOM.Auftrag;
+            FRAKOCOM.Auftrag _a = SA.Auftrag;
 
             DataType _dt = SA.DP.Type;
             switch (_dt)
@@ -402,7 +402,7 @@ namespace SWCOM
             } 
             else
             {
-                double _v = Get_Double_From_AllDataTypes(SAdouble.DP, SAdouble.Auftrag as FRAKOCOM.Auftrag);
+                double _v = Get_Double_From_AllDataTypes(SAdouble.DP, SAdouble.Auftrag);
                 // NaN marks a data type that Get_Double_From_AllDataTypes cannot decode, so the
                 // previous Value is kept.
                 if (double.IsNaN(_v) == true) SAdouble.Status = AuftragsStatus.ErrDatentypPasstNichtZumAuftrag;
@@ -414,7 +414,7 @@ namespace SWCOM
         private static AuftragsStatus GetDataFromMBusAuftrag_0x81(SysAuftrag_Double SAd)
         {
             MBUS_Rec _mb = new MBUS_Rec();
-            byte[] _d = (SAd.Auftrag as FRAKOCOM.Auftrag).Daten;
+            byte[] _d = SAd.Auftrag.Daten;
             AuftragsStatus _s = AuftragsStatus.OK;
             // The header layout is: ID at bytes 0-3, manufacturer text at 4-7, then version,
             // medium, status, address and record count at bytes 8 to 12. Bytes 13 to 15 are not
@@ -514,7 +514,7 @@ namespace SWCOM
             }
 
             SysAuftrag_Double SAdouble = SA as SysAuftrag_Double;
-            AuftragsStatus _status = Set_Double_To_AllDataTypes(SAdouble.DP, SAdouble.Auftrag as FRAKOCOM.Auftrag, SAdouble.Value);
+            AuftragsStatus _status = Set_Double_To_AllDataTypes(SAdouble.DP, SAdouble.Auftrag, SAdouble.Value);
             if (_status != AuftragsStatus.OK) SAdouble.Status = _status;
 
             return _status;
@@ -529,22 +529,22 @@ namespace SWCOM
             }
 
             SysAuftrag_Bool SAB = SA as SysAuftrag_Bool;
-            FRAKOCOM.Auftrag _a = SA.Auftrag as FRAKOCOM.Auftrag;
+            FRAKOCOM.Auftrag _a = SA.Auftrag;
 
             DataType _dt = SA.DP.Type;
             switch (_dt)
             {
-                case DataType.BIT0: SAB.Value = (_a.rByte((UInt16)0x00) & 0x01) > 0 ? true : false; break;
-                case DataType.BIT1: SAB.Value = (_a.rByte((UInt16)0x00) & 0x02) > 0 ? true : false; break;
-                case DataType.BIT2: SAB.Value = (_a.rByte((UInt16)0x00) & 0x04) > 0 ? true : false; break;
-                case DataType.BIT3: SAB.Value = (_a.rByte((UInt16)0x00) & 0x08) > 0 ? true : false; break;
-                case DataType.BIT4: SAB.Value = (_a.rByte((UInt16)0x00) & 0x10) > 0 ? true : false; break;
-                case DataType.BIT5: SAB.Value = (_a.rByte((UInt16)0x00) & 0x20) > 0 ? true : false; break;
-                case DataType.BIT6: SAB.Value = (_a.rByte((UInt16)0x00) & 0x40) > 0 ? true : false; break;
-                case DataType.BIT7: SAB.Value = (_a.rByte((UInt16)0x00) & 0x80) > 0 ? true : false; break;
+                case DataType.BIT0: SAB.Value = (_a.rByte(0x00) & 0x01) > 0 ? true : false; break;
+                case DataType.BIT1: SAB.Value = (_a.rByte(0x00) & 0x02) > 0 ? true : false; break;
+                case DataType.BIT2: SAB.Value = (_a.rByte(0x00) & 0x04) > 0 ? true : false; break;
+                case DataType.BIT3: SAB.Value = (_a.rByte(0x00) & 0x08) > 0 ? true : false; break;
+                case DataType.BIT4: SAB.Value = (_a.rByte(0x00) & 0x10) > 0 ? true : false; break;
+                case DataType.BIT5: SAB.Value = (_a.rByte(0x00) & 0x20) > 0 ? true : false; break;
+                case DataType.BIT6: SAB.Value = (_a.rByte(0x00) & 0x40) > 0 ? true : false; break;
+                case DataType.BIT7: SAB.Value = (_a.rByte(0x00) & 0x80) > 0 ? true : false; break;
                 // BOOL and BYTE treat any nonzero byte as true.
-                case DataType.BOOL: SAB.Value = _a.rByte((UInt16)0x00) == 0 ? false : true; break;
-                case DataType.BYTE: SAB.Value = _a.rByte((UInt16)0x00) == 0 ? false : true; break;
+                case DataType.BOOL: SAB.Value = _a.rByte(0x00) == 0 ? false : true; break;
+                case DataType.BYTE: SAB.Value = _a.rByte(0x00) == 0 ? false : true; break;
                 default:
                     SAB.Value = false;
                     SAB.Status = AuftragsStatus.ErrDatentypPasstNichtZumAuftrag;
@@ -563,7 +563,7 @@ namespace SWCOM
             }
 
             SysAuftrag_Bool SAB = SA as SysAuftrag_Bool;
-            FRAKOCOM.Auftrag _a = SA.Auftrag as FRAKOCOM.Auftrag;
+            FRAKOCOM.Auftrag _a = SA.Auftrag;
 
             DataType _dt = SA.DP.Type;
             switch (_dt)
@@ -609,39 +609,39 @@ namespace SWCOM
             double AusWert = 0;
             switch (DP.Type)
             {
-                case DataType.BYTE: AusWert = (double)A.rByte((UInt16)0x00) * DP.Mul; break;
-                case DataType.WORD: AusWert = (double)A.rUInt16((UInt16)0x00) * DP.Mul; break;
-                case DataType.LWORD: AusWert = (double)A.rUInt32((UInt16)0x00) * DP.Mul; break;
+                case DataType.BYTE: AusWert = A.rByte(0x00) * DP.Mul; break;
+                case DataType.WORD: AusWert = A.rUInt16(0x00) * DP.Mul; break;
+                case DataType.LWORD: AusWert = A.rUInt32(0x00) * DP.Mul; break;
 
-                case DataType.INT8: AusWert = ((sbyte)A.rByte((UInt16)0x00)) * DP.Mul; break;
-                case DataType.INT16: AusWert = ((Int16)A.rUInt16((UInt16)0x00)) * DP.Mul; break;
+                case DataType.INT8: AusWert = ((sbyte)A.rByte(0x00)) * DP.Mul; break;
+                case DataType.INT16: AusWert = ((Int16)A.rUInt16(0x00)) * DP.Mul; break;
                 case DataType.INT40: AusWert = Convert.ToDouble(FTools.Int40ToInt64(A.rBytes(0x00, 0x05, false))) * DP.Mul; break;
                 case DataType.INT48: AusWert = Convert.ToDouble(FTools.Int48ToInt64(A.rBytes(0x00, 0x06, false))) * DP.Mul; break;
                 case DataType.INT64: AusWert = Convert.ToDouble(BitConverter.ToInt64(A.rBytes(0x00, 0x08, false), 0x00)) * DP.Mul; break;
-                case DataType.INT32: AusWert = ((Int32)A.rUInt32((UInt16)0x00)) * DP.Mul; break;
+                case DataType.INT32: AusWert = ((Int32)A.rUInt32(0x00)) * DP.Mul; break;
                 case DataType.BY40: AusWert = Convert.ToDouble(FTools.Int40ToInt64(A.rBytes(0x00, 0x05, false))) * DP.Mul; break;
                 case DataType.BY48: AusWert = Convert.ToDouble(FTools.Int48ToInt64(A.rBytes(0x00, 0x06, false))) * DP.Mul; break;
                 case DataType.BY64: AusWert = Convert.ToDouble(BitConverter.ToInt64(A.rBytes(0x00, 0x08, false), 0x00)) * DP.Mul; break;
 
-                case DataType.SINGLE: AusWert = (double)A.rSingle((UInt16)0x00) * DP.Mul; break;
-                case DataType.DOUBLE: AusWert = (double)A.rDouble((UInt16)0x00) * DP.Mul; break;
+                case DataType.SINGLE: AusWert = A.rSingle(0x00) * DP.Mul; break;
+                case DataType.DOUBLE: AusWert = A.rDouble(0x00) * DP.Mul; break;
 
-                case DataType.COSBYTE: AusWert = (double)A.rByte((UInt16)0x00) * DP.Mul; break;
-                case DataType.COSINT: AusWert = ((Int16)A.rUInt16((UInt16)0x00)) * DP.Mul; break;
-                case DataType.COSSING: AusWert = (double)A.rSingle((UInt16)0x00) * DP.Mul; break;
+                case DataType.COSBYTE: AusWert = A.rByte(0x00) * DP.Mul; break;
+                case DataType.COSINT: AusWert = ((Int16)A.rUInt16(0x00)) * DP.Mul; break;
+                case DataType.COSSING: AusWert = A.rSingle(0x00) * DP.Mul; break;
                 case DataType.EML48: AusWert = Convert.ToDouble(FTools.EML48ToInt64(A.rBytes(0, 6, false))) * DP.Mul; break;
 
                 // For bit and BOOL types, Mul is not a scale factor. Its sign only selects
                 // inversion, so a negative Mul turns 1 into 0 and 0 into 1.
-                case DataType.BIT0: AusWert = ((A.rByte((UInt16)0x00) & 0x01) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
-                case DataType.BIT1: AusWert = ((A.rByte((UInt16)0x00) & 0x02) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
-                case DataType.BIT2: AusWert = ((A.rByte((UInt16)0x00) & 0x04) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
-                case DataType.BIT3: AusWert = ((A.rByte((UInt16)0x00) & 0x08) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
-                case DataType.BIT4: AusWert = ((A.rByte((UInt16)0x00) & 0x10) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
-                case DataType.BIT5: AusWert = ((A.rByte((UInt16)0x00) & 0x20) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
-                case DataType.BIT6: AusWert = ((A.rByte((UInt16)0x00) & 0x40) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
-                case DataType.BIT7: AusWert = ((A.rByte((UInt16)0x00) & 0x80) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
-                case DataType.BOOL: AusWert = ((A.rByte((UInt16)0x00) == 0 ? 0 : 1)); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BIT0: AusWert = ((A.rByte(0x00) & 0x01) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BIT1: AusWert = ((A.rByte(0x00) & 0x02) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BIT2: AusWert = ((A.rByte(0x00) & 0x04) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BIT3: AusWert = ((A.rByte(0x00) & 0x08) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BIT4: AusWert = ((A.rByte(0x00) & 0x10) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BIT5: AusWert = ((A.rByte(0x00) & 0x20) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BIT6: AusWert = ((A.rByte(0x00) & 0x40) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BIT7: AusWert = ((A.rByte(0x00) & 0x80) > 0 ? 1 : 0); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
+                case DataType.BOOL: AusWert = ((A.rByte(0x00) == 0 ? 0 : 1)); if (DP.Mul < 0) AusWert = 1 - AusWert; break;
 
 
                 default: AusWert = Double.NaN; break;

@@ -220,7 +220,7 @@ namespace SWCOM
                     FileStream MWS_File = new FileStream(s, FileMode.Open, FileAccess.Read);
                     BinaryReader MWSBin = new BinaryReader(MWS_File);
                     /* Je Datei Datensäte aufsummieren um Prozentanzeige anzeigen zu können*/
-                    uint records_Maxfile = (uint)((float)MWS_File.Length / (float)20);
+                    uint records_Maxfile = (uint)((float)MWS_File.Length / 20);
                     using (MWS_File)
                     {
 
@@ -247,7 +247,7 @@ namespace SWCOM
                                 }
 
 
-                                MWSEntry Ms = new MWSEntry(EmpRecord.DataRecordingID, EmpRecord.Timestamp, EmpRecord.Value, (byte)EmpRecord.State);
+                                MWSEntry Ms = new MWSEntry(EmpRecord.DataRecordingID, EmpRecord.Timestamp, EmpRecord.Value, EmpRecord.State);
 
                                 /* Nur neue Einträge weiterverwenden. Bereits bekanntes wird übergehen.*/
                                 if (Ms.Key.TimeStamp > MWSDR.LastTimeStamps[Ms.Key.ID])

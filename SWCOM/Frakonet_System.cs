@@ -301,10 +301,10 @@ namespace SWCOM
     {
       // Accepts 0..1000, 2000..3499 and 4000..4249.
       return
-        (TypNr < (UInt16)1000 || TypNr == (UInt16)1000) ||
-        (TypNr >= (UInt16)2000 && TypNr < (UInt16)2500) ||
-        (TypNr >= (UInt16)2500 && TypNr < (UInt16)3500) ||
-        (TypNr >= (UInt16)4000 && TypNr < (UInt16)4250);
+        (TypNr < 1000 || TypNr == 1000) ||
+        (TypNr >= 2000 && TypNr < 2500) ||
+        (TypNr >= 2500 && TypNr < 3500) ||
+        (TypNr >= 4000 && TypNr < 4250);
     }
 
     //-------------------------------------------------------------------------
@@ -468,7 +468,7 @@ namespace SWCOM
                   if (!UInt16.TryParse(IdStr, out GTypNr))
                     return new GRReadException(string.Format(FRAKONET_System_Res.GRReadException, DS.ID));
 
-                  if (!GRisSupported((UInt32)GTypNr))
+                  if (!GRisSupported(GTypNr))
                     continue;
 
                   IdStr = NR.GetAttribute("Buskoppler").Replace("BK", String.Empty);

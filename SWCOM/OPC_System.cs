@@ -183,7 +183,7 @@ namespace SWCOM
                                                        GR_TypNr,
                                                        Version,
                                                        SerienNr,
-                                                       (byte)0,
+                                                       0,
                                                        Name,
                                                        Beschreibung);
                                         // Data points are read before the device is added, so a

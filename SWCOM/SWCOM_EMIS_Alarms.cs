@@ -86,7 +86,7 @@ namespace SWCOM
             SA.wUInt32(TBeginUtc.TimeToTime1980(), 0);  // Prepare Start Time
             // The end time is set one hour past the local UTC clock because the device clock is
             // not synchronized.
-            SA.wUInt32(DateTime.UtcNow.TimeToTime1980() + (uint)3600, 4); // Prepare End Time  Not synced - Add 1 Hour
+            SA.wUInt32(DateTime.UtcNow.TimeToTime1980() + 3600, 4); // Prepare End Time  Not synced - Add 1 Hour
             SA.wUInt16(RefID, 8);
             SA.wByte((byte)DSid, 10);
             SA.wString("St_Alarm.Txt", 11, 40);
