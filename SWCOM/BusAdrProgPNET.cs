@@ -59,8 +59,7 @@ namespace SWCOM
 
             string IdenStr = A.rString();
 
-            uint SerNr = 0;
-            SerNr = FRAKONET_Tools.FTools.GetSerNrFromIdenStr(IdenStr);
+            uint SerNr = FRAKONET_Tools.FTools.GetSerNrFromIdenStr(IdenStr);
 
             // Success requires the serial number in the answer to equal the one that was
             // programmed.

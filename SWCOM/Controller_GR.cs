@@ -345,8 +345,7 @@ namespace SWCOM
             SysAuftrag_String SAS = SA as SysAuftrag_String;
             FRAKOCOM.Auftrag _a = SA.Auftrag;
 
-            DataType _dt = SA.DP.Type;
-            switch (_dt)
+            switch (SA.DP.Type)
             {
                 case DataType.STRING:
                     SAS.Value = _a.rString(SAS.isASCII);
@@ -371,8 +370,7 @@ namespace SWCOM
             SysAuftrag_String SAS = SA as SysAuftrag_String;
             FRAKOCOM.Auftrag _a = SA.Auftrag;
 
-            DataType _dt = SA.DP.Type;
-            switch (_dt)
+            switch (SA.DP.Type)
             {
                 case DataType.STRING:
                     _a.wString(SAS.Value, 0, SAS.isASCII);
@@ -531,8 +529,7 @@ namespace SWCOM
             SysAuftrag_Bool SAB = SA as SysAuftrag_Bool;
             FRAKOCOM.Auftrag _a = SA.Auftrag;
 
-            DataType _dt = SA.DP.Type;
-            switch (_dt)
+            switch (SA.DP.Type)
             {
                 case DataType.BIT0: SAB.Value = (_a.rByte(0x00) & 0x01) > 0 ? true : false; break;
                 case DataType.BIT1: SAB.Value = (_a.rByte(0x00) & 0x02) > 0 ? true : false; break;
@@ -565,8 +562,7 @@ namespace SWCOM
             SysAuftrag_Bool SAB = SA as SysAuftrag_Bool;
             FRAKOCOM.Auftrag _a = SA.Auftrag;
 
-            DataType _dt = SA.DP.Type;
-            switch (_dt)
+            switch (SA.DP.Type)
             {
                 case DataType.BIT0: return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;
                 case DataType.BIT1: return AuftragsStatus.ErrDatentypKannNichtGeschriebenWerden;

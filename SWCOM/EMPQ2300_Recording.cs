@@ -136,13 +136,11 @@ namespace SWCOM
 
         private Messwertspeicher GetMWS_Conaining_This_DataRecordingID(ushort DataRecordingID)
         {
-            ushort MWS_ID = 0;
             foreach (GR_MWS MWS_Settings in MWSInfo.GR_MWSSettings)
             {
                 if (MWS_Settings.DataRecordings.Contains(DataRecordingID))
                 {
-                    MWS_ID = MWS_Settings.ID;
-                    return GR.MWSList[MWS_ID];
+                    return GR.MWSList[MWS_Settings.ID];
                 }
             }
             return null;
@@ -209,8 +207,7 @@ namespace SWCOM
                 }
 
                 /* Dateidatum vor dem letzten Zeitstempel eines MWS wird nicht ausgelesen Performance */
-                DateTime d = GetOldestLastTimestamp();
-                List<string> FileList = GetFilesNewer(d);
+                List<string> FileList = GetFilesNewer(GetOldestLastTimestamp());
                 FileList.Sort(new Comparison<string>(CompareFileAsc));
 
                 uint files = 0, records = 0;

@@ -45,8 +45,7 @@ namespace SWCOM
         SourceID = BR.ReadUInt16();
         DataRecordingID = BR.ReadUInt16();
 
-        UInt32 u32 = BR.ReadUInt32();
-        Timestamp = swtools.Time1980ToTime(u32);
+        Timestamp = swtools.Time1980ToTime(BR.ReadUInt32());
 
         Value = BR.ReadDouble();
         State = BR.ReadByte();

@@ -235,8 +235,7 @@ namespace SWCOM
         foreach (String s in ExceptionStrList)
           errorstr += s + "\n";
         // Trim drops only the trailing newline of the last message.
-        DSReadException DSRE = new DSReadException(errorstr.Trim());
-        return DSRE;
+        return new DSReadException(errorstr.Trim());
 
       }
       catch (Exception e)
@@ -704,8 +703,7 @@ namespace SWCOM
       if (!G.GRspez_DPInfoList.ContainsKey(DPID))
       {
         // IM VDS werden die Objekte einmal angelegt (durch die DPs), mehrere Felder werden je nach Anzahl der Kanäle gesetzt
-        GRspez_DPInfo gdpi = new GRspez_DPInfo();
-        G.GRspez_DPInfoList.Add(DPID, gdpi);
+        G.GRspez_DPInfoList.Add(DPID, new GRspez_DPInfo());
       }
       // Counts how many channels use this data point; the info object is shared, so later channels
       // overwrite the text fields.
