@@ -377,9 +377,9 @@ namespace SWCOM
                     return e;
                 }
 
-                string s1 = columns[4].Trim().ToUpper();
-                if (s1 == "OFF") Status = 0;
-                else if (s1 == "ON") Status = 1;
+                string Zustand = columns[4].Trim().ToUpper();
+                if (Zustand == "OFF") Status = 0;
+                else if (Zustand == "ON") Status = 1;
                 else
                 {
                     AlarmLogParseException e = new AlarmLogParseException("Der Zustand ist ungültig!\n" + s);
