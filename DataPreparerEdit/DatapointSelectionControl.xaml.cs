@@ -146,7 +146,7 @@ namespace DataPreparerEdit
     {
       foreach (DP_SelectionEntry DPSE in DpSEs)
       {
-        DPSE.HasHistoryInDB = (short)1;
+        DPSE.HasHistoryInDB = 1;
       }
 
       SelectionHasChanged = true;
@@ -156,7 +156,7 @@ namespace DataPreparerEdit
     {
       foreach (DP_SelectionEntry DPSE in DpSEs)
       {
-        DPSE.HasHistoryInDB = (short)0;
+        DPSE.HasHistoryInDB = 0;
       }
 
       SelectionHasChanged = true;

@@ -167,7 +167,7 @@ namespace DataPreparerEdit
           {
           // The device key is the device id plus the collector id times 256, e.g. collector 3,
           // device 7 gives 7 + 768 = 775.
-          uint sysid = (uint)(GRD.GrId + (GRD.DsId * 256u));
+          uint sysid = GRD.GrId + (GRD.DsId * 256u);
           ls.Add(sysid, new GREntry(GRDs[sysid]));
           }
         }
