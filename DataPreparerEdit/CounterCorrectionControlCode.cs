@@ -358,7 +358,7 @@ namespace DataPreparerEdit
                 // "F" gives the full date and time pattern of the current culture.
                 tbTime.Text = dpe.DPV.TimeStamp.ToLocalTime().ToString("F");
             }
-            bool b = udValue.Focus();
+            udValue.Focus();
             if (dgValues.SelectedItems.Count > 1) ShowStatus(String.Format(Properties.Resources._0_Einträge_zur_Korrektur_ausgewählt, dgValues.SelectedItems.Count), AnzeigeMode.Info, 5000);
             else if (dgValues.SelectedItems.Count == 1) ShowStatus(Properties.Resources._1_Eintrag_zur_Korrektur_ausgewählt, AnzeigeMode.Info);
             else ShowStatus(String.Empty, AnzeigeMode.Info);
@@ -400,8 +400,7 @@ namespace DataPreparerEdit
                 // Each slice gets an equal share of the difference and status 12, e.g. a
                 // Value_Diff of 24 over 12 slices gives 2 per slice. The last slice lands exactly
                 // on the native timestamp.
-                DataCorrectionEntry DCE = new DataCorrectionEntry(dpv.SysId, T_StartPos.AddSeconds(i * Interval5), dpv.Value_Diff / count, 12);
-                DCEs.Add(DCE); ;
+                DCEs.Add(new DataCorrectionEntry(dpv.SysId, T_StartPos.AddSeconds(i * Interval5), dpv.Value_Diff / count, 12));
             }
             return;
         }

@@ -93,8 +93,7 @@ namespace DataPreparerEdit
         {
           // The group list is keyed by GrId + DsId * 256, so DsId 2 with GrId 5 gives key 517. A
           // point whose group or source is not in the lists throws here.
-          DP_SelectionEntry DPSE = new DP_SelectionEntry(DPD, GrDs[DPD.GrId + DPD.DsId * 256], DsDs[DPD.DsId]);
-          DpSEs.Add(DPSE);
+          DpSEs.Add(new DP_SelectionEntry(DPD, GrDs[DPD.GrId + DPD.DsId * 256], DsDs[DPD.DsId]));
         }
 
         dgDpDescriptions.ItemsSource = DpSEs;
@@ -355,8 +354,7 @@ namespace DataPreparerEdit
 
       StatusText.Text = Text;
 
-      bool StartTimer = Timeout > 0;
-      if (StartTimer)
+      if (Timeout > 0)
       {
         // Timeout is in milliseconds and replaces the interval set in the constructor. With 0 or
         // less the text stays until the next call.
@@ -421,8 +419,7 @@ namespace DataPreparerEdit
 
       // The timestamp text depends on the current culture. Characters not allowed in file names
       // are replaced by '_'.
-      string Suffix = SWTOOLS.swtools.MakeValidFilename(System.DateTime.Now.ToString(), '_');
-      sfd.FileName = "DP-Auswahl vom " + Suffix + DPSelectionExt;
+      sfd.FileName = "DP-Auswahl vom " + SWTOOLS.swtools.MakeValidFilename(System.DateTime.Now.ToString(), '_') + DPSelectionExt;
       sfd.Filter = "DP-Auswahl|*.dpselection";
       if (sfd.ShowDialog() == true)
       {
@@ -543,17 +540,15 @@ namespace DataPreparerEdit
     public object Convert(object value, Type targetType,
                           object parameter, System.Globalization.CultureInfo culture)
     {
-      short ShortValue = (short)value;
       // Any value above 0 shows as checked.
-      return (ShortValue > 0 ? 1 : 0) == 1;
+      return ((short)value > 0 ? 1 : 0) == 1;
     }
 
     public object ConvertBack(object value, Type targetType,
                               object parameter, System.Globalization.CultureInfo culture)
     {
-      bool BoolValue = ((bool)value);
       // Unchecked becomes 0 and checked becomes 1.
-      return BoolValue ? (short)1 : (short)0;
+      return (bool)value ? (short)1 : (short)0;
     }
 
     #endregion

@@ -483,8 +483,7 @@ namespace DataPreparerEdit
       // lists first.
       foreach(HDB_Entry HDBe in DPObjects.DP.HDBData[de.DPD.SysId])
         {
-        RawDataEntry RDE = new RawDataEntry(HDBe, de.DPD, RDEs);
-        RDEs.Add(RDE);
+        RDEs.Add(new RawDataEntry(HDBe, de.DPD, RDEs));
         HDBbefore = HDBe;
         }
       dgValues.ItemsSource = RDEs;
