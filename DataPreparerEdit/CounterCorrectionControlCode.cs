@@ -374,7 +374,6 @@ namespace DataPreparerEdit
             UInt32 Interval5;
             UInt32 Intervall;
             UInt32 count;
-            DP_Value dpv5;
 
             Interval5 = 300;
             Intervall = (UInt32)dbInterval;
@@ -388,15 +387,6 @@ namespace DataPreparerEdit
             DateTime T_StartPos = dpv.TimeStamp.AddSeconds(-Intervall);      //first position
             for (int i = 1; i <= count; i++)
             {
-                dpv5 = new DP_Value();
-                dpv5.SysId = dpv.SysId;
-                dpv5.TimeStamp = T_StartPos.AddSeconds((i) * Interval5);
-                dpv5.Value = 0;
-                dpv5.Value_Diff = dpv.Value_Diff / count;
-                dpv5.Status = 12;
-
-
-
                 // Each slice gets an equal share of the difference and status 12, e.g. a
                 // Value_Diff of 24 over 12 slices gives 2 per slice. The last slice lands exactly
                 // on the native timestamp.

@@ -478,13 +478,11 @@ namespace DataPreparerEdit
       if(de == null) return;
       if(DPObjects.DP.HDBData == null) return;
       RDEs.Clear();
-      HDB_Entry HDBbefore = null;
       // Throws KeyNotFoundException for a data point without a list; GetRawData_of_Device adds the
       // lists first.
       foreach(HDB_Entry HDBe in DPObjects.DP.HDBData[de.DPD.SysId])
         {
         RDEs.Add(new RawDataEntry(HDBe, de.DPD, RDEs));
-        HDBbefore = HDBe;
         }
       dgValues.ItemsSource = RDEs;
       }
@@ -688,8 +686,6 @@ namespace DataPreparerEdit
         // New entries get flag 0x0D and the time stamp converted by TimeToTime1980.
         HDB_Entry HDBe = new HDB_Entry((double)tbValue.Value, DPE.DPD.SysId, UTCTimeStamp.TimeToTime1980(), 0x0D);
         //                               Value        SysID                    TimeStamp       Flags
-        HDB_Entry HDBe_before = null;
-        if(RDE_before != null) HDBe_before = RDE_before.HDB;
 
         RawDataEntry RDE = new RawDataEntry(HDBe, DPE.DPD, RDEs);
         RDEs.Add(RDE);
