@@ -375,7 +375,7 @@ namespace DataPreparerEdit
             UInt32 Intervall;
             UInt32 count;
 
-            Interval5 = 300;
+            Interval5 = (UInt32)DBInterval.I_300sec;
             Intervall = (UInt32)dbInterval;
             // The native interval is split into 300-second slices, e.g. 3600 / 300 = 12 slices.
             // The division is on unsigned integers, so an interval shorter than 300 seconds gives

@@ -743,7 +743,7 @@ namespace DataPreparerEdit
       if(HDB_before != null)
         {
         // einfach um 5 Minuten zurück rechnen ist zu heftig, denn am Grid auszurichten ist präziser
-        DateTime DT = HDB_before.TimeStamp_sec1980.GetNearestIntervallOnGrid(300u).Time1980ToTime();
+        DateTime DT = HDB_before.TimeStamp_sec1980.GetNearestIntervallOnGrid((uint)DBInterval.I_300sec).Time1980ToTime();
         // The last valid time stamp is only ever moved back here, never forward.
         if(DT < de.DPD.LastValidTimeStamp) de.DPD.LastValidTimeStamp = DT;
         } 
