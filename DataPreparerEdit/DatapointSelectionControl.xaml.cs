@@ -16,7 +16,6 @@ using DataAccess_Base;
 using TELTATEC_WPF_Tools;
 using DataPreparerToolsAndDef;
 using TELTATEC_Tools;
-using TELTATEC_WPF_Extension;
 
 namespace DataPreparerEdit
 {

@@ -39,6 +39,3 @@ namespace DataPreparerEdit
         }
     }
 }
-
-// Named by the data-point selection's using lines; it holds nothing the screens call.
-namespace TELTATEC_WPF_Extension { }
