@@ -473,7 +473,7 @@ namespace DataPreparerEdit
 
         private void udValue_KeyDown(object sender, KeyEventArgs e)
         {
-            if (e.Key == Key.Return || e.Key == Key.Return)
+            if (e.Key == Key.Return || e.Key == Key.Enter)
             {
                 dgValues.Focus();
                 WertÜbernehmen();
