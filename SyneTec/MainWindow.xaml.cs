@@ -202,7 +202,7 @@ namespace SyneTec
         private Exception LoadConfigFile(string FileName, out ConfigFile.OPCCLIENT_SETTINGS OpcConfig)
         {
             //Lesen
-            object o = default(object);
+            object o;
             Exception Ex = ConfigFile.Config_File.LoadFromFile(FileName, typeof(ConfigFile.OPCCLIENT_SETTINGS), out o);
             if (Ex == null)
             {  //Okay
