@@ -225,11 +225,11 @@ namespace SyneTec
                         }
                     }
                 }
-                // Below 10% bad rows returns errTerminationFailed rather than OK. Example: 3
+                // Below 10% bad rows returns errReadFromServerHistoryFilePartialyFailed rather than OK. Example: 3
                 // errors in 40 rows gives 300/40 = 7 (integer), which is under 10. RowCount is at
                 // least ErrorCount here, so it is never zero.
                 if (ErrorCount == 0) return OPCErrors.OK;
-                else if ((ErrorCount * 100) / RowCount < 10) return OPCErrors.errTerminationFailed;  // Kleiner 10% Fehler werden ignoriert
+                else if ((ErrorCount * 100) / RowCount < 10) return OPCErrors.errReadFromServerHistoryFilePartialyFailed;  // Kleiner 10% Fehler werden ignoriert
                 else return OPCErrors.errReadFromServerHistoryFileFailed;
             }
             catch (Exception ex)
