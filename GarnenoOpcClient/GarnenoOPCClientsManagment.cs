@@ -105,7 +105,7 @@ namespace SyneTec
                     // Only in aggregation mode (BuildCsvFileForSetup == 0) does a zero no-read
                     // count request a close; in setup mode the counter is reset every pass so it
                     // never trips.
-                    if (oCC.BuildCsvFileForSetup == 0)  // Nur für die Aggregation erlaubt
+                    if (oCC.BuildCsvFileForSetup == BuildCsvFileForSetup_Common.Done)  // Nur für die Aggregation erlaubt
                     {
                         if (foc.Count_NoReadEventDetected == 0) // Das BlockCounter sich nicht erhöht hat, wurde kein ReadEvent mehr detektiert
                         {
@@ -310,7 +310,7 @@ namespace SyneTec
                 {
                     // Captures the mode before UpdateIni; together with the check after it, this
                     // detects a switch from aggregation (0) to setup (>0).
-                    bool buildCsvFileForSetup1 = oCC.BuildCsvFileForSetup == 0;
+                    bool buildCsvFileForSetup1 = oCC.BuildCsvFileForSetup == BuildCsvFileForSetup_Common.Done;
 
                     UpdateIni(GetInfoString());
 

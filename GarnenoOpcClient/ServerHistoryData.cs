@@ -164,7 +164,7 @@ namespace SyneTec
                 string filename;
                 // Only a mode of exactly 1 reads the fast file; the writer uses it for any value
                 // above 0.
-                if (oCC.BuildCsvFileForSetup == 1) filename = filename_ForFastData; else filename = filename_ForCsvExport;
+                if (oCC.BuildCsvFileForSetup == BuildCsvFileForSetup_Common.IsBuilding) filename = filename_ForFastData; else filename = filename_ForCsvExport;
                 // A server that delivered no readings has no file: nothing to read, no error.
                 if (!File.Exists(filename)) return OPCErrors.OK;
                 using (StreamReader sr = File.OpenText(filename))
