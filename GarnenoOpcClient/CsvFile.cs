@@ -198,7 +198,7 @@ namespace SyneTec
 
 							// Only readings with OPC quality 0xC0 (good) are written and counted;
 							// other readings are dropped silently.
-							if ((int)e.Quality == 0xc0)
+							if (e.Quality == Softing.OPCToolbox.EnumQuality.GOOD)
 							{
 								Data d = new Data(device_no, dev_id, dp.ID, Type_no, e.UtcTime, e.Value, dp.Unit);
 								sw.WriteLine(d.ToString());
