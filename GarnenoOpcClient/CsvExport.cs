@@ -94,7 +94,7 @@ namespace SyneTec
 
 				// The interval is in seconds and TimeSpan counts 100 ns ticks, so 3600 s becomes
 				// 3600 * 10000000 = 36000000000 ticks.
-				nextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(swtools.Time1980ToTime(csvExportIntervall.Start), new TimeSpan((long)csvExportIntervall.Interval * TimeSpan.TicksPerSecond));
+				nextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(swtools.Time1980ToTime(csvExportIntervall.Start), new TimeSpan(csvExportIntervall.Interval * TimeSpan.TicksPerSecond));
 				// Cleared before the thread runs, so a Stop right after this start is not lost.
 				beenden_des_CsvExportThreads_Angefordert = false;
 				csvExportThread.Start();
@@ -145,7 +145,7 @@ namespace SyneTec
 
 		private void SetNextIntervallStart()
 		{
-			nextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(swtools.Time1980ToTime(csvExportIntervall.Start), new TimeSpan((long)csvExportIntervall.Interval * TimeSpan.TicksPerSecond));
+			nextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(swtools.Time1980ToTime(csvExportIntervall.Start), new TimeSpan(csvExportIntervall.Interval * TimeSpan.TicksPerSecond));
 		}
 
 		public bool IsTimeToExport()
@@ -315,8 +315,8 @@ namespace SyneTec
 
 			foreach (ConfigFile.DATAPOINT dp in config.DataPoints)
 			{
-				if (!usedDSs.ContainsKey((ushort)dp.DS_Id))
-					usedDSs.Add((ushort)dp.DS_Id, (ushort)dp.DS_Id);
+				if (!usedDSs.ContainsKey(dp.DS_Id))
+					usedDSs.Add(dp.DS_Id, dp.DS_Id);
 			}
 
 			return usedDSs;

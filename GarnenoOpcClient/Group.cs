@@ -48,7 +48,7 @@ namespace SyneTec {
 			}
 			// Interval is in seconds; a TimeSpan tick is 100 ns, so 60 s gives 60 * 10000000 =
 			// 600000000 ticks.
-			this.NextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(SWTOOLS.swtools.Time1980ToTime(this.timeEvent.Start), new System.TimeSpan((long)timeEvent.Interval * System.TimeSpan.TicksPerSecond));
+			this.NextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(SWTOOLS.swtools.Time1980ToTime(this.timeEvent.Start), new System.TimeSpan(timeEvent.Interval * System.TimeSpan.TicksPerSecond));
 		}
 
 		/// <summary>
@@ -62,7 +62,7 @@ namespace SyneTec {
 		}
 
 		private void SetNextIntervallStart() {
-			this.NextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(SWTOOLS.swtools.Time1980ToTime(this.timeEvent.Start), new System.TimeSpan((long)timeEvent.Interval * System.TimeSpan.TicksPerSecond));
+			this.NextTimeStampRead = TELTATEC_Tools.FTools.GetTimeStampNextIntervall(SWTOOLS.swtools.Time1980ToTime(this.timeEvent.Start), new System.TimeSpan(timeEvent.Interval * System.TimeSpan.TicksPerSecond));
 		}
 
 		public bool IsTimeToStartRead() {

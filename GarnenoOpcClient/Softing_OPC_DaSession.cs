@@ -131,7 +131,7 @@ namespace SyneTec
 
             foreach (TIMEEVENT te_ in config.TimeEvents)
             {
-                TIMEEVENT_INTERVAL te = (TIMEEVENT_INTERVAL)(object)te_;
+                TIMEEVENT_INTERVAL te = (TIMEEVENT_INTERVAL)te_;
                 // Group id encodes server and time event, e.g. event 11 on server 9 gives 911; the
                 // % 100 below recovers the event id, so event ids must stay below 100.
                 ushort GroupId = (ushort)(te.ID + opcServerId * 100);
