@@ -58,10 +58,9 @@ namespace SyneTec
             if (sc == 0) LogText.Write_Line(Loglevel.Info, "OK! OPC-Client-Lizenz erfolgreich aktiviert!");
             else LogText.Write_Line(Loglevel.Error, string.Format("FEHLER! OPC-Client-Lizenz konnte nicht aktiviert werden! (Fehlercode {0})", sc));
 
-            TimerCallback callback = new TimerCallback(Watchdog);
             // The timer starts at construction, before Start; until Start creates csvExport the
             // watchdog returns early.
-            WatchdogTimer = new System.Threading.Timer(callback, null, WatdogIntervall, WatdogIntervall);
+            WatchdogTimer = new System.Threading.Timer(new TimerCallback(Watchdog), null, WatdogIntervall, WatdogIntervall);
         }
         /// <summary>
         /// Suppresses the ini watcher while the controller writes, so the program's own write does

@@ -72,8 +72,6 @@ namespace SyneTec
             //   OpcServerID  = Gruppenid/100
             //   Block        = Gruppenid%100
             ushort blockId = (ushort)(GroupId % 100);
-            // Unused below; the server id is taken from opcServerId instead.
-            ushort GroupidOhneBlock = (ushort)(GroupId / 100);
             DATAPOINT dp = DATAPOINT.Find(OpcItem, blockId);
             if (dp == null)
             {
