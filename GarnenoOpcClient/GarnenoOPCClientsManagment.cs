@@ -93,27 +93,27 @@ namespace SyneTec
             {
                 DateTime DT = DateTime.UtcNow;
                 // A copy: a restart on the config watcher's thread clears and refills the list.
-                foreach (GarnenoOpcClient foc in GarnenoOpcClients.ToArray())
+                foreach (GarnenoOpcClient client in GarnenoOpcClients.ToArray())
                 {
                     // DT ends as the oldest DateOfOldestValue of all clients, or the current UTC
                     // time if the list is empty or none is older.
-                    if (foc.DateOfOldestValue < DT)
+                    if (client.DateOfOldestValue < DT)
                     {
-                        DT = foc.DateOfOldestValue;
+                        DT = client.DateOfOldestValue;
                     }
                     // Only in aggregation mode (BuildCsvFileForSetup == 0) does a zero no-read
                     // count request a close; in setup mode the counter is reset every pass so it
                     // never trips.
                     if (oCC.BuildCsvFileForSetup == BuildCsvFileForSetup_Common.Done)  // Nur für die Aggregation erlaubt
                     {
-                        if (foc.Count_NoReadEventDetected == 0) // Das BlockCounter sich nicht erhöht hat, wurde kein ReadEvent mehr detektiert
+                        if (client.Count_NoReadEventDetected == 0) // Das BlockCounter sich nicht erhöht hat, wurde kein ReadEvent mehr detektiert
                         {
                             CloseRequested = true;
                         }
                     }
                     else
                     {
-                        foc.Reset_Count_noReadEventDetected();
+                        client.Reset_Count_noReadEventDetected();
                     }
                 }
 
@@ -239,16 +239,16 @@ namespace SyneTec
             GarnenoOpcClients.Clear();
             foreach (OPCSERVER opc in config.OpcServers)
             {
-                GarnenoOpcClient foc = new GarnenoOpcClient(opc.ID, config, DataDir, oCC);
+                GarnenoOpcClient client = new GarnenoOpcClient(opc.ID, config, DataDir, oCC);
                 // Clients whose thread fails to start are left out of the list, but startup
                 // continues; sc keeps the failure.
-                OPCErrors scClient = foc.Start_OpcServerThread();
-                if (scClient == OPCErrors.OK) GarnenoOpcClients.Add(foc);
+                OPCErrors scClient = client.Start_OpcServerThread();
+                if (scClient == OPCErrors.OK) GarnenoOpcClients.Add(client);
                 else sc = scClient;
             }
             // The export receives only the clients that started.
             csvExport = new CsvExport(config, DataDir, GarnenoOpcClients, oCC);
-            OPCErrors sc1 = csvExport.Start_CsvExportThread();
+            OPCErrors scExport = csvExport.Start_CsvExportThread();
             IsRunning = true;
 
             FSW_OPCConfig = new FileSystemWatcher(configFilePath, Path.GetFileName(configFileName));
@@ -262,7 +262,7 @@ namespace SyneTec
 
             // A client error takes precedence over the export thread result.
             if (sc != OPCErrors.OK) return sc;
-            else return sc1;
+            else return scExport;
         }
         /// <summary>
         /// Counts data points per DS_Id in order of first appearance. Example: DS_Ids 1,1,2 give
@@ -309,13 +309,13 @@ namespace SyneTec
                 {
                     // Captures the mode before UpdateIni; together with the check after it, this
                     // detects a switch from aggregation (0) to setup (>0).
-                    bool buildCsvFileForSetup1 = oCC.BuildCsvFileForSetup == BuildCsvFileForSetup_Common.Done;
+                    bool wasAggregation = oCC.BuildCsvFileForSetup == BuildCsvFileForSetup_Common.Done;
 
                     UpdateIni(GetInfoString());
 
                     // Wenn eine neue Setup-CSV-Datei erstellt werden soll, 
                     // ist es sinnvoll, alle Datendateien zu löschen!
-                    if (buildCsvFileForSetup1 && oCC.BuildCsvFileForSetup > 0)
+                    if (wasAggregation && oCC.BuildCsvFileForSetup > 0)
                     {
                         LogText.Write_Line(Loglevel.OpcClient, "OCC-FSW_IniFile_ChangedOrCreated 1:  BuildCsvFileForSetup = " + oCC.BuildCsvFileForSetup);
                         string DataDir = Path.Combine(configFilePath, "DATA\\");
@@ -365,8 +365,8 @@ namespace SyneTec
             FOpcTools.Write_Info("");
             OPCErrors sc = OPCErrors.OK;
             // The clients are dropped below: Dispose stops each thread and releases its timer.
-            foreach (GarnenoOpcClient foc in GarnenoOpcClients)
-                foc.Dispose();
+            foreach (GarnenoOpcClient client in GarnenoOpcClients)
+                client.Dispose();
             GarnenoOpcClients.Clear();
             sc = csvExport.Stop_CsvExportThread();
             IsRunning = false;
