@@ -329,7 +329,7 @@ namespace SyneTec
                 try
                 {
                     int n = 0;
-                    int cC = 0;
+                    int loggedLines = 0;
                     // MaxValue acts as the starting point for the minimum search. If no timestamp
                     // passes the filter, DateOfOldestValue stays MaxValue.
                     DateOfOldestValue = DateTime.MaxValue;
@@ -360,30 +360,30 @@ namespace SyneTec
                             if (v.Data.GetType() == typeof(Double))
                             {
                                 if (LogText.Write_Line(LL, string.Format("    {0,-70}, {1}: {2,15} {3}", IDN, v.TimeStamp.ToLocalTime().ToString("HH:mm:ss.fff"), ((double)v.Data).ToString("F3"), v.Quality.ToString()), TimeMode.Ticks))
-                                    cC++;
+                                    loggedLines++;
                             }
                             else
                                 if (v.Data.GetType() == typeof(float))
                                 {
                                     if (LogText.Write_Line(LL, string.Format("    {0,-70}, {1}: {2,15} {3}", IDN, v.TimeStamp.ToLocalTime().ToString("HH:mm:ss.fff"), ((float)v.Data).ToString("F3"), v.Quality.ToString()), TimeMode.Ticks))
-                                        cC++;
+                                        loggedLines++;
                                 }
                                 else
                                 {
                                     if (LogText.Write_Line(LL, string.Format("    {0,-70}, {1}: {2,15} {3}", IDN, v.TimeStamp.ToLocalTime().ToString("HH:mm:ss.fff"), v.Data.ToString(), v.Quality.ToString()), TimeMode.Ticks))
-                                        cC++;
+                                        loggedLines++;
                                 }
                         }
                         else
                         {
                             if (LogText.Write_Line(Loglevel.OnlyWarnings, string.Format("    {0,-70}, {1}: {2,15} {3}", IDN, v.TimeStamp.ToLocalTime().ToString("HH:mm:ss.fff"), "???", v.Quality.ToString()), TimeMode.Ticks))
-                                cC++;
+                                loggedLines++;
                         }
                         n++;
                     }
                     // A blank separator line is written only when at least one value line was
                     // actually logged.
-                    if (cC++ > 0)
+                    if (loggedLines++ > 0)
                         LogText.Write_Line(Loglevel.ShowOperationsState, string.Empty);
                 }
                 catch (Exception Ex)
