@@ -174,23 +174,23 @@ namespace SyneTec
                         string zeile = sr.ReadLine().Trim();
                         if ((zeile.StartsWith("//")) || (zeile == string.Empty)) continue;  //Ini- oder Kommentar-Zeilen
 
-                        string lg = zeile;
+                        string rest = zeile;
                         RowCount++;
-                        string eintrag = swtools.MoveEintrag(ref lg, ";");
+                        string eintrag = swtools.MoveEintrag(ref rest, ";");
                         if (!ushort.TryParse(eintrag, out DP_Id))
                         {
                             LogText.Write_Line(Loglevel.Error, string.Format("Fehler beim Lesen der DP-ID von {0}!\n===>{1}!", filename, zeile));
                             ErrorCount++;
                             continue;
                         }
-                        eintrag = swtools.MoveEintrag(ref lg, ";");
+                        eintrag = swtools.MoveEintrag(ref rest, ";");
                         if (!uint.TryParse(eintrag, out UtcTime))
                         {
                             LogText.Write_Line(Loglevel.Error, string.Format("Fehler beim Lesen des Zeitstempels von {0}!\n===>{1}!", filename, zeile));
                             ErrorCount++;
                             continue;
                         }
-                        eintrag = swtools.MoveEintrag(ref lg, ";");
+                        eintrag = swtools.MoveEintrag(ref rest, ";");
                         // Culture is de-DE to match the dd.MM.yyyy HH:mm:ss format written by
                         // Write_Entry.
                         CultureInfo ci = new System.Globalization.CultureInfo("de-DE");
@@ -201,7 +201,7 @@ namespace SyneTec
                             continue;
                         }
 
-                        eintrag = swtools.MoveEintrag(ref lg, ";");
+                        eintrag = swtools.MoveEintrag(ref rest, ";");
                         if (eintrag == string.Empty) continue; //Für boolsche Werte
                         if (!swtools.GetDouble(eintrag, out Value))
                         {
@@ -209,7 +209,7 @@ namespace SyneTec
                             ErrorCount++;
                             continue;
                         }
-                        eintrag = swtools.MoveEintrag(ref lg, ";");
+                        eintrag = swtools.MoveEintrag(ref rest, ";");
                         if (!int.TryParse(eintrag, out iQuality))
                         {
                             LogText.Write_Line(Loglevel.Error, string.Format("Fehler beim Lesen der Quality von {0}!\n===>{1}!", filename, zeile));
