@@ -141,10 +141,10 @@ namespace SyneTec
 
             foreach (Group g in Groups)
             {
-                int GroupIdOhneBlock = g.ID % 100;
+                int blockId = g.ID % 100;
                 foreach (DATAPOINT dp in config.DataPoints)
                 {
-                    if ((dp.TimeEvent_Id == GroupIdOhneBlock) && (dp.OpcServer_Id == opcServerId)) g.DPs.Add(dp);
+                    if ((dp.TimeEvent_Id == blockId) && (dp.OpcServer_Id == opcServerId)) g.DPs.Add(dp);
                 }
                 if (g.DPs.Count > 0) g.Prepare();
             }
