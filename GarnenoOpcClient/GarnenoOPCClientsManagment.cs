@@ -152,7 +152,7 @@ namespace SyneTec
                 {
                     // GetInfoString reads the field config, which still holds the old settings
                     // here, while LoadConfigFile has already published newConfig to
-                    // OPCCLIENT_SETTINGS_MEMBER.
+                    // OPCCLIENTSETTINGS_MEMBER.
                     UpdateIni(GetInfoString());
                     if (newConfig.Config_Version != config.Config_Version)
                     {
