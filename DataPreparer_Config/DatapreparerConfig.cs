@@ -19,16 +19,14 @@ namespace DataPreparer_Config {
       // Depends on DB_Type, so DB_Type must be set before this line.
       DB_DatabaseName_PREP = DataPreparerTools.GetDataBasePath(DB_Type, DB_PREPRAW.PREP);
       DB_UserName = "garneno";
-      DB_password DBPW = new DB_password(key);
-      DB_Password = DBPW.Get_Firebird_PW_For_User_GARNENO();
+      DB_Password = new DB_password(key).Get_Firebird_PW_For_User_GARNENO();
       DS_Filter = "DS_FILTER=; INCLUDEVIRTUALDS";
       OnlyChannels = false;
       ReadNamesAndUnits = false;
       MinImportDate = new DateTime(2000, 1, 1);
       Delete_Mode = DPValues_Delete_Mode.No;
       // Stores the installed UI culture by name so it can be written as an XML attribute.
-      var ci = System.Globalization.CultureInfo.InstalledUICulture;
-      Culture = ci.ToString();
+      Culture = System.Globalization.CultureInfo.InstalledUICulture.ToString();
       InterpolateValuesWhenMovingOnGrid = false;
       DaysToReadFromHDBperDeviceBeforeImport = 90;
     }
@@ -98,8 +96,7 @@ namespace DataPreparer_Config {
       // it with the same key.
       DPC.DB_Password = codeDecode.CodeToHexStr(DC.DB_Password);
       // Returns the save error instead of throwing; null means success.
-      Exception ep = GeräteKonfiguration.Konfiguration.SaveToFile(filename, DPC);
-      return ep;
+      return GeräteKonfiguration.Konfiguration.SaveToFile(filename, DPC);
     }
 
     public static Exception LoadConfig(out DatapreparerConfig DC) {
@@ -124,8 +121,7 @@ namespace DataPreparer_Config {
     }
 
     static string GetConfigFilename() {
-      string path = FRAKONET_Tools.FTools.GetSystempfad() + "KONFIGPRGDATA\\DATAPREPARER\\DATAPREPARER.XML";
-      return path;
+      return FRAKONET_Tools.FTools.GetSystempfad() + "KONFIGPRGDATA\\DATAPREPARER\\DATAPREPARER.XML";
     }
   }
 }
