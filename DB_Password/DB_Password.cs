@@ -140,18 +140,18 @@ namespace DB_Password
 
         internal Exception Set_DB_PasswordInINI(string user, string Password)
         {
-            string dbIniFilePath = GetDatabaseConfigPath();
+            string dbConfigPath = GetDatabaseConfigPath();
 
             List<string> inidata = new List<string>();
 
-            if (dbIniFilePath == String.Empty)
+            if (dbConfigPath == String.Empty)
                 return new ApplicationException(DB_Password.Properties.Resources.Der_Pfad_zur_FirebirdDatenbankIniDatei_konnte_nicht_aus_der_Registry_gelesen_werrden_);
             else
             {
                 try
                 {
-                    if (!Directory.Exists(dbIniFilePath))
-                        Directory.CreateDirectory(dbIniFilePath);
+                    if (!Directory.Exists(dbConfigPath))
+                        Directory.CreateDirectory(dbConfigPath);
 
                     string FB_Database_FilePath = GetDatabaseConfigFileName();
 
