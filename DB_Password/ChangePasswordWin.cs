@@ -102,8 +102,7 @@ namespace DB_Password
 
         private void Window_Loaded(object sender, RoutedEventArgs e)
         {
-            string culture = swtools.GetEintrag(Cml_Culture, 0, "", "-", false);
-            CultureManager.UICulture = new System.Globalization.CultureInfo(culture);
+            CultureManager.UICulture = new System.Globalization.CultureInfo(swtools.GetEintrag(Cml_Culture, 0, "", "-", false));
 
             tblHeader.Text = string.Format(DB_Password.Properties.Resources.Neues_DatenbankPasswort_für_den_Benutzer_0_angeben, Cml_User.ToUpper());
             tbOldPasswort.Focus();

@@ -158,8 +158,7 @@ namespace DB_Password
                     if (File.Exists(FB_Database_FilePath))
                         inidata = File.ReadAllLines(FB_Database_FilePath).ToList();
 
-                    string CodedPW = GetCodedPWString(Password);
-                    SWTOOLS.swtools.INI_Write_String(ref inidata, string.Format("USER_{0}", user.ToUpper()), "Password", CodedPW);
+                    SWTOOLS.swtools.INI_Write_String(ref inidata, string.Format("USER_{0}", user.ToUpper()), "Password", GetCodedPWString(Password));
 
                     File.WriteAllLines(FB_Database_FilePath, inidata);
                   
@@ -175,8 +174,7 @@ namespace DB_Password
         
         internal string GetCodedPWString(string Password)
         {
-            SWTOOLS.CodeDecode code = new SWTOOLS.CodeDecode(key);
-            return  code.CodeToHexStr(Password);
+            return new SWTOOLS.CodeDecode(key).CodeToHexStr(Password);
         }
 
 
@@ -233,8 +231,7 @@ namespace DB_Password
 
         private string GetPasswortFromCodedPW(string sCodedPW)
         {
-            SWTOOLS.CodeDecode code = new SWTOOLS.CodeDecode(key);
-            return code.DecodeFromHexStr(sCodedPW);
+            return new SWTOOLS.CodeDecode(key).DecodeFromHexStr(sCodedPW);
         }
 
         public string Get_Firebird_PW_For_User_GARNENO()
