@@ -29,7 +29,7 @@ namespace MireTo
 
         public OpcClientController()
         {
-            BuildCsvFileForSetup = 0;
+            BuildCsvFileForSetup = BuildCsvFileForSetup_Common.Done;
             CloseRequested = false;
         }
 
@@ -66,11 +66,11 @@ namespace MireTo
                 {
                     // A request that is still pending in memory is not overwritten by the file;
                     // only 0 accepts a new value. A missing key clears it.
-                    if (this.BuildCsvFileForSetup == 0)
+                    if (this.BuildCsvFileForSetup == BuildCsvFileForSetup_Common.Done)
                         this.BuildCsvFileForSetup = valuel;
                 }
                 else
-                    this.BuildCsvFileForSetup = 0;
+                    this.BuildCsvFileForSetup = BuildCsvFileForSetup_Common.Done;
 
                 LogText.Write_Line(Loglevel.DETAIL,"Update: BuildCsvFileForSetup = " + BuildCsvFileForSetup, TimeMode.UTC);
                 // Any value above 0 counts as a close request.
