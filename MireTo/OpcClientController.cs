@@ -61,21 +61,21 @@ namespace MireTo
             // fresh.
             if (exp == null || exp is FileNotFoundException)
             {
-                int valuel = 0;
-                if (swtools.INI_GetInteger(Lines_prc_ctrl, "CONTROL", "BuildCsvFileForSetup", out valuel))
+                int value = 0;
+                if (swtools.INI_GetInteger(Lines_prc_ctrl, "CONTROL", "BuildCsvFileForSetup", out value))
                 {
                     // A request that is still pending in memory is not overwritten by the file;
                     // only 0 accepts a new value. A missing key clears it.
                     if (this.BuildCsvFileForSetup == BuildCsvFileForSetup_Common.Done)
-                        this.BuildCsvFileForSetup = valuel;
+                        this.BuildCsvFileForSetup = value;
                 }
                 else
                     this.BuildCsvFileForSetup = BuildCsvFileForSetup_Common.Done;
 
                 LogText.Write_Line(Loglevel.DETAIL,"Update: BuildCsvFileForSetup = " + BuildCsvFileForSetup, TimeMode.UTC);
                 // Any value above 0 counts as a close request.
-                if (swtools.INI_GetInteger(Lines_prc_ctrl, "CONTROL", "CloseRequested", out valuel))
-                    this.CloseRequested = (valuel > 0);
+                if (swtools.INI_GetInteger(Lines_prc_ctrl, "CONTROL", "CloseRequested", out value))
+                    this.CloseRequested = (value > 0);
                 else
                     this.CloseRequested = false;                
                 // Clearing both flags acknowledges the request, so the same request is not picked
