@@ -123,7 +123,6 @@ namespace MireTo
         {
             List<string> Lines;
             Exception exp = null;
-            int i = 0;
             string filename = FOpcTools.GetOpcClientIniFileName();
             // A missing file is started from empty lines instead of failing the watchdog update.
             if (File.Exists(filename))
